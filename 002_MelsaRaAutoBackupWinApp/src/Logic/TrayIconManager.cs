@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
+using MelsaRa.AutoBackup.LibUI.UserNotifications;
+
+namespace MelsaRa.AutoBackup.WinApp.Logic
+{
+    /// <summary>Axis 1 of §20: what a message is about.</summary>
+    public enum NotifyKind
+    {
+        /// <summary>A net pause ended in success without errors or warnings.</summary>
+        Clean,
+        /// <summary>Outcome/error/warning, a hard error of hook or restore, or queue truncation.</summary>
+        Result,
+        /// <summary>How a queued pair left the queue - deferred or lapsed.</summary>
+        Queue,
+        /// <summary>Retry due/exhausted, missed runs counted.</summary>
+        Retry,
+        /// <summary>A run was started.</summary>
+        Started,
+        /// <summary>Pre-checks under continue-and-warn: destination unavailable or pending file changes.</summary>
+        Issue,
+        /// <summary>Twin divergence detected (twins page).</summary>
+        TwinDiverged,
+        /// <summary>A run was stopped.</summary>
+        Stopped,
+        /// <summary>The autorun restarts itself shortly (§19.1.4).</summary>
+        WillRestart,
+        /// <summary>A run lifts the autorun for the whole session (§19.1.4 full run).</summary>
+        FullRun,
+        /// <summary>A run wants to start but the autorun is lifted until exit.</summary>
+        Blocked,
+        /// <summary>Messages like "Autorun is pausing" and "Autorun resumes".</summary>
+        Autorun
+    }
+
+    /// <summary>A balloon from the tray (first value of §20.10's sink notation).</summary>
+    public sealed class TrayMessage
+    {
+        /// <summary>
+        /// Never null; a null text becomes empty.
+        /// </summary>
+        public string Text { get; }
+        public NotifyLevel Level { get; }
+        public NotifyKind Kind { get; }
+        public NotifyTarget Target { get; }
+
+        public TrayMessage(string text, NotifyLevel level, NotifyKind kind, NotifyTarget target)
+        {
+            Text = text ?? string.Empty;
+            Level = level;
+            Kind = kind;
+            // A missing target falls back to Home, so a click always has somewhere to go.
+            Target = target ?? NotifyTarget.Home;
+        }
+    }
+
+    /// <summary>Where a click on the message continues (axis 4 of §20).</summary>
+    public enum NotifyTargetKind
+    {
+        /// <summary>Shows the status area (§7.3).</summary>
+        Home,
+        /// <summary>Opens the subject's detail page in Pairs (§7.14).</summary>
+        PairDetail,
+        /// <summary>Opens the subject's last run report (§7.15).</summary>
+        Report,
+        /// <summary>Opens the settings (for the footnote of recovered contexts, §20.3).</summary>
+        NotificationSettings,
+        /// <summary>No running destination - navigation to Pairs happens when a run starts (§20.3.1).</summary>
+        Progress
+    }
+
+    /// <summary>
+    /// Instances come only from the factory members; PairId is Guid.Empty for the pair-less targets
+    /// Home, NotificationSettings and a Progress without a pair.
+    /// </summary>
+    public sealed class NotifyTarget
+    {
+        public NotifyTargetKind Kind { get; }
+        public Guid PairId { get; }
+
+        private NotifyTarget(NotifyTargetKind kind, Guid pairId) { Kind = kind; PairId = pairId; }
+
+        public static NotifyTarget Home { get; } = new(NotifyTargetKind.Home, Guid.Empty);
+        public static NotifyTarget NotificationSettings { get; } = new(NotifyTargetKind.NotificationSettings, Guid.Empty);
+
+        /// <summary>The Progress page when a pair is known (§20.3.1); otherwise the pair-less form.</summary>
+        public static NotifyTarget Progress(SyncPair? pair = null) =>
+            new(NotifyTargetKind.Progress, pair?.ID ?? Guid.Empty);
+
+        /// <summary>
+        /// A null pair degrades to Home instead of a pair detail page with an empty ID.
+        /// </summary>
+        public static NotifyTarget Pair(SyncPair pair) =>
+            pair is not null ? new NotifyTarget(NotifyTargetKind.PairDetail, pair.ID) : Home;
+
+        public static NotifyTarget ReportOf(SyncPair pair) =>
+            pair is not null ? new NotifyTarget(NotifyTargetKind.Report, pair.ID) : Home;
+    }
+}

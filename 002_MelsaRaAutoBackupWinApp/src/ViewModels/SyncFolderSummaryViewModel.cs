@@ -1,0 +1,78 @@
+using MelsaRa.AutoBackup.LibEngine.Sync;
+using MelsaRa.Shared.Lib.UI.MVVM;
+using MelsaRa.Shared.Lib.UI.Support.Icons;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Media;
+
+namespace MelsaRa.AutoBackup.WinApp.ViewModels
+{
+  /// <summary>
+  /// One row in the destination drive summary: a destination folder with counters per op-type
+  /// and the per-file sync actions for tooltip / drill-down.
+  /// </summary>
+  public class SyncFolderSummaryViewModel : ObservableObject
+  {
+    // ---------------------------------------
+
+    public string FolderName { get; }
+    public string FolderPath { get; }
+    public IReadOnlyList<SyncAction> Actions { get; }
+
+
+    public SyncFolderSummaryViewModel(string folderName, string folderPath, IReadOnlyList<SyncAction> actions)
+    {
+      FolderName = folderName;
+      FolderPath = folderPath;
+      // A null action list becomes empty so the counters below always return 0 rather than
+      // throwing.
+      Actions = actions ?? [];
+    }
+
+
+    // ---------------------------------------
+
+
+    // Counters per op-type, computed from the Actions snapshot
+
+
+    public int NewCount => Actions.Count(a => a.Op == SyncOp.ADD);
+    /// <summary>
+    /// Content, data and time changes all count as changed.
+    /// </summary>
+    public int ChangedCount => Actions.Count(a => a.Op == SyncOp.CHANGED || a.Op == SyncOp.DATA_CHANGED || a.Op == SyncOp.TIME_CHANGED);
+    public int MovedCount => Actions.Count(a => a.Op == SyncOp.MOVED);
+    /// <summary>
+    /// Moved-away entries count as removed from this folder, while MOVED counts separately.
+    /// </summary>
+    public int RemovedCount => Actions.Count(a => a.Op == SyncOp.DELETED || a.Op == SyncOp.MOVED_AWAY);
+
+
+    // ---------------------------------------
+
+
+    /// <summary>
+    /// The folder icon is loaded synchronously on first access.
+    /// </summary>
+    private ImageSource _icon;
+    private bool _iconLoaded;
+
+    public ImageSource IconPath
+    {
+      get
+      {
+        if (!_iconLoaded)
+        {
+          _iconLoaded = true;
+          // Loaded once; the flag is set first so a null icon is not looked up again.
+          _icon = IconHelper.FindIconForFolder(FolderPath, IconReader.IconSize.Small, forceLoadFromDisk: true);
+        }
+        return _icon;
+      }
+    }
+
+
+    // ---------------------------------------
+  }
+}

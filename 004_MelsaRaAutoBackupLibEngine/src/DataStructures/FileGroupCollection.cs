@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace MelsaRa.AutoBackup.LibEngine.DataStructures
+{
+	[Serializable]
+	public class FileGroupCollection : List<FileGroup>
+	{
+		/// <summary>
+		/// Returns null for an unknown extension or when the lookup fails.
+		/// </summary>
+		public FileGroup GetFileType(FileInfo fileInfo) {
+			if (fileInfo == null) {
+				throw new ArgumentNullException("fileInfo");
+			}
+
+			try {
+				// Lazy init
+				if (_ExtensionToFileGroup.Count == 0) {
+					Init_ExtensionToFileGroup();
+				}
+
+				// Find matching filegroup
+				FileGroup filegroup = null;
+				// Keys are ".EXT" upper-case while the lookup is lower-cased, so a key matches
+				// only where the case forms agree.
+				_ = _ExtensionToFileGroup.TryGetValue(fileInfo.Extension.ToLowerInvariant(), out filegroup);
+
+				return filegroup;
+			} catch {
+				return null;
+			}
+		}
+
+		private void Init_ExtensionToFileGroup() {
+			_ExtensionToFileGroup.Clear();
+			foreach (FileGroup fileGroup in this) {
+				if (fileGroup.FileExtensions != null) {
+					foreach (string extension in fileGroup.FileExtensions) {
+						// Dictionary.Add throws if two groups share an extension; GetFileType then
+						// catches this and returns null.
+						_ExtensionToFileGroup.Add(string.Format(@".{0}", extension), fileGroup);
+					}
+				}
+			}
+		}
+
+		public FileGroup GetFileGroup(Guid id) {
+			return this.Find(delegate(FileGroup p) {
+				return p.ID == id;
+			});
+		}
+
+		/// <summary>
+		/// An empty or null id list means every extension is allowed. An id with no matching group
+		/// makes Find return null and the call throws.
+		/// </summary>
+		public bool IsFileExtensionMatching(List<Guid> ids, string fileExtension) {
+			if (ids == null || ids.Count == 0) {
+				// matching all allowed
+				return true;
+			}
+
+			foreach (Guid id in ids) {
+				if (this.Find(delegate(FileGroup p) {
+					return p.ID == id;
+				}).IsFileExtensionMatching(fileExtension)) {
+					return true;
+				}
+			}
+
+			return false;
+		}
+
+		readonly Dictionary<string, FileGroup> _ExtensionToFileGroup = [];
+	}
+}
