@@ -10,7 +10,8 @@ using System.Text.RegularExpressions;
 namespace MelsaRa.Shared.Lib.Install;
 
 /// <summary>
-/// Why a manifest could not be parsed at all.
+/// Why a manifest could not be parsed at all: the bytes on the wire are not a manifest this
+/// client can accept - see <see cref="Error"/>.
 /// </summary>
 public sealed class ToolManifestException : Exception
 {
@@ -19,6 +20,8 @@ public sealed class ToolManifestException : Exception
     public ToolManifestException(ToolManifestError error, string message)
         : base(message)
     {
+        // Error tells a rejected manifest's cause; TryFetchManifestAsync logs it alongside the
+        // message.
         Error = error;
     }
 

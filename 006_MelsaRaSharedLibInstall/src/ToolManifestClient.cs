@@ -650,10 +650,3 @@ public sealed class ToolManifestClient
         }
     }
 }
-
-/// <summary>
-/// The result of checking a product against its feed - whether there is an update is not the
-/// client's question, the client only fetches. <see cref="Package"/> is the package for this
-/// machine - null if there is no matching package.
-/// </summary>
-public sealed record ToolUpdateCheck(Guid ProductId, ToolManifest Manifest, ToolPackage? Package, Version? InstalledVersion);

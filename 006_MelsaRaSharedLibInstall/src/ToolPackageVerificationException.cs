@@ -11,7 +11,8 @@ namespace MelsaRa.Shared.Lib.Install;
 public sealed class ToolPackageVerificationException : Exception
 {
     /// <summary>
-    /// The machine-readable reason, so callers can branch on it instead of on the message text.
+    /// The machine-readable reason, so callers can branch on it instead of on the message text;
+    /// the message carries the actual and expected values.
     /// </summary>
     public ToolPackageVerificationFailure Failure { get; }
 
@@ -20,6 +21,10 @@ public sealed class ToolPackageVerificationException : Exception
     /// </summary>
     public string? FilePath { get; }
 
+    /// <summary>
+    /// The failure kind lets callers tell hash, signature, version and other misses apart without
+    /// parsing the message.
+    /// </summary>
     public ToolPackageVerificationException(ToolPackageVerificationFailure failure, string? filePath, string message)
         : base(message)
     {

@@ -6,6 +6,8 @@ namespace MelsaRa.Shared.Lib.Install;
 /// What comparing a manifest with the installed version came down to, detached from any UI.
 /// </summary>
 /// <remarks>
+/// Whether there is an update is not the client's question - the client only fetches; it is
+/// answered here.
 /// - <strong>No update</strong> (<see cref="UpdateAvailable"/> <see langword="false"/>, <see cref="IsNewer"/>
 ///   <see langword="false"/>): the latest version <em>is</em> the installed one.
 /// - <strong>Update</strong> (<see cref="UpdateAvailable"/> <see langword="true"/>): newer, and there is a

@@ -1,0 +1,190 @@
+using System.Collections;
+using System.Globalization;
+using System.Resources;
+using System.Text.RegularExpressions;
+using MelsaRa.Shared.Lib.Base;
+using MelsaRa.Shared.Lib.Base.FileEx;
+using MelsaRa.Shared.Lib.Base.Localization;
+using MelsaRa.Shared.Lib.Base.Logging;
+using MelsaRa.Shared.Lib.Base.Support;
+
+namespace MelsaRa.AutoBackup.Tests;
+
+public sealed class BaseTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "basetests-" + Guid.NewGuid().ToString("N"));
+
+    public BaseTests() => Directory.CreateDirectory(_dir);
+
+    public void Dispose()
+    {
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+
+    [Fact]
+    public void FileOps_PathRules()
+    {
+        var root = Path.Combine(_dir, "root");
+        // A leading separator of the second part does not replace the first part.
+        Assert.Equal(Path.Combine(root, "a", "b") + Path.DirectorySeparatorChar,
+            FileOps.PathCombine(root, "\\a\\b\\"));
+        Assert.Equal(Path.Combine(root, "x"), root.PathCombine("/x"));
+        Assert.Equal(@"C\Users\file.txt", @"C:\Users\file.txt".RemoveColonFromPath());
+        Assert.Equal(@"C:\long\path", @"\\?\C:\long\path".RemoveMaxPathPrefix());
+        Assert.Equal(@"\\server\share", @"\\?\UNC\server\share".RemoveMaxPathPrefix());
+        Assert.Equal("b", FileOps.RemoveParent("/a/b/"));
+        Assert.Equal("/a", FileOps.GetParent("/a/b/"));
+        Assert.Equal("/a/", "/a".AddMissingDirectorySeparator());
+        Assert.Equal("/a/", "/a/".AddMissingDirectorySeparator());
+        // Below the root only the relative part is kept; outside it the whole path without colon.
+        Assert.Equal(Path.Combine("sub", "f.txt"), FileOps.ConvertPathInFilename(Path.Combine(root, "sub", "f.txt"), root));
+        Assert.Equal(@"D\other\f.txt", FileOps.ConvertPathInFilename(@"D:\other\f.txt", root));
+    }
+
+    [Fact]
+    public void FileOps_FileRules()
+    {
+        var file = Path.Combine(_dir, "f.txt");
+        Assert.False(file.Exists());
+        File.WriteAllText(file, "x");
+        Assert.True(FileOps.Exists(file));
+        Assert.False(FileOps.DirectoryExists(file));
+        Assert.True(file.Delete());
+        Assert.False(File.Exists(file));
+        // A missing file counts as deleted; a bad path yields null instead of an exception.
+        Assert.True(file.Delete());
+        Assert.Null(FileOps.CreateDirectory(Path.Combine(_dir, "f\0bad")));
+    }
+
+    [Fact]
+    public void FileOps_Copy_ReportsProgressAndCopiesContent()
+    {
+        var source = Path.Combine(_dir, "src.bin");
+        var target = Path.Combine(_dir, "dst.bin");
+        var data = new byte[3 * 1024 * 1024 + 17];
+        new Random(1).NextBytes(data);
+        File.WriteAllBytes(source, data);
+        var reports = new List<(long total, long done)>();
+
+        FileOps.Copy(source, target, false, (s, d, state, total, done) =>
+        {
+            reports.Add((total, done));
+            return NativeMethodsPublic.CopyFileCallbackAction.Continue;
+        });
+
+        Assert.Equal(data, File.ReadAllBytes(target));
+        Assert.All(reports, r => Assert.Equal(data.Length, r.total));
+        Assert.Equal(data.Length, reports[^1].done);
+        Assert.True(reports.Count > 2);
+        // Without overwrite an existing target is refused.
+        Assert.Throws<IOException>(() => FileOps.Copy(source, target, false, null));
+    }
+
+    [Fact]
+    public void FileOps_Copy_CancelThrowsUserCanceledAndRemovesTarget()
+    {
+        var source = Path.Combine(_dir, "src.bin");
+        var target = Path.Combine(_dir, "dst.bin");
+        File.WriteAllBytes(source, new byte[2 * 1024 * 1024 + 5]);
+
+        Assert.Throws<UserCanceledException>(() =>
+            FileOps.Copy(source, target, true, (s, d, state, total, done) =>
+                done > 0 ? NativeMethodsPublic.CopyFileCallbackAction.Cancel : NativeMethodsPublic.CopyFileCallbackAction.Continue));
+        Assert.False(File.Exists(target));
+    }
+
+    [Theory]
+    [InlineData(@"C:\Data\file.txt", @"C:\Data\*", true)]
+    [InlineData(@"c:\data\FILE.TXT", @"C:\Data\*.txt", true)]
+    [InlineData(@"C:\Data\file.txt", @"C:\Data\fil?.txt", true)]
+    [InlineData(@"C:\Data\file.txt", @"C:\Data\f?.txt", false)]
+    [InlineData(@"C:\Data\file.txt", @"*.doc", false)]
+    [InlineData(@"C:\Data\a.b.c", @"*.c", true)]
+    [InlineData(@"C:\Data", @"C:\Data\*", false)]
+    [InlineData("", "*", true)]
+    public void StringEx_WildcardMatch(string text, string pattern, bool expected)
+    {
+        Assert.Equal(expected, StringEx.IsMatch(text, pattern));
+    }
+
+    [Fact]
+    public void BaseParameters_SwitchParsing()
+    {
+        Assert.True(BaseParameters.GetArgument("/backup", "/BACKUP"));
+        Assert.False(BaseParameters.GetArgument("/BACKUPX", "/BACKUP"));
+
+        string value = "";
+        Assert.True(BaseParameters.GetArgument("/sync:\"My Pair\"", "/SYNC:", ref value));
+        Assert.Equal("\"My Pair\"", value);
+        value = "unchanged";
+        Assert.False(BaseParameters.GetArgument("/SYNCALL", "/SYNC:", ref value));
+        Assert.Equal("unchanged", value);
+
+        Assert.Equal("/BACKGROUND", BaseParameters.AddParameter("", "/BACKGROUND"));
+        Assert.Equal("/A /BACKGROUND", BaseParameters.AddParameter("/A", "/BACKGROUND"));
+    }
+
+    /// <summary>A resource manager over an in-memory resource set, built like the designer ones.</summary>
+    private sealed class InMemoryResourceManager : CustomResourceManager
+    {
+        private readonly ResourceSet _set;
+
+        public InMemoryResourceManager(IDictionary entries) : base("Test.Resources", typeof(BaseTests).Assembly)
+        {
+            var stream = new MemoryStream();
+            using (var writer = new ResourceWriter(stream))
+            {
+                foreach (DictionaryEntry e in entries)
+                    writer.AddResource((string)e.Key, (string?)e.Value);
+                writer.Generate();
+                _set = new ResourceSet(new MemoryStream(stream.ToArray()));
+            }
+        }
+
+        protected override ResourceSet? InternalGetResourceSet(CultureInfo culture, bool createIfNotExists, bool tryParents) => _set;
+    }
+
+    [Fact]
+    public void CustomResourceManager_AppliesReplacements()
+    {
+        var manager = new InMemoryResourceManager(new Hashtable
+        {
+            ["Title"] = "Welcome to #APPNAME# (#HOMEURI#)",
+            ["Plain"] = "No token here",
+        });
+        var texts = new AppResourceManager.ReplacementTexts();
+        texts.AddReplacement("#APPNAME#", "Contoso AutoBackup");
+        texts.AddReplacement("#HOMEURI#", "https://www.vendor.example");
+        texts.Finish();
+        AppResourceManager.SetReplacements(texts);
+
+        Assert.Equal("Welcome to Contoso AutoBackup (https://www.vendor.example)", manager.GetString("Title", CultureInfo.InvariantCulture));
+        Assert.Equal("No token here", manager.GetString("Plain"));
+        Assert.Null(manager.GetString("Missing", CultureInfo.InvariantCulture));
+        Assert.Throws<InvalidOperationException>(() => texts.AddReplacement("#X#", "y"));
+    }
+
+    [Fact]
+    public void Log_WritesLinesInLogReaderFormat()
+    {
+        var logFile = Path.Combine(_dir, "app.log");
+        var log = new Log();
+        log.Initialize(logFile, "BASETEST", 20, false, false, true);
+        log.Info("Started {0} with {1}", "job", 3);
+        log.Debug("not written at level 20");
+        log.Error("Failed", new InvalidOperationException("boom"));
+        log.DeInitialize();
+        log.Info("after close");   // must not throw
+
+        var lines = File.ReadAllLines(logFile);
+        var line = new Regex(@"^\[(\d{4}-\d\d-\d\d \d\d:\d\d:\d\d,\d{3})\] \[(.+)\] \[(.+)\] - (.*)$");
+        var first = line.Match(lines[0]);
+        Assert.True(first.Success, lines[0]);
+        DateTime.ParseExact(first.Groups[1].Value, "yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture);
+        Assert.Equal("INFO", first.Groups[3].Value.Trim());
+        Assert.Equal("Started job with 3", first.Groups[4].Value);
+        Assert.Contains(lines, l => line.Match(l) is { Success: true } m && m.Groups[3].Value.Trim() == "ERROR" && m.Groups[4].Value == "Failed");
+        Assert.Contains(lines, l => l == "boom");
+        Assert.DoesNotContain(lines, l => l.Contains("not written") || l.Contains("after close"));
+    }
+}
