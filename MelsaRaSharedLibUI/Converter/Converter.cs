@@ -1,0 +1,57 @@
+using System.Globalization;
+
+namespace MelsaRa.Shared.Lib.UI.Converter
+{
+    /// <summary>
+    /// Formatting of byte sizes and counts for display.
+    /// </summary>
+    public static class Converter
+    {
+        private static readonly string[] Units = { "bytes", "KB", "MB", "GB", "TB", "PB", "EB" };
+
+        /// <summary>
+        /// A human-readable size, e.g. "1.5 GB" (1024-based units). With
+        /// <paramref name="fixedDecimals"/> the number always has <paramref name="decimals"/>
+        /// digits after the separator ("1.50 GB"); otherwise trailing zeros are dropped.
+        /// Sizes below 1 KB are whole bytes.
+        /// </summary>
+        public static string ConvertBytes(this ulong bytes, int decimals = 2, bool fixedDecimals = false)
+        {
+            if (decimals < 0)
+            {
+                decimals = 0;
+            }
+
+            int unit = 0;
+            double value = bytes;
+            while (value >= 1024 && unit < Units.Length - 1)
+            {
+                value /= 1024;
+                unit++;
+            }
+
+            if (unit == 0)
+            {
+                return bytes.ToString("N0", CultureInfo.CurrentCulture) + " " + Units[0];
+            }
+
+            string format = fixedDecimals ? "N" + decimals
+                : decimals == 0 ? "#,0" : "#,0." + new string('#', decimals);
+            return value.ToString(format, CultureInfo.CurrentCulture) + " " + Units[unit];
+        }
+
+        /// <summary>
+        /// As <see cref="ConvertBytes(ulong, int, bool)"/>; a negative size counts as zero.
+        /// </summary>
+        public static string ConvertBytes(this long bytes, int decimals = 2, bool fixedDecimals = false)
+            => ConvertBytes(bytes < 0 ? 0UL : (ulong)bytes, decimals, fixedDecimals);
+
+        /// <summary>A count with thousands separators, e.g. "12,345".</summary>
+        public static string PrettyNumberConverter(this long number)
+            => number.ToString("N0", CultureInfo.CurrentCulture);
+
+        /// <summary>A count with thousands separators, e.g. "12,345".</summary>
+        public static string PrettyNumberConverter(this int number)
+            => number.ToString("N0", CultureInfo.CurrentCulture);
+    }
+}
