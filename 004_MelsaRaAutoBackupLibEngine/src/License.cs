@@ -108,13 +108,14 @@ public class License
 
     private void GrantAccess(string fullPath)
     {
-        DirectoryInfo dInfo = new DirectoryInfo(fullPath);
-        DirectorySecurity dSecurity = dInfo.GetAccessControl();
+        if (!OperatingSystem.IsWindows()) return;
+        FileInfo dInfo = new FileInfo(fullPath);
+        FileSecurity dSecurity = dInfo.GetAccessControl();
         dSecurity.AddAccessRule(new FileSystemAccessRule(
                      new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                      FileSystemRights.Modify,
-                     InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
-                     PropagationFlags.NoPropagateInherit,
+                     InheritanceFlags.None,
+                     PropagationFlags.None,
                      AccessControlType.Allow));
         dInfo.SetAccessControl(dSecurity);
     }

@@ -281,7 +281,7 @@ public class BackupJob : Base<BackupJob>
     {
         BackupSetList existingBackupSetList = [];
 
-        existingBackupSetList.GetBackupSet(TargetPath, ID: sourceID);
+        existingBackupSetList.GetBackupSet(TargetPath, sourceID: sourceID);
         
         var existingBackupSet = existingBackupSetList.MergeBackupsIntoOneSet(sourceID);
         return existingBackupSet;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using MelsaRa.AutoBackup.LibEngine.Data;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.AutoBackup.LibEngine.Logic;
-using MelsaRa.AutoBackup.LibEngine.Settings;
-using MelsaRa.AutoBackup.LibEngine.Statics;
 using MelsaRa.AutoBackup.LibEngine.Support;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using MelsaRa.Shared.Lib.Base;

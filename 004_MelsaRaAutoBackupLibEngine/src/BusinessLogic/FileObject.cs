@@ -9,6 +9,7 @@ using MelsaRa.Shared.Lib.Base;
 using NativeMethodsPublic = MelsaRa.Shared.Lib.Base.NativeMethodsPublic;
 using MelsaRa.Shared.Lib.Base.FileEx;
 using MelsaRa.Shared.Lib.Base.Logging;
+using Logging = MelsaRa.Shared.Lib.Base.Logging;
 
 namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 {

@@ -236,7 +236,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 			}
 
 			try {
-				if (copyApplication == SyncPair.RecoveryAppCopyEnum.No) {
+				if (copyApplication == SyncPair.RecoveryAppCopyEnum.None) {
 					RemoveApplicationCopy(destinationRoot);
 				} else {
 					CopyApplication(destinationRoot);

@@ -463,7 +463,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     // Restore has no sync pair.
                     PairId = Guid.Empty,
                     Outcome = (Issues.HasAny || ProgressStatusAllFolders.Files[FileObject.CopyResult.Error].Count > 0)
-                        ? SyncPair.LastRunOutcomeEnum.OpenErrors
+                        ? SyncPair.LastRunOutcomeEnum.CompletedWithErrors
                         : SyncPair.LastRunOutcomeEnum.Success,
                     Started = RestoreStartTime,
                     Finished = DateTime.Now,

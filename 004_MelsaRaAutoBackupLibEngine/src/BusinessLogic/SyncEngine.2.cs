@@ -56,7 +56,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             {
                 // The application copy is only shown for a local target. With a target store the
                 // placement goes through the store and the progress is left unchanged.
-                if (pair.RecoveryAppCopy != RecoveryAppCopyMode.None && _targetStore is null)
+                if (pair.RecoveryAppCopy != SyncPair.RecoveryAppCopyEnum.None && _targetStore is null)
                 {
                     ProgressStatusAllFolders.SourcePath = right;
                     ProgressStatusAllFolders.SourceFileName = RecoveryDeployment.ApplicationFileName;
@@ -222,7 +222,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // resolve the path again. A null source reaches the callback when it could not be
             // resolved.
             return (transferred, total) => ReportBackupFileProgessCallback(source, null, null, total, transferred)
-                != CopyFileCallbackAction.CancelOperation;
+                != CopyFileCallbackAction.Cancel;
         }
 
         /// <summary>Mapping from SyncPair to change-tracker options.</summary>
@@ -433,7 +433,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     // operation depends on the sync mode. Whether the content changed was settled
                     // by the trigger that recorded it.
                     SyncOp op = !TargetFileExists(rPath) ? SyncOp.Copy
-                        : pair.SyncMode == SyncMode.Backup ? SyncOp.SkipIdentical
+                        : pair.SyncMode == SyncPair.SyncModeEnum.Backup ? SyncOp.SkipIdentical
                         : SyncOp.Overwrite;
                     // All catch-up actions go left to right; deletions and moves never appear
                     // here, since those set RequiresFullRun above.
@@ -696,7 +696,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         /// </summary>
         private bool UseRecordedDestinationState(SyncPair pair)
         {
-            return pair != null && pair.SyncMode == SyncMode.Backup && pair.UseRecordedDestinationState;
+            return pair != null && pair.SyncMode == SyncPair.SyncModeEnum.Backup && pair.UseRecordedDestinationState;
         }
 
         /// <summary>
@@ -1084,7 +1084,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
             // Suggested user sources of a backup pair keep the root defaults even when they are
             // not a volume root.
-            if (pair.SyncMode == SyncMode.Backup && UserFilesSourceBuilder.IsSuggestedSource(root))
+            if (pair.SyncMode == SyncPair.SyncModeEnum.Backup && UserFilesSourceBuilder.IsSuggestedSource(root))
             {
                 return false;
             }

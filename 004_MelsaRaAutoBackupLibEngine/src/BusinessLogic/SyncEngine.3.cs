@@ -1,4 +1,3 @@
-using MelsaRa.AutoBackup.LibEngine.Models;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using MelsaRa.Shared.Lib.Base;
@@ -39,7 +38,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
             if (removed > 0)
             {
-                Log?.Info("{0} online-only file(s) are not backed up: the pair is set to skip them", removed);
+                Internals.Log?.Info("{0} online-only file(s) are not backed up: the pair is set to skip them", removed);
             }
         }
 
@@ -55,7 +54,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             int marked = plan?.MarkCloudDownloads(_onlineOnlySources) ?? 0;
             if (marked == 0) return;
 
-            Log?.Info(
+            Internals.Log?.Info(
                 "{0} of {1} planned file(s) have to be fetched from the cloud first " +
                 "({2} bytes); they run last so the locally available files are backed up right away",
                 marked, plan.Actions.Count, plan.CloudBytesToDownload);
@@ -116,13 +115,13 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     int recorded = RecordFinishedActions(run, run.Plan.Actions.Take(_actionsDone));
                     if (recorded > 0)
                     {
-                        Log?.Info("Sync pair '{0}': the run failed after {1} file(s); these are " +
+                        Internals.Log?.Info("Sync pair '{0}': the run failed after {1} file(s); these are " +
                                   "written down and will not be copied again", pair.Name, recorded);
                     }
                 }
                 catch (Exception recordEx)
                 {
-                    Log?.Warning("After the failure '{0}', what was done could not be written " +
+                    Internals.Log?.Warning("After the failure '{0}', what was done could not be written " +
                                  "down: {1}", ex.Message, recordEx.Message);
                 }
                 // The original exception is rethrown after the record attempt, so a failure while
@@ -137,7 +136,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             Apply(run.Plan);
             // A one-way run mirrors the source's folder structure to the destination;
             // an obfuscated archive keeps no folder structure.
-            if (pair.SyncMode == SyncMode.OneWayToRight && !TargetIsObfuscated)
+            if (!pair.IsTwoWay && !TargetIsObfuscated)
             {
                 FolderSnapshot knownTarget = null;
                 // The recorded destination state only saves creates for folders it already knows;
@@ -169,7 +168,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 // left out of the destination scan as an excluded subtree.
                 FolderSnapshot rightActual = ScanSide(run.Right, pair, run.IncludeSubfolders, out IReadOnlyCollection<string> rightUnreadable, out PathZone rightKept, RecoveryDeployment.ProgramFolderIn(run.Right), destinationSide: true, onlyFile: run.OnlyFile, exemptRootDefaults: run.ExemptRootDefaults);
                 destinationRead.Stop();
-                Log?.Info("Reading the destination '{0}' for the recorded state took {1} ms ({2} entries)",
+                Internals.Log?.Info("Reading the destination '{0}' for the recorded state took {1} ms ({2} entries)",
                     run.Right, destinationRead.ElapsedMilliseconds, rightActual.Files.Count);
                 // Paths that the scans left out, could not read, or that were excluded
                 // since the plan keep their recorded state.
@@ -308,7 +307,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // copied.
             if (changed == 0) return committed;
 
-            Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' were created, changed or deleted while the run was going (for example '{3}'); the next run passes them on",
+            Internals.Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' were created, changed or deleted while the run was going (for example '{3}'); the next run passes them on",
                 pair.Name, changed, root, example);
             return new FolderSnapshot(committed.Root, files);
         }
@@ -345,7 +344,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 }
             }
             if (heldBack > 0)
-                Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' changed while the run was going (for example '{3}'); " +
+                Internals.Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' changed while the run was going (for example '{3}'); " +
                           "the next run backs them up", pair.Name, heldBack, run.Left, example);
 
             // And the other way round: a file that the first scan saw but the second
@@ -364,7 +363,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             if (created == null) return leftState;
 
-            Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' were deleted or renamed while the run was going (for example '{3}'); " +
+            Internals.Log?.Info("Sync pair '{0}': {1} file(s) in '{2}' were deleted or renamed while the run was going (for example '{3}'); " +
                       "the next run passes that on", pair.Name, created.Count, run.Left, created[0].RelativePath);
             // The planning-scan entries of files that have vanished go back into the state, so the
             // next scan finds them missing and passes the delete on.
@@ -399,7 +398,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         /// </summary>
         private void ApplyTargetedRun(PreparedRun run)
         {
-            Log?.Info("Sync pair '{0}': catching up on {1} file(s) of '{2}' without reading the folders again",
+            Internals.Log?.Info("Sync pair '{0}': catching up on {1} file(s) of '{2}' without reading the folders again",
                 run.Pair.Name, run.Plan.Actions.Count, run.Left);
             Apply(run.Plan);
             // Such a run is brought over file by file, so every action that went
@@ -408,7 +407,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // the next full run.
             int recorded = RecordFinishedActions(run, run.Plan.Actions);
             WritePendingWork(run);
-            Log?.Info("Sync pair '{0}': {1} of {2} file(s) were caught up",
+            Internals.Log?.Info("Sync pair '{0}': {1} of {2} file(s) were caught up",
                 run.Pair.Name, recorded, run.Plan.Actions.Count);
         }
 
@@ -630,12 +629,12 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             catch (Exception ex)
             {
-                Log?.Error("MirrorDirectoryStructure", ex);
+                Internals.Log?.Error("MirrorDirectoryStructure", ex);
             }
             finally
             {
                 mirrorWatch.Stop();
-                Log?.Info("Mirroring folders of '{0}' took {1} ms ({2} checked at the destination, {3} skipped as recorded)",
+                Internals.Log?.Info("Mirroring folders of '{0}' took {1} ms ({2} checked at the destination, {3} skipped as recorded)",
                     sourceRoot, mirrorWatch.ElapsedMilliseconds, checkedDirectories, skippedDirectories);
             }
         }

@@ -1,9 +1,6 @@
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Backup;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
-using MelsaRa.AutoBackup.LibEngine.Recovery;
-using MelsaRa.AutoBackup.LibEngine.SharedDefinitions;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.Shared.Lib.Base.FileEx;
@@ -12,7 +9,7 @@ using MelsaRa.Shared.Lib.Base.Storage;
 using MelsaRa.Sync.ChangeTracking;
 using System.IO.Enumeration;
 using System.Xml.Serialization;
-using static MelsaRa.AutoBackup.LibEngine.DataStructures.FileObject;
+using static MelsaRa.AutoBackup.LibEngine.BusinessLogic.FileObject;
 using static MelsaRa.Shared.Lib.Base.Logging.Internals;
 
 namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
@@ -42,7 +39,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             catch (Exception e)
             {
-                Log?.Error($"Reading the destination '{root}' failed", e);
+                Internals.Log?.Error($"Reading the destination '{root}' failed", e);
                 throw;
             }
 
@@ -197,7 +194,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             if (rel == ".") rel = string.Empty;                  // a root the scan could not read
             // A set is used, so each folder is warned about once even if both listings fail.
             if (_scanUnreadable.Add(rel))
-                Log?.Warning("The folder '{0}' could not be read ({1}) - it is treated as unknown, not as empty", folderFullPath, ex.Message);
+                Internals.Log?.Warning("The folder '{0}' could not be read ({1}) - it is treated as unknown, not as empty", folderFullPath, ex.Message);
         }
 
         void NoteExcludedFile(string rootFullPath, string fileFullPath, bool encryptedSide)
@@ -242,7 +239,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
             // Logged only when the zones actually changed something.
             if (scannedOut > 0 || keptOver > 0)
-                Log?.Info("Replica '{0}' of '{1}': {2} recorded path(s) in folders that could not be read or that an attribute filter excludes keep their previous state ({3} read now were set aside)", replicaId, root, keptOver, scannedOut);
+                Internals.Log?.Info("Replica '{0}' of '{1}': {2} recorded path(s) in folders that could not be read or that an attribute filter excludes keep their previous state ({3} read now were set aside)", replicaId, root, keptOver, scannedOut);
 
             return new FolderSnapshot(root, kept);
         }
@@ -284,9 +281,9 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             plan.Actions.RemoveAll(dropSet.Contains);
 
             if (unreadable)
-                Log?.Warning("Sync pair '{0}': {1} planned action(s) in folders that could not be read were left out", pair?.Name ?? string.Empty, dropped.Count);
+                Internals.Log?.Warning("Sync pair '{0}': {1} planned action(s) in folders that could not be read were left out", pair?.Name ?? string.Empty, dropped.Count);
             else
-                Log?.Info("Sync pair '{0}': {1} planned action(s) on paths that an attribute filter excludes on one side were left out", pair?.Name ?? string.Empty, dropped.Count);
+                Internals.Log?.Info("Sync pair '{0}': {1} planned action(s) on paths that an attribute filter excludes on one side were left out", pair?.Name ?? string.Empty, dropped.Count);
             return dropped;
         }
 
@@ -316,7 +313,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     PairName = pair.Name,
                     RelativePath = full,
                     FullPath = full,
-                    Reason = sourceSide ? RunIssueReason.SourceUnavailable : RunIssueReason.DestinationUnavailable,
+                    Reason = sourceSide ? RunIssueReason.SourceUnavailable : RunIssueReason.SideUnavailable,
                     Message = message,
                 });
             }
@@ -480,7 +477,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             SyncPair.SyncModeEnum mode = pair.SyncMode;
 
             // Moves on the left are planned as moves except in Mirror and Merge mode; moves on the right only in Synchronize mode.
-            bool changesFlowToRight = mode is not SyncPair.SyncModeEnum.Mirror and not SyncPair.SyncModeEnum.Merge;
+            bool changesFlowToRight = mode is not SyncPair.SyncModeEnum.Backup and not SyncPair.SyncModeEnum.Merge;
             bool changesFlowToLeft = mode == SyncPair.SyncModeEnum.Synchronize;
 
             var consumedMoveKeys = new HashSet<string>(StringComparer.Ordinal);
@@ -507,8 +504,8 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 string rel = relByKey.TryGetValue(key, out string original) ? original : key;
                 // A key with no change on a side counts as Unchanged if the snapshot holds it,
                 // else as Missing.
-                SideState ls = leftStates.TryGetValue(key, out var l) ? l : (leftSnap.Contains(rel) ? SideState.Unchanged : SideState.Missing);
-                SideState rs = rightStates.TryGetValue(key, out var r) ? r : (rightSnap.Contains(rel) ? SideState.Unchanged : SideState.Missing);
+                SideState ls = leftStates.TryGetValue(key, out var l) ? l : (leftSnap.Contains(rel) ? SideState.Unchanged : SideState.Absent);
+                SideState rs = rightStates.TryGetValue(key, out var r) ? r : (rightSnap.Contains(rel) ? SideState.Unchanged : SideState.Absent);
                 DecideFile(plan, pair, left, right, rel, leftSnap, rightSnap, ls, rs);
             }
 
@@ -522,7 +519,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         /// Whether the sync mode only ever copies from its left side.
         /// </summary>
         static bool LeftIsSourceOnly(SyncPair.SyncModeEnum mode)
-            => mode is SyncPair.SyncModeEnum.Mirror or SyncPair.SyncModeEnum.Contribute or SyncPair.SyncModeEnum.Echo;
+            => mode is SyncPair.SyncModeEnum.Backup or SyncPair.SyncModeEnum.Contribute or SyncPair.SyncModeEnum.Echo;
 
         /// <summary>
         /// In a mode that only copies from the left: adds the left's files that carry no change and are missing in the destination, so they are copied again.
@@ -546,7 +543,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
                 // the destination holds it after all
                 try { if (TargetFileExists(Path.Combine(right, item.RelativePath))) continue; }
-                catch (Exception ex) { Log?.Debug("Checking whether '{0}' is in the destination failed: {1}", item.RelativePath, ex.Message); }
+                catch (Exception ex) { Internals.Log?.Debug("Checking whether '{0}' is in the destination failed: {1}", item.RelativePath, ex.Message); }
 
                 // The original casing is recorded so the planned copy uses the left's name.
                 keys.Add(key);
@@ -555,7 +552,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 firstRel ??= item.RelativePath;
             }
             if (count > 0)
-                Log?.Warning("Sync pair '{0}': {1} file(s) were recorded as backed up but are missing in '{2}' (for example '{3}'); they are copied again", pair.Name, count, right, firstRel);
+                Internals.Log?.Warning("Sync pair '{0}': {1} file(s) were recorded as backed up but are missing in '{2}' (for example '{3}'); they are copied again", pair.Name, count, right, firstRel);
         }
 
         /// <summary>

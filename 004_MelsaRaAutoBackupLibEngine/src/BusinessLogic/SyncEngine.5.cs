@@ -5,10 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
-using MelsaRa.AutoBackup.LibEngine.Events;
 using MelsaRa.AutoBackup.LibEngine.Properties;
 using MelsaRa.AutoBackup.LibEngine.Sync;
-using MelsaRa.Shared.Lib.Base.ExceptionEx;
 using MelsaRa.Shared.Lib.Base.FileEx;
 using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.Base.Support;
@@ -820,8 +818,8 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // Vanished and locked files are counted apart from true errors, and every other reason
             // counts as Error.
             MelsaRa.AutoBackup.LibEngine.DataStructures.FileStats f = ProgressStatusAllFolders.Files[
-                reason == RunIssueReason.Vanished ? FileObject.CopyResult.Vanished
-                : reason == RunIssueReason.Locked ? FileObject.CopyResult.Locked
+                reason == RunIssueReason.Vanished ? FileObject.CopyResult.FileWasDeleted
+                : reason == RunIssueReason.Locked ? FileObject.CopyResult.FileIsLocked
                 : FileObject.CopyResult.Error];
             f.Count++;
             f.Length += action.Bytes;

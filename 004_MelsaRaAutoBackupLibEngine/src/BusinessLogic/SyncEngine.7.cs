@@ -346,7 +346,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             // If the recycle bin cannot take the folder, the code falls through to a permanent
             // delete rather than keeping it.
-            if (disposal == SyncPair.DeletionDisposalEnum.Recycle && RecycleBin.TryRecycle(path, out _))
+            if (disposal == SyncPair.DeletionDisposalEnum.RecycleBin && RecycleBin.TryRecycle(path, out _))
             {
                 return;
             }

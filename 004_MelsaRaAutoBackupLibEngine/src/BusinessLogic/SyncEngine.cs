@@ -1,20 +1,12 @@
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Execution;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Paths;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Profiling;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Reports;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Rules;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.AutoBackup.LibEngine.Engines;
-using MelsaRa.AutoBackup.LibEngine.Files;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using MelsaRa.AutoBackup.LibEngine.Support;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.Base.Storage;
-using MelsaRa.Shared.Lib.Storage;
-using MelsaRa.Sync.ChangeTracking.Pairing;
 using MelsaRa.Sync.ChangeTracking.Providers;
 using MelsaRa.Sync.ChangeTracking.Providers.Native;
 using System;
@@ -386,7 +378,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                             // saved before the rethrow. The rethrow ends the whole run, so later
                             // pairs are not prepared.
                             StampOutcome(pair, SyncPair.LastRunOutcomeEnum.Failed, ex.Message);
-                            Log?.Error($"Sync pair '{pair.Name}' could not be prepared", ex);
+                            Internals.Log?.Error($"Sync pair '{pair.Name}' could not be prepared", ex);
                             AppConfig.Save(true);
                             throw;
                         }
@@ -425,7 +417,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 ProgressStatusAllFolders.CarriedFiles = carriedFiles;
                 ProgressStatusAllFolders.CarriedBytes = carriedBytes;
                 if (carriedBytes > 0L)
-                    Log?.Info("Continuing interrupted work: {0} file(s) / {1} byte(s) from earlier attempts count towards the progress", carriedFiles, carriedBytes);
+                    Internals.Log?.Info("Continuing interrupted work: {0} file(s) / {1} byte(s) from earlier attempts count towards the progress", carriedFiles, carriedBytes);
 
                 ProgressStatusAllFolders.CloudFilesTotal = cloudFiles;
                 ProgressStatusAllFolders.CloudBytesTotal = cloudBytes;
@@ -506,7 +498,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     catch (System.Exception ex)
                     {
                         StampOutcome(pair, SyncPair.LastRunOutcomeEnum.Failed, ex.Message);
-                        Log?.Error($"Sync pair '{pair?.Name ?? "?"}' failed", ex);
+                        Internals.Log?.Error($"Sync pair '{pair?.Name ?? "?"}' failed", ex);
                         WriteRunReport(pair, group, SyncPair.LastRunOutcomeEnum.Failed);
                         AppConfig.Save(true);
                         // A failure rethrows past the outer catch, which handles only
@@ -522,14 +514,14 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     // The order of this ladder decides the outcome. Per-file errors or a
                     // hard-unavailable side give CompletedWithErrors even when a side also went
                     // missing. A soft-unavailable side gives Failed. Skipped work on its own gives
-                    // CompletedWithIssues, and only a pair with none of these reads Completed.
+                    // CompletedWithSkipped, and only a pair with none of these reads Success.
                     var pairOutcome = _pairFileErrors > 0 || _hardSideUnavailablePairs.Contains(pair.ID)
                         ? SyncPair.LastRunOutcomeEnum.CompletedWithErrors
                         : sideGone
                             ? SyncPair.LastRunOutcomeEnum.Failed
                             : _pairSkipped > 0
-                                ? SyncPair.LastRunOutcomeEnum.CompletedWithIssues
-                                : SyncPair.LastRunOutcomeEnum.Completed;
+                                ? SyncPair.LastRunOutcomeEnum.CompletedWithSkipped
+                                : SyncPair.LastRunOutcomeEnum.Success;
                     StampOutcome(pair, pairOutcome, sideGone ? FirstSideUnavailableMessage(pair) : null);
                     StampErrorSummary(pair);
                     pair.LastRunSkippedCount = _pairSkipped;
@@ -725,7 +717,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 // the entries the report holds, which is what IsTruncated records.
                 var report = new RunReport
                 {
-                    Kind = pair.IsBackupMode ? RunReportKind.Backup : RunReportKind.Synchronization,
+                    Kind = pair.IsBackupMode ? RunReportKind.Backup : RunReportKind.Sync,
                     PairId = pair.ID,
                     PairName = pair.Name,
                     Outcome = outcome,
@@ -738,7 +730,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     RecycleFallbackExample = _pairRecycleFallbackExample
                 };
                 if (_pairRecycleFallbacks > 0)
-                    Log?.Warning("'{0}': {1} replaced or deleted file(s) could not be moved to the Recycle Bin ({2}) and stay in the destination under time-stamped names, e.g. '{3}'",
+                    Internals.Log?.Warning("'{0}': {1} replaced or deleted file(s) could not be moved to the Recycle Bin ({2}) and stay in the destination under time-stamped names, e.g. '{3}'",
                         pair.Name, _pairRecycleFallbacks, DescribeRecycleError(_pairRecycleFallbackError), _pairRecycleFallbackExample);
                 foreach (var item in runs)
                 {
@@ -766,7 +758,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             catch (System.Exception ex)
             {
-                Log?.Warning("Could not write the run report for '{0}': {1}", pair.Name, ex.Message);
+                Internals.Log?.Warning("Could not write the run report for '{0}': {1}", pair.Name, ex.Message);
             }
         }
 
@@ -810,7 +802,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 ? string.Format(CultureInfo.InvariantCulture, "'{0}': '{1}' is a different volume ({2}) than this pair's backup drive ({3}) - skipped. Windows re-uses drive letters; connect the right drive.",
                                 pair.Name, pair.Right, check.Found?.ToString() ?? "?", check.Expected?.ToString() ?? "?")
                 : string.Format(CultureInfo.InvariantCulture, "'{0}': the backup drive ({1}) is not connected - skipped.", pair.Name, check.Expected?.DisplayName ?? pair.Right);
-            Log?.Warning(message);
+            Internals.Log?.Warning(message);
             StampOutcome(pair, SyncPair.LastRunOutcomeEnum.Failed, message);
             return false;
         }
@@ -856,7 +848,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // Closing errors are only logged. The fields are still reset, so the next pair opens a
             // fresh store.
             try { ((System.IDisposable?)_targetStore)?.Dispose(); }
-            catch (System.Exception ex) { Log?.Debug("Closing the destination store failed: {0}", ex.Message); }
+            catch (System.Exception ex) { Internals.Log?.Debug("Closing the destination store failed: {0}", ex.Message); }
             _targetStore = null;
             _targetStoreRoot = string.Empty;
             ReleaseVault();
@@ -912,7 +904,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             {
                 descriptor = cachedOnly;
                 seedCache = true;
-                Log?.Info(onDestination is null
+                Internals.Log?.Info(onDestination is null
                     ? "Sync pair '{0}': the destination '{1}' is new to this pair - carrying its existing vault over."
                     : "Sync pair '{0}': the vault at '{1}' is out of date (revision {2} < {3}) - bringing it up to date.",
                     pair.Name, root, onDestination?.Revision ?? 0, cachedOnly.Revision);
@@ -952,7 +944,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 if (pair.RecoveryAppCopy == SyncPair.RecoveryAppCopyEnum.None)
                 {
                     pair.RecoveryAppCopy = SyncPair.RecoveryAppCopyEnum.Automatic;
-                    Log?.Info("Sync pair '{0}': names are obfuscated, so a copy of the program is kept with the backup - without it there would be no way back into it.", pair.Name);
+                    Internals.Log?.Info("Sync pair '{0}': names are obfuscated, so a copy of the program is kept with the backup - without it there would be no way back into it.", pair.Name);
                 }
                 _obfuscated = ObfuscatedArchive.Open(root, _vault, pair.ID.ToString());
             }
@@ -983,7 +975,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             catch (System.Exception ex)
             {
-                Log?.Debug("Checking whether '{0}' already holds files failed: {1}", root, ex.Message);
+                Internals.Log?.Debug("Checking whether '{0}' already holds files failed: {1}", root, ex.Message);
                 // A check that throws counts as empty, so a failing listing does not block the
                 // switch to encryption.
                 return false;
@@ -1022,7 +1014,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
             catch (System.Exception ex)
             {
-                Log?.Debug("Checking whether '{0}' already holds backed-up content failed: {1}", root, ex.Message);
+                Internals.Log?.Debug("Checking whether '{0}' already holds backed-up content failed: {1}", root, ex.Message);
                 return false;
             }
         }

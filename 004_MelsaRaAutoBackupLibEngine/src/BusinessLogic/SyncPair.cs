@@ -1,7 +1,6 @@
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.AutoBackup.LibEngine.Engines;
-using MelsaRa.AutoBackup.LibEngine.Serialization;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using System.ComponentModel;

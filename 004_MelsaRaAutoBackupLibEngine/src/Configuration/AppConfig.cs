@@ -1,3 +1,4 @@
+using Logging = MelsaRa.Shared.Lib.Base.Logging;
 namespace MelsaRa.AutoBackup.LibEngine.Configuration;
 
 public static class AppConfig

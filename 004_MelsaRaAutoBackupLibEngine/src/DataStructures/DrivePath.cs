@@ -31,7 +31,7 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 			// Stored without the long-path prefix, so paths compare and serialize the same with or
 			// without it.
 			path = path.RemoveMaxPathPrefix() ?? "";
-			if (Path != path) {
+			if (Path != path || DiskDrive == null) {
 				Path = path;
 				DiskDrive = new DiskDrive(TryGetDriveInfo(Path));
 			}

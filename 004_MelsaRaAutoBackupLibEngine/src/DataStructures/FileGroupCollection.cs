@@ -23,9 +23,8 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 
 				// Find matching filegroup
 				FileGroup filegroup = null;
-				// Keys are ".EXT" upper-case while the lookup is lower-cased, so a key matches
-				// only where the case forms agree.
-				_ = _ExtensionToFileGroup.TryGetValue(fileInfo.Extension.ToLowerInvariant(), out filegroup);
+				// Keys are ".EXT" upper-case, so the lookup is upper-cased too.
+				_ = _ExtensionToFileGroup.TryGetValue(fileInfo.Extension.ToUpperInvariant(), out filegroup);
 
 				return filegroup;
 			} catch {

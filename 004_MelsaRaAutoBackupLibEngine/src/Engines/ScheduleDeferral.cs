@@ -1,6 +1,7 @@
 using System;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.Shared.Lib.Base.Logging;
+using Logging = MelsaRa.Shared.Lib.Base.Logging;
 
 #nullable enable
 namespace MelsaRa.AutoBackup.LibEngine.Engines;

@@ -1,6 +1,5 @@
 using System;
 using MelsaRa.Shared.Lib.Base.Logging;
-using MelsaRa.Shared.Lib.Native.Environment;
 
 #nullable enable
 namespace MelsaRa.AutoBackup.LibEngine.Engines;

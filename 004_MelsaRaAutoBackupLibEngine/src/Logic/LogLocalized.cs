@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.Shared.Lib.Base.Logging;
-using MelsaRa.Shared.Lib.Native.Environment;
 
 namespace MelsaRa.AutoBackup.LibEngine.Logic;
 

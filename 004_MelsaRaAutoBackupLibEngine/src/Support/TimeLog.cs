@@ -74,7 +74,8 @@ public class TimeLog : ICloneable, IDisposable
         }
 
         Reset();
-        // Every Start creates a new timer without disposing the previous one.
+        // A timer from an earlier Start is disposed so that only one keeps ticking.
+        Timer?.Dispose();
         Timer = new System.Timers.Timer(1000.0);
         Timer.Elapsed += TimerElapsed;
         Timer.Start();

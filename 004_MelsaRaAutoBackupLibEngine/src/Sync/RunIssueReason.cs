@@ -7,6 +7,9 @@ namespace MelsaRa.AutoBackup.LibEngine.Sync;
 /// </summary>
 public enum RunIssueReason
 {
+    /// <summary>No issue: the last run had no failure to name.</summary>
+    None = -1,
+
     /// <summary>Unclassified failure.</summary>
     Failed = 0,
 

@@ -20,4 +20,9 @@ public enum SyncOp
     /// the new one, <see cref="SyncAction.Bytes"/> the size. No bytes traverse the link.
     /// </summary>
     Move,
+
+    /// <summary>
+    /// Nothing to do: the destination already holds this file unchanged.
+    /// </summary>
+    SkipIdentical,
 }

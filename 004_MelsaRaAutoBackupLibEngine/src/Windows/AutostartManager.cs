@@ -5,6 +5,7 @@ using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.Shared.Lib.Base;
 using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.Base.Security;
+using Config = MelsaRa.Shared.Lib.Base.Config;
 
 namespace MelsaRa.AutoBackup.LibEngine.Windows;
 
@@ -52,6 +53,7 @@ public static class AutostartManager
     /// </summary>
     public static AutostartMode GetCurrentAutostartMode()
     {
+        if (!OperatingSystem.IsWindows()) return AutostartMode.Disabled;
         try
         {
             if (HasAutostartEntry(Registry.LocalMachine))
@@ -78,6 +80,7 @@ public static class AutostartManager
     /// </summary>
     public static bool ApplyAutostartMode(AutostartMode mode)
     {
+        if (!OperatingSystem.IsWindows()) return false;
         // Any registry failure not caught inside the helpers ends up here and is reported as false
         // rather than thrown.
         try
@@ -231,7 +234,7 @@ public static class AutostartManager
 
         // Saved before returning so the adoption happens only once, even if the caller fails
         // afterwards.
-        AppConfig.Save(forced: true);
+        AppConfig.Save(forceSave: true);
 
         Internals.Log?.Info("AutostartManager: bestehende Einrichtung als Einstellung übernommen (Modus '{0}').", AppConfig.Settings.AutostartMode);
     }
@@ -246,7 +249,7 @@ public static class AutostartManager
         // EnsureConfiguredMode call retries it.
         AppConfig.Settings.AutostartMode = mode;
         AppConfig.Settings.AutostartConfigured = true;
-        AppConfig.Save(forced: true);
+        AppConfig.Save(forceSave: true);
 
         return ApplyAutostartMode(mode);
     }

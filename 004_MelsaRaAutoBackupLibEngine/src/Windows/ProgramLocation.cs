@@ -708,6 +708,7 @@ public static class ProgramLocation
 
   private static string KnownDownloadsFolder()
   {
+    if (!OperatingSystem.IsWindows()) return null;
     IntPtr pathPtr = IntPtr.Zero;
     try
     {

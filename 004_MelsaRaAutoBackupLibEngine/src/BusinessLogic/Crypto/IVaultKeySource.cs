@@ -7,5 +7,5 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 public interface IVaultKeySource
 {
     /// <returns>The open vault, or null when the key could not be obtained in this context.</returns>
-    VaultAccess? Open(SyncPair pair, string destinationRoot, VaultDescriptor descriptor);
+    VaultAccess Open(SyncPair pair, string destinationRoot, VaultDescriptor? descriptor);
 }
