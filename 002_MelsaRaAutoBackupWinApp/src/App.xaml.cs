@@ -4,6 +4,7 @@ using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.AutoBackup.WinApp.Logic;
 using MelsaRa.AutoBackup.WinApp.Properties;
+using AppResources = MelsaRa.AutoBackup.WinApp.Properties.Resources;
 using MelsaRa.AutoBackup.WinApp.UI.Main;
 using Config = MelsaRa.Shared.Lib.Base.Config;
 using MelsaRa.Shared.Lib.Base.Localization;
@@ -122,7 +123,7 @@ public partial class App
                     true);
             }
         }
-        Internals.Log?.Info(Resources.Log_AppStart,
+        Internals.Log?.Info(AppResources.Log_AppStart,
             "Contoso AutoBackup", Config.Product.VersionString);
 
         // Windows' session-end notice is watched from here on; flagging it is all that
@@ -202,13 +203,13 @@ public partial class App
 
         // The recovery texts come from the localised resources, so they are assigned after
         // InitLanguage.
-        RecoveryDeployment.ReadmeTemplate = Resources.Vault_Readme_Template;
-        RecoveryDeployment.ReadmeEncryptedSection = Resources.Vault_Readme_Encrypted;
-        RecoveryDeployment.ReadmeNamesSection = Resources.Vault_Readme_Names;
-        RecoveryDeployment.ReadmeObfuscatedNamesSection = Resources.Vault_Readme_ObfuscatedNames;
-        RecoveryDeployment.ShortcutName = Resources.Recovery_ShortcutName;
-        RecoveryDeployment.ShortcutDescription = Resources.Recovery_ShortcutDescription;
-        ShortcutManager.Description = Resources.Shortcut_Description;
+        RecoveryDeployment.ReadmeTemplate = AppResources.Vault_Readme_Template;
+        RecoveryDeployment.ReadmeEncryptedSection = AppResources.Vault_Readme_Encrypted;
+        RecoveryDeployment.ReadmeNamesSection = AppResources.Vault_Readme_Names;
+        RecoveryDeployment.ReadmeObfuscatedNamesSection = AppResources.Vault_Readme_ObfuscatedNames;
+        RecoveryDeployment.ShortcutName = AppResources.Recovery_ShortcutName;
+        RecoveryDeployment.ShortcutDescription = AppResources.Recovery_ShortcutDescription;
+        ShortcutManager.Description = AppResources.Shortcut_Description;
 
         // A configuration file that could not be read: let the user decide whether to
         // continue with the defaults (not on a recovery start).
@@ -227,9 +228,9 @@ public partial class App
         {
             Internals.Log?.Error("Wrong or invalid parameters: " + e.Args);
             MessageBoxEx.Show(
-                string.Format(CultureInfo.CurrentCulture, Resources.App_Msg_WrongParameter,
-                    Environment.CommandLine, Resources.App_CommandLine_Usage),
-                Resources.ApplicationName,
+                string.Format(CultureInfo.CurrentCulture, AppResources.App_Msg_WrongParameter,
+                    Environment.CommandLine, AppResources.App_CommandLine_Usage),
+                AppResources.ApplicationName,
                 MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
@@ -265,7 +266,7 @@ public partial class App
         }
 
         // Title of new tasks in the task scheduler
-        AppConfig.TaskSchedulerDescription = Resources.TaskScheduler_Description;
+        AppConfig.TaskSchedulerDescription = AppResources.TaskScheduler_Description;
             
         // Create the main window (but do not show it yet)
         Internals.Log?.Debug("Creating main window");
@@ -305,8 +306,8 @@ public partial class App
         // Show post upgrade notice
         if (AppConfig.Settings.Scheduling.Migrated)
         {
-            MessageBoxEx.Show(Resources.Application_SchedulingWasMigrated, 
-                Resources.ApplicationName, 
+            MessageBoxEx.Show(AppResources.Application_SchedulingWasMigrated, 
+                AppResources.ApplicationName, 
                 MessageBoxButton.OK, 
                 MessageBoxImage.Information);
         }
@@ -331,7 +332,7 @@ public partial class App
             // Info is called after DeInitialize; the try block keeps any failure here from
             // stopping the exit.
             Internals.Log?.DeInitialize();
-            Internals.Log?.Info(Resources.Log_AppExits, "Contoso AutoBackup", Config.Product.VersionString);
+            Internals.Log?.Info(AppResources.Log_AppExits, "Contoso AutoBackup", Config.Product.VersionString);
         }
         catch { /* failed logging must not stop the termination */ }
 
@@ -356,7 +357,7 @@ public partial class App
         if (Interlocked.Exchange(ref _saveErrorReported, 1) != 0)
             return;
 
-        MessageBoxEx.Show(Resources.Application_ErrorWhenSavingConfigCallback, Resources.Application_ErrorWhenSavingConfigCallback_Title, MessageBoxButton.OK, MessageBoxImage.Error);
+        MessageBoxEx.Show(AppResources.Application_ErrorWhenSavingConfigCallback, AppResources.Application_ErrorWhenSavingConfigCallback_Title, MessageBoxButton.OK, MessageBoxImage.Error);
 
         SafeShutdown();
     }
@@ -378,7 +379,7 @@ public partial class App
     private static bool ConfirmReplacingUnreadableConfiguration()
     {
         var unreadable = AppConfig.UnreadableConfiguration;
-        var message = string.Format(CultureInfo.CurrentCulture, Resources.App_Msg_UnreadableConfiguration,
+        var message = string.Format(CultureInfo.CurrentCulture, AppResources.App_Msg_UnreadableConfiguration,
             unreadable.KeptCopy ?? unreadable.Path);
 
         // Temporarily switch to explicit shutdown, so closing the message box does not end the application
@@ -386,7 +387,7 @@ public partial class App
         // At this point no window is open, so with the default mode closing the box could end the
         // application.
         System.Windows.Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-        var result = MessageBoxEx.Show(message, Resources.ApplicationName,
+        var result = MessageBoxEx.Show(message, AppResources.ApplicationName,
             MessageBoxButton.YesNo, MessageBoxImage.Warning);
         System.Windows.Application.Current.ShutdownMode = originalShutdown;
         if (result != MessageBoxResult.Yes)
@@ -411,9 +412,9 @@ public partial class App
         // EULA was not accepted so far - let the user accept now
         var dlg = new EULADialog(new EULADialog.EULAOptions
         {
-            AppName = Resources.ApplicationName,
+            AppName = AppResources.ApplicationName,
             EULAFile = "MelsaRa.AutoBackup.WinApp.Resources.eula." +
-                       Resources.EULA_File,
+                       AppResources.EULA_File,
             CallingAssembly = typeof(App).Assembly
         });
         if (dlg.ShowDialog() == true)

@@ -24,24 +24,6 @@ public enum InterruptionReason
     OnBattery,
 }
 
-public enum NotifyKind
-{
-    Response,
-    RunActivity,
-    Problem,
-    Deferred,
-    Decision,
-}
-
-public enum NotifyTargetKind
-{
-    Home,
-    Progress,
-    PairDetail,
-    Report,
-    NotificationSettings,
-}
-
 /// <summary>
 /// Internal, unlike the other enums here: it is only used for the tray icon.
 /// </summary>

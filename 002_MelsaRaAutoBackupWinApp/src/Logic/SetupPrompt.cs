@@ -85,6 +85,7 @@ public static class SetupPrompt
 
         // Recorded whether or not the registration below succeeds.
         AppConfig.Settings.PermanentLocationWanted = dialog.MoveToPermanentLocation;
+        AppConfig.Settings.ProgramLocationConfigured = true;
 
         // Shortcuts are applied after this even when autostart registration fails.
         var registered = AutostartManager.SetConfiguredMode(autostart);

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
-using MelsaRa.AutoBackup.LibUI.UserNotifications;
 
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
     /// <summary>Axis 1 of §20: what a message is about.</summary>
     public enum NotifyKind
     {
+        /// <summary>Not classified; never vetoed.</summary>
+        None,
         /// <summary>A net pause ended in success without errors or warnings.</summary>
         Clean,
         /// <summary>Outcome/error/warning, a hard error of hook or restore, or queue truncation.</summary>
@@ -32,7 +33,12 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         /// <summary>A run wants to start but the autorun is lifted until exit.</summary>
         Blocked,
         /// <summary>Messages like "Autorun is pausing" and "Autorun resumes".</summary>
-        Autorun
+        Autorun,
+        Response,
+        RunActivity,
+        Problem,
+        Deferred,
+        Decision,
     }
 
     /// <summary>A balloon from the tray (first value of §20.10's sink notation).</summary>
@@ -97,5 +103,8 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
 
         public static NotifyTarget ReportOf(SyncPair pair) =>
             pair is not null ? new NotifyTarget(NotifyTargetKind.Report, pair.ID) : Home;
+
+        /// <summary>A destination that is not there is mended on the pair's detail page.</summary>
+        public static NotifyTarget DestinationOf(SyncPair pair) => Pair(pair);
     }
 }

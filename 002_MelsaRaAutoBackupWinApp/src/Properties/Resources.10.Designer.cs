@@ -509,4 +509,84 @@ public partial class Resources
     {
         get => ResourceManager.GetString("SyncPreview_DeleteWarning_Permanent", resourceCulture);
     }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Backup items data grid.
+    /// </summary>
+    public static System.String BackupItemsDataGrid_Description
+    {
+        get => ResourceManager.GetString("BackupItemsDataGrid_Description", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Backup items data grid.
+    /// </summary>
+    public static System.String BackupItemsDataGrid_Title
+    {
+        get => ResourceManager.GetString("BackupItemsDataGrid_Title", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Data grid column source.
+    /// </summary>
+    public static System.String RestoreControl_DataGrid_Column_Source_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_DataGrid_Column_Source_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Backups overview.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_BackupsOverview_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_BackupsOverview_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Restore from.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_RestoreFrom_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_RestoreFrom_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Restore progress.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_RestoreProgress_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_RestoreProgress_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Restore to.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_RestoreTo_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_RestoreTo_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Select files to restore.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_SelectFilesToRestore_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_SelectFilesToRestore_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Summary.
+    /// </summary>
+    public static System.String RestoreControl_TabItem_Summary_Header
+    {
+        get => ResourceManager.GetString("RestoreControl_TabItem_Summary_Header", resourceCulture);
+    }
+
+    /// <summary>
+    ///    Looks up a localized string similar to Summary.
+    /// </summary>
+    public static System.String RestoreDialog_Summary_Title
+    {
+        get => ResourceManager.GetString("RestoreDialog_Summary_Title", resourceCulture);
+    }
 }

@@ -1,4 +1,3 @@
-using MelsaRa.AutoBackup.WinApp.UI.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 

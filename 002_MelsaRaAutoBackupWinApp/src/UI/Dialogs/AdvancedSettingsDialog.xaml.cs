@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair;
+using static MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair;
 using MelsaRa.AutoBackup.WinApp.Properties;
 using MelsaRa.Shared.Lib.UI.Converter;
 

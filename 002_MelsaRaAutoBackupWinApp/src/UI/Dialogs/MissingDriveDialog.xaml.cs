@@ -1,4 +1,4 @@
-using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Engine;
+using static MelsaRa.AutoBackup.LibEngine.BusinessLogic.Engine;
 using MelsaRa.Shared.Lib.UI.Support;
 using System.Windows;
 

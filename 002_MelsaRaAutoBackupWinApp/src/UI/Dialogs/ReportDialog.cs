@@ -237,6 +237,30 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
       }
     }
 
+    /// <summary>
+    /// The entries that are not on the quiet list, one section per kind of issue: files in use,
+    /// files that were gone, sources that were skipped, and all other errors.
+    /// </summary>
+    private static void AddSections(List<SectionVM> sections, RunReport report, bool withPairName)
+    {
+      SyncPair? pair = PairOf(report);
+      List<RunReportEntry> open = report.Entries.Where(e => !IsQuiet(e, pair)).ToList();
+      bool IsSkipped(RunIssueReason r) => r is RunIssueReason.SideUnavailable or RunIssueReason.SourceUnavailable or RunIssueReason.SourceVolumeMismatch;
+      AddSection(Properties.Resources.Report_Section_Errors, e => e.Reason != RunIssueReason.Locked && e.Reason != RunIssueReason.Vanished && !IsSkipped(e.Reason));
+      AddSection(Properties.Resources.Report_Section_Locked, e => e.Reason == RunIssueReason.Locked);
+      AddSection(Properties.Resources.Report_Section_Vanished, e => e.Reason == RunIssueReason.Vanished);
+      AddSection(Properties.Resources.Report_Section_Skipped, e => IsSkipped(e.Reason));
+
+      void AddSection(string title, Func<RunReportEntry, bool> belongs)
+      {
+        List<EntryVM> entries = open.Where(belongs).Select(e => new EntryVM(e, pair, false, report.IsLive)).ToList();
+        if (entries.Count > 0)
+        {
+          sections.Add(new SectionVM(Caption(title, entries.Count, report, withPairName), entries));
+        }
+      }
+    }
+
     private static void AddQuietSection(List<SectionVM> sections, RunReport report, bool withPairName)
     {
       SyncPair? pair = PairOf(report);

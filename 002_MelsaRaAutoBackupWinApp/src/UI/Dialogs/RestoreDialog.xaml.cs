@@ -6,7 +6,6 @@ using MelsaRa.AutoBackup.LibEngine;
 
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 
-using MelsaRa.AutoBackup.LibUI.ContextMenu;
 
 using MelsaRa.AutoBackup.LibUI.UIElements;
 

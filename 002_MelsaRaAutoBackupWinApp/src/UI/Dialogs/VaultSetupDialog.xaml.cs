@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
-using MelsaRa.Shared.Lib.Base.Logging.Internals;
+using static MelsaRa.Shared.Lib.Base.Logging.Internals;
 
 namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs;
 
