@@ -784,6 +784,7 @@ public sealed class ArchiveSource : IDisposable
             return Root;
         }
 
-        return Root.TrimEnd('\\', '/') + "\\" + relative;
+        // Off Windows the separators become '/', so the file name of an entry reads as on Windows.
+        return OperatingSystem.IsWindows() ? Root.TrimEnd('\\', '/') + "\\" + relative : FileEx.FileOps.PathCombine(Root, relative);
     }
 }

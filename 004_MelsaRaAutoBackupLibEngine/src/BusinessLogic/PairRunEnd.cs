@@ -12,4 +12,7 @@ public enum PairRunEnd
 
     /// <summary>The machine itself is going down.</summary>
     StoppedBySystem,
+
+    /// <summary>The run could not be carried out; the batch goes on with the next pair.</summary>
+    Failed,
 }

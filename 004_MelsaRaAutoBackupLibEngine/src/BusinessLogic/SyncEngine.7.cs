@@ -403,7 +403,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         }
 
         private static string GetRelativePath(string root, string fullPath)
-            => Path.GetRelativePath(root, fullPath).Replace('/', '\\').TrimStart('\\');
+            => Path.GetRelativePath(root, fullPath).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar);
 
         // rehead-63: Per-file retention runs after the mirror update of each pair of the run.
         private void PruneManagedRetention()

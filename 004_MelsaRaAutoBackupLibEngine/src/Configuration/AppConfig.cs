@@ -907,16 +907,15 @@ public static class AppConfig
                         continue;
                     if (enabledFound == false && reader.LocalName == nameof(Settings.AppSysLogEnabled))
                     {
-                        // ReadElementContentAsString moves the reader past the element. Because
-                        // the next Read follows, the sibling directly after it is skipped; this is
-                        // harmless only when the two elements are not adjacent.
-                        enabledFound = bool.TryParse(reader.ReadElementContentAsString().Trim(), out bool value);
+                        // ReadString stops on the end tag, so the next Read reaches the sibling directly after it
+                        // (the two elements are adjacent in the file).
+                        enabledFound = bool.TryParse(reader.ReadString().Trim(), out bool value);
                         if (enabledFound)
                             enabled = value;
                     }
                     else if (levelFound == false && reader.LocalName == nameof(Settings.AppSysLogLevel))
                     {
-                        levelFound = int.TryParse(reader.ReadElementContentAsString().Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int value);
+                        levelFound = int.TryParse(reader.ReadString().Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int value);
                         if (levelFound)
                             level = value;
                     }
