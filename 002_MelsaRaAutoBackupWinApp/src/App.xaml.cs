@@ -267,6 +267,8 @@ public partial class App
 
         // Title of new tasks in the task scheduler
         AppConfig.TaskSchedulerDescription = AppResources.TaskScheduler_Description;
+        // The engine's run log takes its texts from the program's resources
+        MelsaRa.AutoBackup.LibEngine.Logic.LogLocalized.GetResource = key => AppResources.ResourceManager.GetString(key);
             
         // Create the main window (but do not show it yet)
         Internals.Log?.Debug("Creating main window");
@@ -291,6 +293,7 @@ public partial class App
 
         // Start backup as demanded on start
         wnd.RunBackup = appStartParams.Param.RunBackup;
+        wnd.StartParameters = appStartParams.Param;
         
         Internals.Log?.Debug("Showing main window");
         wnd.Show();

@@ -10,17 +10,15 @@ namespace MelsaRa.Shared.Lib.UI.Converter
         private static readonly string[] Units = { "bytes", "KB", "MB", "GB", "TB", "PB", "EB" };
 
         /// <summary>
-        /// A human-readable size, e.g. "1.5 GB" (1024-based units). With
-        /// <paramref name="fixedDecimals"/> the number always has <paramref name="decimals"/>
-        /// digits after the separator ("1.50 GB"); otherwise trailing zeros are dropped.
-        /// Sizes below 1 KB are whole bytes.
+        /// A human-readable size, e.g. "1.5 GB" (1024-based units) with at most
+        /// <paramref name="defDecimalDigitsCount"/> digits after the separator; with
+        /// <paramref name="addSpaceBeforeLabel"/> a space stands between number and unit ("1.5 GB"),
+        /// otherwise none ("1.5GB"). Sizes below 1 KB are whole bytes.
         /// </summary>
-        public static string ConvertBytes(this ulong bytes, int decimals = 2, bool fixedDecimals = false)
+        public static string ConvertBytes(this ulong bytes, int defDecimalDigitsCount = 2, bool addSpaceBeforeLabel = false)
         {
-            if (decimals < 0)
-            {
-                decimals = 0;
-            }
+            int decimals = Math.Max(0, defDecimalDigitsCount);
+            string space = addSpaceBeforeLabel ? " " : string.Empty;
 
             int unit = 0;
             double value = bytes;
@@ -32,19 +30,18 @@ namespace MelsaRa.Shared.Lib.UI.Converter
 
             if (unit == 0)
             {
-                return bytes.ToString("N0", CultureInfo.CurrentCulture) + " " + Units[0];
+                return bytes.ToString("N0", CultureInfo.CurrentCulture) + space + Units[0];
             }
 
-            string format = fixedDecimals ? "N" + decimals
-                : decimals == 0 ? "#,0" : "#,0." + new string('#', decimals);
-            return value.ToString(format, CultureInfo.CurrentCulture) + " " + Units[unit];
+            string format = decimals == 0 ? "#,0" : "#,0." + new string('#', decimals);
+            return value.ToString(format, CultureInfo.CurrentCulture) + space + Units[unit];
         }
 
         /// <summary>
         /// As <see cref="ConvertBytes(ulong, int, bool)"/>; a negative size counts as zero.
         /// </summary>
-        public static string ConvertBytes(this long bytes, int decimals = 2, bool fixedDecimals = false)
-            => ConvertBytes(bytes < 0 ? 0UL : (ulong)bytes, decimals, fixedDecimals);
+        public static string ConvertBytes(this long bytes, int defDecimalDigitsCount = 2, bool addSpaceBeforeLabel = false)
+            => ConvertBytes(bytes < 0 ? 0UL : (ulong)bytes, defDecimalDigitsCount, addSpaceBeforeLabel);
 
         /// <summary>A count with thousands separators, e.g. "12,345".</summary>
         public static string PrettyNumberConverter(this long number)

@@ -31,7 +31,7 @@ internal static class ArchiveUnlock
         {
             // A descriptor that fails to load is logged and treated like a missing one, so the
             // caller sees no encrypted backup.
-            descriptor = VaultStore.TryLoad(archivePath);
+            descriptor = VaultStore.TryLoad(archivePath, null);
         }
         catch (Exception ex)
         {

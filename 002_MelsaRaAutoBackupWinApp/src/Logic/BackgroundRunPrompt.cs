@@ -22,7 +22,7 @@ public static class BackgroundRunPrompt
     /// <summary>
     /// True when no autostart is registered.
     /// </summary>
-    public static bool AutostartMissing => AutostartManager.GetCurrentAutostartMode() == AutostartMode.Off;
+    public static bool AutostartMissing => AutostartManager.GetCurrentAutostartMode() == AutostartMode.Disabled;
 
     /// <summary>
     /// True when the app does not stay in the tray after its window closes.
@@ -126,8 +126,8 @@ public static class BackgroundRunPrompt
 
         // Autostart is set to Tray when it is off or missing; a mode the user already chose is
         // kept. A failure is shown to the user, not thrown.
-        if (!AutostartManager.SetConfiguredMode(autostartMissing || AppConfig.Settings.AutostartMode == AutostartMode.Off
-                ? AutostartMode.Tray
+        if (!AutostartManager.SetConfiguredMode(autostartMissing || AppConfig.Settings.AutostartMode == AutostartMode.Disabled
+                ? AutostartMode.CurrentUser
                 : AppConfig.Settings.AutostartMode))
         {
             MessageBoxEx.Show(Resources.Settings_Autostart_ApplyFailed, Resources.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Warning);

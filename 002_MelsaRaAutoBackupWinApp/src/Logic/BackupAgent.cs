@@ -500,7 +500,7 @@ public sealed class BackupAgent
         if (notify) NotifyRunStarted(due);
 
         _cancelRequested = false;
-        BackupStatus.Instance.BeginRun(RunKindOf(due.FirstOrDefault()), due.FirstOrDefault(), CancelCurrentRun, cancellable: true, runningPairs: due, onStart: null);
+        BackupStatus.Instance.BeginRun(RunKindOf(due.FirstOrDefault()), due.FirstOrDefault(), CancelCurrentRun, background: true, pairs: due, reveal: null);
         // RunDue runs on a worker thread while PendingRun is cleared through the UI dispatcher.
         // The announcement is therefore gone shortly after the batch starts, not synchronously.
         System.Windows.Application.Current?.Dispatcher.BeginInvoke(() => PendingRun.Instance.Clear());
@@ -518,7 +518,7 @@ public sealed class BackupAgent
                 if (runGuard is null)
                 {
                     handled.Add(pair.ID);
-                    return PairRunEnd.Success;
+                    return PairRunEnd.Done;
                 }
                 handled.Add(pair.ID);
                 BackupStatus.Instance.SetCurrentPair(pair);
@@ -533,11 +533,11 @@ public sealed class BackupAgent
                     // configured pair is treated as a catch-up.
                     var engine = new SyncEngine { IsPreview = false, RetryPendingOnly = pair.ID == catchUpPair };
                     engine.SetParameter(pair);
-                    engine.ReportIOErrorCallback = _ => SyncEngine.MissingDriveResult.Abort; // unattended: no one to answer
+                    engine.ReportIOErrorCallback = _ => SyncEngine.MissingDriveResult.Cancel; // unattended: no one to answer
                     engine.ProgressCallback = BackupStatus.Instance.ReportProgress;
                     _currentEngine = engine;
                     engine.VaultKeySource = new CachedVaultKeySource(new VaultKeyCache(AppConfig.VaultKeyCacheDirectory));
-                    RunInterruptionWatch.Register(engine, () => CatchUp(continuation), pair);
+                    RunInterruptionWatch.Register(engine, () => CatchUp(continuation), new[] { pair });
                     bool succeeded;
                     var started = DateTime.Now;
                     try
@@ -553,10 +553,10 @@ public sealed class BackupAgent
                         RunInterruptionWatch.Unregister(engine);
                     }
                     // The first pair whose destination lacked room is reported once per run.
-                    if (fullPair is null && engine.Issues.CountOf(RunIssueReason.FullPlanNeeds) > 0)
+                    if (fullPair is null && engine.Issues.CountOf(RunIssueReason.DestinationFull) > 0)
                     {
                         fullPair = pair;
-                        fullShortfall = engine.Issues.LargestShortfall(RunIssueReason.FullPlanNeeds);
+                        fullShortfall = engine.Issues.LargestShortfall(RunIssueReason.DestinationFull);
                     }
                     if (!succeeded)
                     {
@@ -578,20 +578,20 @@ public sealed class BackupAgent
                         // A run the engine finished but judged failed still returns Success, so
                         // the batch moves on to the next pair. Only the first failure is kept for
                         // the finish message.
-                        return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Success;
+                        return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Done;
                     }
 
                     ran++;
-                    var done = engine.RunResult.Files[FileObject.CopyResult.Copied];
+                    var done = engine.RunResult.Files[FileObject.CopyResult.Success];
                     files += done.Count;
                     bytes += done.Length;
-                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Error
+                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithErrors
                         && !RunErrorSummary.IsTransient(pair)
                         && errorPair is null) errorPair = pair;
-                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Warning && warningPair is null) { warningPair = pair; warningSource = RunNotifications.FirstSkippedSource(engine.Issues, pair); }
-                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Skipped && skippedPair is null) { skippedPair = pair; skippedShortfall = engine.Issues.LargestShortfall(RunIssueReason.DestinationFull); }
+                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithWarnings && warningPair is null) { warningPair = pair; warningSource = RunNotifications.FirstSkippedSource(engine.Issues, pair); }
+                    if (pair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithSkipped && skippedPair is null) { skippedPair = pair; skippedShortfall = engine.Issues.LargestShortfall(RunIssueReason.DestinationFull); }
                     if (cancelled) interrupted = true;
-                    return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Success;
+                    return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Done;
                 }
                 catch (Exception ex)
                 {
@@ -603,7 +603,7 @@ public sealed class BackupAgent
                     }
                     // An exception in one pair is logged and reported as that pair's failure, but
                     // the batch continues. It never propagates out of the worker thread.
-                    return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Success;
+                    return cancelled ? PairRunEnd.Interrupted : PairRunEnd.Done;
                 }
                 finally
                 {
@@ -711,7 +711,7 @@ public sealed class BackupAgent
         var destination = DestinationAvailable(pair);
         if (!destination.IsOk)
         {
-            if (destination.State == DestinationVolumeState.Absent) NotifyDestinationMissing(pair, destination);
+            if (destination.State == DestinationVolumeState.NotConnected) NotifyDestinationMissing(pair, destination);
             return;
         }
         _busy = true;
@@ -748,9 +748,9 @@ public sealed class BackupAgent
         catch (Exception ex)
         {
             Internals.Log?.Error("DestinationAvailable", ex);
-            // An Unknown state counts as not available. The pair is reported as missing when due
+            // A failed check counts as not connected. The pair is reported as missing when due
             // and is not run.
-            return new DestinationVolumeResult { State = DestinationVolumeState.Unknown };
+            return new DestinationVolumeResult { State = DestinationVolumeState.NotConnected };
         }
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using MelsaRa.Shared.Lib.DiskControls.BackupDestination;
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.AutoBackup.LibEngine.Windows;

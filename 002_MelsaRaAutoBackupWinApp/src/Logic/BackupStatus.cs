@@ -306,7 +306,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic {
 
             // This is re-derived from every report, so a report back in Initializing shows
             // "Preparing" again.
-            _isPreparing = status.Operation == ProgressStatus.OperationType.Initializing;
+            _isPreparing = status.Operation == ProgressStatus.OperationType.RunScan;
             _isCleaningUp = status.IsCleanupRunning;
             _cleanupDone  = status.CleanupDone;
             _cleanupTotal = status.CleanupTotal;

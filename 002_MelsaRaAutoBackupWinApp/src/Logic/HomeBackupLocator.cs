@@ -53,7 +53,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
          string profileRoot = SafeProfileRoot();
          foreach (SyncPair pair in pairs)
          {
-            if (pair == null || pair.Origin != SyncPair.PairOriginEnum.OSProtection || !pair.IsBackupMode || !pair.IsMultiSource)
+            if (pair == null || pair.Origin != SyncPair.PairOriginEnum.MyFiles || !pair.IsBackupMode || !pair.IsMultiSource)
             {
                continue;
             }

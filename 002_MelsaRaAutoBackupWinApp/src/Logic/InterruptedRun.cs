@@ -85,15 +85,15 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         };
         /// <summary>"Lauf jetzt starten" needs a hinge the announcer holds (§20.3); the metered and battery
         /// holds end themselves, so their release offers "Trotzdem fortfahren" (§19.5).</summary>
-        public string ContinueText => _reason == InterruptionReason.MissingDestination
+        public string ContinueText => _reason == InterruptionReason.DriveDisconnected
             ? Properties.Resources.Interrupted_Continue
             : Properties.Resources.Interrupted_ContinueAnyway;
         /// <summary>Whether the message is the end of a held (paused) run, which wears its own wording.</summary>
-        public bool HoldsAPausedRun => _reason != InterruptionReason.MissingDestination;
+        public bool HoldsAPausedRun => _reason != InterruptionReason.DriveDisconnected;
 
         /// <summary>The placeholder row - shown only while nothing can be ended yet.</summary>
         public System.Windows.Visibility WaitingVisibility =>
-            (_isInterrupted && !_canContinue && _reason == InterruptionReason.MissingDestination)
+            (_isInterrupted && !_canContinue && _reason == InterruptionReason.DriveDisconnected)
                 ? System.Windows.Visibility.Visible
                 : System.Windows.Visibility.Collapsed;
 

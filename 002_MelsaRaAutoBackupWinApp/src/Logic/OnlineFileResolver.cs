@@ -63,7 +63,7 @@ public static class OnlineFileResolver
             if (answer == MessageBoxResult.Cancel || answer == MessageBoxResult.None)
             {
                 Internals.Log?.Info("OnlineFileResolver: the user cancelled at pair '{0}'", pair.Name ?? string.Empty);
-                if (changed) AppConfig.Save();
+                if (changed) AppConfig.Save(true);
                 return false;
             }
 
@@ -72,7 +72,7 @@ public static class OnlineFileResolver
             Internals.Log?.Info("OnlineFileResolver: pair '{0}' handles its {1} online-only files as {2}", pair.Name ?? string.Empty, summary.FileCount, pair.OnlineFileHandling);
         }
 
-        if (changed) AppConfig.Save();
+        if (changed) AppConfig.Save(true);
         return true;
     }
 }

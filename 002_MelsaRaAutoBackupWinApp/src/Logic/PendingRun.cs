@@ -94,7 +94,7 @@ public sealed class PendingRun : INotifyPropertyChanged
         }
         if (first is null) return null;
 
-        AppConfig.Save();
+        AppConfig.Save(true);
         Clear();
         SkipRequested?.Invoke();
         return first;

@@ -380,9 +380,9 @@ internal static class RunInterruptionWatch
                 InterruptionReason.MeteredConnection,
                 pairs.FirstOrDefault(),
                 string.Empty,
-                interactive: true,
-                resumeChosen: () => ResumeWhenIdle(continueRun, IdleWaitMaxTicksForOtherRun),
-                cancelChosen: null);
+                canContinue: true,
+                continueRun: () => ResumeWhenIdle(continueRun, IdleWaitMaxTicksForOtherRun),
+                postponeRun: null);
             return;
         }
 
@@ -511,7 +511,7 @@ internal static class RunInterruptionWatch
         // minute.
         Action? resume = continueRun is null ? null : () => ResumeWhenIdle(continueRun, IdleWaitMaxTicks);
         InterruptedRun.Instance.Announce(
-            InterruptionReason.DriveDisconnected, pair, driveName, interactive: false, resumeChosen: resume, cancelChosen: null);
+            InterruptionReason.DriveDisconnected, pair, driveName, canContinue: false, continueRun: resume, postponeRun: null);
     }
 
     /// <summary>
@@ -667,15 +667,15 @@ internal static class RunInterruptionWatch
         Engine held = engine;
         // "Continue" lets the paused job carry on; "cancel" ends it.
         InterruptedRun.Instance.Announce(
-            InterruptionReason.MeteredConnection, pair, string.Empty, interactive: true,
-            resumeChosen: () =>
+            InterruptionReason.MeteredConnection, pair, string.Empty, canContinue: true,
+            continueRun: () =>
             {
                 // A failure means the run has already ended, and the choice then has nothing to
                 // act on.
                 try { held.Continue(); }
                 catch { /* the run is ending on its own */ }
             },
-            cancelChosen: () =>
+            postponeRun: () =>
             {
                 // The pause is released before cancelling, so the cancel is not left waiting
                 // behind it.
@@ -747,13 +747,13 @@ internal static class RunInterruptionWatch
 
         Engine held = engine;
         InterruptedRun.Instance.Announce(
-            InterruptionReason.OnBattery, pairs.FirstOrDefault(), string.Empty, interactive: true,
-            resumeChosen: () =>
+            InterruptionReason.OnBattery, pairs.FirstOrDefault(), string.Empty, canContinue: true,
+            continueRun: () =>
             {
                 try { held.Continue(); }
                 catch { /* the run is ending on its own */ }
             },
-            cancelChosen: () =>
+            postponeRun: () =>
             {
                 // The engine is released and then cancelled, as for a metered connection.
                 try { held.Continue(); held.Cancel(true); }

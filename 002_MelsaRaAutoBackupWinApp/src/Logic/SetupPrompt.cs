@@ -37,7 +37,7 @@ public static class SetupPrompt
             // autostart setting decides.
             if (AppConfig.Settings.ProgramLocationConfigured)
                 // Already answered: the agent runs unless autostart is off.
-                return AppConfig.Settings.AutostartMode != AutostartMode.Off;
+                return AppConfig.Settings.AutostartMode != AutostartMode.Disabled;
 
             // Without a pair there is nothing to schedule, so nothing to ask yet.
             if (!HasScheduledPair())
@@ -49,7 +49,7 @@ public static class SetupPrompt
             var dialog = new SetupDialog(ProgramLocation.IsVolatile(location) && RecoveryDeployment.IsSingleFileDeployment, location,
                 // Offered switched on until autostart has been configured; after
                 // that, as configured.
-                !AppConfig.Settings.AutostartConfigured || AppConfig.Settings.AutostartMode != AutostartMode.Off,
+                !AppConfig.Settings.AutostartConfigured || AppConfig.Settings.AutostartMode != AutostartMode.Disabled,
                 AppConfig.Settings.StartMenuShortcut,
                 AppConfig.Settings.DesktopShortcut)
             { Owner = owner };
@@ -80,8 +80,8 @@ public static class SetupPrompt
         // Choosing to start with Windows always means the Folder mode; there is no other mode
         // chosen here.
         var autostart = dialog.StartWithWindows
-            ? AutostartMode.Folder
-            : AutostartMode.Off;
+            ? AutostartMode.CurrentUser
+            : AutostartMode.Disabled;
 
         // Recorded whether or not the registration below succeeds.
         AppConfig.Settings.PermanentLocationWanted = dialog.MoveToPermanentLocation;
@@ -94,7 +94,7 @@ public static class SetupPrompt
 
         // An autostart that was asked for and could not be registered is said,
         // rather than leaving the user believing they have one.
-        if (!registered && autostart != AutostartMode.Off)
+        if (!registered && autostart != AutostartMode.Disabled)
         {
             MessageBoxEx.Show(Resources.Settings_Autostart_ApplyFailed, Resources.ApplicationName,
                 MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -102,7 +102,7 @@ public static class SetupPrompt
             return false;
         }
 
-        return autostart != AutostartMode.Off;
+        return autostart != AutostartMode.Disabled;
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ public static class ShortcutManager
     {
         AppConfig.Settings.StartMenuShortcut = startMenu;
         AppConfig.Settings.DesktopShortcut = desktop;
-        AppConfig.Save();
+        AppConfig.Save(true);
 
         Apply(ShortcutLocation.StartMenu, startMenu);
         Apply(ShortcutLocation.Desktop, desktop);

@@ -1,3 +1,4 @@
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 
 namespace MelsaRa.AutoBackup.WinApp.Logic;
@@ -29,9 +30,9 @@ public static class TrayNotificationPolicy
         // problems. Any other level shows nothing.
         return level switch
         {
-            Settings.TrayNotificationLevel.All      => true,
-            Settings.TrayNotificationLevel.Activity => kind == NotifyKind.RunActivity || kind == NotifyKind.Problem,
-            Settings.TrayNotificationLevel.Problems => kind == NotifyKind.Problem,
+            Settings.TrayNotificationLevel.Everything      => true,
+            Settings.TrayNotificationLevel.RunsAndProblems => kind == NotifyKind.RunActivity || kind == NotifyKind.Problem,
+            Settings.TrayNotificationLevel.ProblemsOnly => kind == NotifyKind.Problem,
             _                                       => false,   // Silent — decisions already passed above
         };
     }

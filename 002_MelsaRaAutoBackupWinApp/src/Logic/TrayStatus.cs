@@ -56,14 +56,13 @@ internal static class TrayStatus
             // destination, is an error.
             if (pairs.Any(p => p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Failed
                             || p.LastRunDestinationShortfall > 0
-                               && p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Skipped))
+                               && p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithSkipped))
                 return TrayState.Error;
 
             // A skip without a destination shortfall lands here as a problem rather than an error.
-            if (pairs.Any(p => p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Skipped
-                            || p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Aborted
-                            || p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.PartlyBackedUp
-                            || p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Missed))
+            if (pairs.Any(p => p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithSkipped
+                            || p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Cancelled
+                            || p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithErrors))
                 return TrayState.Problems;
 
             // Continuous first, and "scheduled" before "healthy": what is still
@@ -76,7 +75,7 @@ internal static class TrayStatus
             if (pairs.Any(p => p.Schedule is { Enabled: true }))
                 return TrayState.Scheduled;
 
-            if (pairs.Any(p => p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Completed))
+            if (pairs.Any(p => p.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Success))
                 return TrayState.Healthy;
 
             // Enabled pairs with no schedule and no completed run still count as unprotected.

@@ -5,7 +5,6 @@ using MelsaRa.Shared.Lib.UI.MVVM;
 using System.Windows.Media;
 using MelsaRa.AutoBackup.LibEngine.DataStructures;
 using MelsaRa.Shared.Lib.UI.Support.Icons;
-using MelsaRa.AutoBackup.WinApp.Settings;
 
 namespace MelsaRa.AutoBackup.WinApp.ViewModels
 {

@@ -86,13 +86,13 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         {
             switch (fileType)
             {
-                case FileGroup.ContentType.AllFiles:
+                case FileGroup.ContentType.None:
                     return Resources.FileGroup_Type_AllFiles;
                 case FileGroup.ContentType.Photo:
                     return Resources.FileGroup_Type_Photo;
                 case FileGroup.ContentType.PhotoRaw:
                     return Resources.FileGroup_Type_PhotoRaw;
-                case FileGroup.ContentType.Pictures:
+                case FileGroup.ContentType.Picture:
                     return Resources.FileGroup_Type_Pictures;
                 case FileGroup.ContentType.Video:
                     return Resources.FileGroup_Type_Video;
@@ -109,12 +109,12 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         {
             switch (fileType)
             {
-                case FileGroup.ContentType.AllFiles:
+                case FileGroup.ContentType.None:
                     return Resources.FileGroup_Type_AllFiles_Summary;
                 // All three picture types share one summary text.
                 case FileGroup.ContentType.Photo:
                 case FileGroup.ContentType.PhotoRaw:
-                case FileGroup.ContentType.Pictures:
+                case FileGroup.ContentType.Picture:
                     return Resources.FileGroup_Type_Photo_Summary;
                 case FileGroup.ContentType.Video:
                     return Resources.FileGroup_Type_Video_Summary;

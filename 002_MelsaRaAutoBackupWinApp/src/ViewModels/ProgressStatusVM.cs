@@ -131,13 +131,13 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
       // Each category is added only when its count is above zero, so the summary lists just the
       // kinds of problem that happened.
       List<string> errors = new List<string>();
-      if (ProgressStatus.Files[FileObject.CopyResult.Failed].Count > 0)
-        errors.Add(string.Format(Resources.ProgressDialog_FailedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Failed].Count)));
-      if (ProgressStatus.Files[FileObject.CopyResult.Missing].Count > 0)
-        errors.Add(string.Format(Resources.ProgressDialog_MissingFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Missing].Count),
-          Converter.ConvertBytes((ulong)ProgressStatus.Files[FileObject.CopyResult.Missing].Length, 2)));
-      if (ProgressStatus.Files[FileObject.CopyResult.Locked].Count > 0)
-        errors.Add(string.Format(Resources.ProgressDialog_LockedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Locked].Count)));
+      if (ProgressStatus.Files[FileObject.CopyResult.Error].Count > 0)
+        errors.Add(string.Format(Resources.ProgressDialog_FailedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Error].Count)));
+      if (ProgressStatus.Files[FileObject.CopyResult.FileWasDeleted].Count > 0)
+        errors.Add(string.Format(Resources.ProgressDialog_MissingFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.FileWasDeleted].Count),
+          Converter.ConvertBytes((ulong)ProgressStatus.Files[FileObject.CopyResult.FileWasDeleted].Length, 2)));
+      if (ProgressStatus.Files[FileObject.CopyResult.FileIsLocked].Count > 0)
+        errors.Add(string.Format(Resources.ProgressDialog_LockedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.FileIsLocked].Count)));
       // Skipped files come from SkippedFiles, not from the Files map, and carry no size.
       if (ProgressStatus.SkippedFiles.Count > 0)
         errors.Add(string.Format(Resources.ProgressDialog_SkippedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.SkippedFiles.Count)));
@@ -181,12 +181,12 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         // of backup and sync.
         List<string> errors = [];
 
-        if (ProgressStatus.Files[FileObject.CopyResult.Failed].Count > 0)
-          errors.Add(string.Format(Resources.ProgressDialog_FailedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Failed].Count)));
+        if (ProgressStatus.Files[FileObject.CopyResult.Error].Count > 0)
+          errors.Add(string.Format(Resources.ProgressDialog_FailedFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.Error].Count)));
 
-        if (ProgressStatus.Files[FileObject.CopyResult.AlreadyExisting].Count > 0)
-          errors.Add(string.Format(Resources.ProgressDialog_AlreadyExistingFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.AlreadyExisting].Count),
-            Converter.ConvertBytes((ulong)ProgressStatus.Files[FileObject.CopyResult.AlreadyExisting].Length, 2)));
+        if (ProgressStatus.Files[FileObject.CopyResult.FileAlreadyExists].Count > 0)
+          errors.Add(string.Format(Resources.ProgressDialog_AlreadyExistingFiles_Template, Converter.PrettyNumberConverter(ProgressStatus.Files[FileObject.CopyResult.FileAlreadyExists].Count),
+            Converter.ConvertBytes((ulong)ProgressStatus.Files[FileObject.CopyResult.FileAlreadyExists].Length, 2)));
 
         if (errors.Count == 1) return string.Format(Resources.ProgressDialog_Restore_Failed_Summary_Template, errors[0]);
         if (errors.Count > 1)

@@ -37,16 +37,16 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
     // Counters per op-type, computed from the Actions snapshot
 
 
-    public int NewCount => Actions.Count(a => a.Op == SyncOp.ADD);
+    public int NewCount => Actions.Count(a => a.Op == SyncOp.Copy);
     /// <summary>
-    /// Content, data and time changes all count as changed.
+    /// Overwrites, with or without a kept version, count as changed.
     /// </summary>
-    public int ChangedCount => Actions.Count(a => a.Op == SyncOp.CHANGED || a.Op == SyncOp.DATA_CHANGED || a.Op == SyncOp.TIME_CHANGED);
-    public int MovedCount => Actions.Count(a => a.Op == SyncOp.MOVED);
+    public int ChangedCount => Actions.Count(a => a.Op == SyncOp.Overwrite || a.Op == SyncOp.VersionCopy);
+    public int MovedCount => Actions.Count(a => a.Op == SyncOp.Move);
     /// <summary>
-    /// Moved-away entries count as removed from this folder, while MOVED counts separately.
+    /// Deleted files and folders count as removed, while moves count separately.
     /// </summary>
-    public int RemovedCount => Actions.Count(a => a.Op == SyncOp.DELETED || a.Op == SyncOp.MOVED_AWAY);
+    public int RemovedCount => Actions.Count(a => a.Op == SyncOp.Delete || a.Op == SyncOp.DeleteFolder);
 
 
     // ---------------------------------------

@@ -30,8 +30,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         case SyncPair.SyncModeEnum.Contribute: return Resources.SyncMode_Contribute_Title;
         case SyncPair.SyncModeEnum.Merge: return Resources.SyncMode_Merge_Title;
         // Mirror uses the Echo title and text resources but the Mirror name resource.
-        case SyncPair.SyncModeEnum.Mirror: return Resources.SyncMode_Echo_Title;
-        case SyncPair.SyncModeEnum.Sync: return Resources.SyncMode_Sync_Title;
+        case SyncPair.SyncModeEnum.Echo: return Resources.SyncMode_Echo_Title;
+        case SyncPair.SyncModeEnum.Synchronize: return Resources.SyncMode_Sync_Title;
         case SyncPair.SyncModeEnum.Backup:
         default: return Resources.SyncMode_Backup_Title;
       }
@@ -46,8 +46,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         // text.
         case SyncPair.SyncModeEnum.Contribute: return Resources.SyncMode_Copy_Name;
         case SyncPair.SyncModeEnum.Merge: return Resources.SyncMode_Merge_Name;
-        case SyncPair.SyncModeEnum.Mirror: return Resources.SyncMode_Mirror_Name;
-        case SyncPair.SyncModeEnum.Sync: return Resources.SyncMode_Sync_Name;
+        case SyncPair.SyncModeEnum.Echo: return Resources.SyncMode_Mirror_Name;
+        case SyncPair.SyncModeEnum.Synchronize: return Resources.SyncMode_Sync_Name;
         case SyncPair.SyncModeEnum.Backup:
         default: return Resources.SyncMode_Backup_Name;
       }
@@ -60,8 +60,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
       {
         case SyncPair.SyncModeEnum.Contribute: return Resources.SyncMode_Contribute_Text;
         case SyncPair.SyncModeEnum.Merge: return Resources.SyncMode_Merge_Text;
-        case SyncPair.SyncModeEnum.Mirror: return Resources.SyncMode_Echo_Text;
-        case SyncPair.SyncModeEnum.Sync: return Resources.SyncMode_Sync_Text;
+        case SyncPair.SyncModeEnum.Echo: return Resources.SyncMode_Echo_Text;
+        case SyncPair.SyncModeEnum.Synchronize: return Resources.SyncMode_Sync_Text;
         case SyncPair.SyncModeEnum.Backup:
         default: return Resources.SyncMode_Backup_Text;
       }
@@ -78,8 +78,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
       {
         case SyncPair.SyncModeEnum.Contribute: return "Icon.Mode.Copy";
         case SyncPair.SyncModeEnum.Merge: return "Icon.Mode.Merge";
-        case SyncPair.SyncModeEnum.Mirror: return "Icon.Mode.Mirror";
-        case SyncPair.SyncModeEnum.Sync: return "Icon.Mode.Sync";
+        case SyncPair.SyncModeEnum.Echo: return "Icon.Mode.Mirror";
+        case SyncPair.SyncModeEnum.Synchronize: return "Icon.Mode.Sync";
         case SyncPair.SyncModeEnum.Backup:
         default: return "Icon.Mode.Backup";
       }
@@ -103,8 +103,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
       {
         case SyncPair.SyncModeEnum.Contribute: return "Icon.Folder.Blue";
         case SyncPair.SyncModeEnum.Merge: return "Icon.Folder.Green";
-        case SyncPair.SyncModeEnum.Mirror: return "Icon.Folder.Red";
-        case SyncPair.SyncModeEnum.Sync: return "Icon.Folder.Purple";
+        case SyncPair.SyncModeEnum.Echo: return "Icon.Folder.Red";
+        case SyncPair.SyncModeEnum.Synchronize: return "Icon.Folder.Purple";
         case SyncPair.SyncModeEnum.Backup:
         // Backup uses the same yellow key as the source folder.
         default: return SourceFolderIconKey;

@@ -25,10 +25,10 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 // Skip text instead of throwing.
                 return _action.Op switch
                 {
-                    SyncOp.Create => Properties.Resources.SyncPreview_Action_Create,
+                    SyncOp.Copy => Properties.Resources.SyncPreview_Action_Create,
                     SyncOp.Overwrite => Properties.Resources.SyncPreview_Action_Overwrite,
-                    SyncOp.Version => Properties.Resources.SyncPreview_Action_Version,
-                    SyncOp.DeleteRight or SyncOp.DeleteLeft => Properties.Resources.SyncPreview_Action_Delete,
+                    SyncOp.VersionCopy => Properties.Resources.SyncPreview_Action_Version,
+                    SyncOp.Delete or SyncOp.DeleteFolder => Properties.Resources.SyncPreview_Action_Delete,
                     SyncOp.Conflict => Properties.Resources.SyncPreview_Action_Conflict,
                     SyncOp.Move => Properties.Resources.SyncPreview_Action_Move,
                     _ => Properties.Resources.SyncPreview_Action_Skip,
@@ -48,8 +48,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 // glyph, so the column stays blank.
                 return _action.Direction switch
                 {
-                    SyncSide.Right => "→",
-                    SyncSide.Left => "←",
+                    SyncSide.LeftToRight => "→",
+                    SyncSide.RightToLeft => "←",
                     _ => string.Empty,
                 };
             }
@@ -79,10 +79,10 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 // the resource dictionary changes.
                 var key = _action.Op switch
                 {
-                    SyncOp.Create => "AutoBackup_Green_Brush",
-                    SyncOp.Overwrite or SyncOp.Version or SyncOp.Conflict => "AutoBackup_Blue_Brush",
+                    SyncOp.Copy => "AutoBackup_Green_Brush",
+                    SyncOp.Overwrite or SyncOp.VersionCopy or SyncOp.Conflict => "AutoBackup_Blue_Brush",
                     SyncOp.Move => "AutoBackup_DarkGrey_Brush",
-                    SyncOp.DeleteLeft or SyncOp.DeleteRight => "CheckedRedBrush",
+                    SyncOp.Delete or SyncOp.DeleteFolder => "CheckedRedBrush",
                     _ => "AutoBackup_DarkGrey_Brush",
                 };
                 // Application.Current can be null outside a running WPF app, and the key may be

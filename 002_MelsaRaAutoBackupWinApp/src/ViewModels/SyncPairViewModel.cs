@@ -337,7 +337,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 public bool HasReport => ReportPath != null;
 
                 /// <summary>True when the last run completed but skipped files.</summary>
-                public bool HasSkippedFiles => SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.SuccessWithSkips && SyncPair.LastRunSkippedCount > 0;
+                public bool HasSkippedFiles => SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithSkipped && SyncPair.LastRunSkippedCount > 0;
 
                 private bool LastRunErrorsAreTransient => Logic.RunErrorSummary.IsTransient(SyncPair);
 
@@ -355,10 +355,10 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                                 string format;
                                 switch (SyncPair.LastRunErrorReason)
                                 {
-                                        case RunIssueReason.FilesInUse:
+                                        case RunIssueReason.Locked:
                                                 format = one ? Properties.Resources.Issue_FilesInUse_Detail_One : Properties.Resources.Issue_FilesInUse_Detail;
                                                 break;
-                                        case RunIssueReason.FilesGone:
+                                        case RunIssueReason.Vanished:
                                                 format = one ? Properties.Resources.Issue_FilesGone_Detail_One : Properties.Resources.Issue_FilesGone_Detail;
                                                 break;
                                         default:
@@ -773,7 +773,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 public Visibility SkipVisibility => CanSkipRun ? Visibility.Visible : Visibility.Collapsed;
 
                 /// <summary>True when the pair has run before and its last due run was skipped.</summary>
-                public bool IsRunSkipped => WasRun && SyncPair.Schedule != null && SyncPair.Schedule.SkipReason == Scheduling.SkipCause.None && ScheduleCalculator.IsSkipped(SyncPair.Schedule, DateTime.Now);
+                public bool IsRunSkipped => WasRun && SyncPair.Schedule != null && SyncPair.Schedule.SkipReason == Scheduling.SkipCause.User && ScheduleCalculator.IsSkipped(SyncPair.Schedule, DateTime.Now);
 
                 public Visibility SkippedVisibility => IsRunSkipped ? Visibility.Visible : Visibility.Collapsed;
 
@@ -1093,7 +1093,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                         _missingSourcePath = FindMissingSource();
                         if (!String.IsNullOrEmpty(_missingSourcePath))
                                 return PairIssueKind.SourceMissing;
-                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.FatalFailure)
+                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Failed)
                                 return PairIssueKind.LastRunFailed;
                         // A local destination that cannot be reached: the volume guard tells an absent drive from a different volume in its place.
                         if (!IsTargetAvailable)
@@ -1115,13 +1115,13 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                         }
                         // A shortfall counts only on a partial or stopped run; a run that later
                         // worked leaves the old figure unused.
-                        if (SyncPair.LastRunDestinationShortfall > 0 && (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.PartialSuccess || SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Cancelled))
+                        if (SyncPair.LastRunDestinationShortfall > 0 && (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithErrors || SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.Cancelled))
                                 return PairIssueKind.DestinationFull;
                         // A partial run whose errors are all transient falls through to the later
                         // checks and can end as healthy.
-                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.PartialSuccess && !LastRunErrorsAreTransient)
+                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithErrors && !LastRunErrorsAreTransient)
                                 return PairIssueKind.LastRunHadErrors;
-                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.SourcePathNotSkippable)
+                        if (SyncPair.LastRunOutcome == SyncPair.LastRunOutcomeEnum.CompletedWithWarnings)
                                 return PairIssueKind.SourceSkipped;
                         if (WasCancelled)
                                 return PairIssueKind.Cancelled;

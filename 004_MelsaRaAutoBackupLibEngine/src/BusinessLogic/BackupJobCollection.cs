@@ -125,7 +125,7 @@ public class BackupJobCollection : List<BackupJob>
   /// With mediaFileTypesOnly set, only a job that carries file group IDs is removed, so a plain
   /// whole-folder job on the same path survives a media removal.
   /// </summary>
-  public static bool RemoveFolderFromBackup(string path, bool mediaFileTypesOnly)
+  public static bool RemoveFolderFromBackup(string path, bool mediaFileTypesOnly = false)
   {
     if (string.IsNullOrEmpty(path))
       return false;
@@ -139,7 +139,7 @@ public class BackupJobCollection : List<BackupJob>
   /// A job with null FileGroupIDs counts as a whole-folder job. A non-empty list counts as
   /// media-only, and an empty list counts as whole-folder.
   /// </summary>
-  public static bool ContainsVisibleFolderInBackup(string path, bool mediaFileTypesOnly)
+  public static bool ContainsVisibleFolderInBackup(string path, bool mediaFileTypesOnly = false)
   {
     BackupJob existingFolder = AppConfig.Settings.BackupJobs.FindExistingFolder(path);
     if (existingFolder == (BackupJob) null)

@@ -679,7 +679,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 }
                 // Local with drive letter: D:\Music -> D\Music (keeps backslash separators; the
                 // colon is removed).
-                return full.Replace(":", "");
+                return full.Replace(":", "").TrimStart('/');
             }
             catch
             {

@@ -35,7 +35,10 @@ public sealed class VolumeSpaceMonitor
         if (string.IsNullOrEmpty(path)) return string.Empty;
         try
         {
-            return Path.GetPathRoot(Path.GetFullPath(path)) ?? string.Empty;
+            string full = Path.GetFullPath(path);
+            if (OperatingSystem.IsWindows()) return Path.GetPathRoot(full) ?? string.Empty;
+            // Off Windows every path starts at "/": the volume is the mount point holding the path.
+            return MelsaRa.Shared.Lib.Base.FileEx.FileOps.GetDriveInfo(full)?.Name ?? "/";
         }
         catch
         {

@@ -170,7 +170,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
                         folder.IncludeSubfolders);
                     library.Category = folder.IsLibrary
                         ? BackupSourceItem.SortCategory.Library
-                        : BackupSourceItem.SortCategory.Regular;
+                        : BackupSourceItem.SortCategory.ProfileFiles;
                     Add(library);
                 }
 
@@ -761,7 +761,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
         {
             // Volatile files are skipped, except under OneDrive accounts.
             var underOneDrive = CloudFolderCollection.IsUnderOneDriveAccount(path);
-            var m = FolderMeasure.Measure(path, includeSubfolders, isFile, skipVolatile: !underOneDrive);
+            var m = FolderMeasure.Measure(path, includeSubfolders, isFile, applyDefaultExclusions: !underOneDrive);
             return new FolderSize
             {
                 Count = m.Count,

@@ -355,7 +355,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             bool stayResident = MelsaRa.AutoBackup.LibEngine.Configuration.AppConfig.Settings.StayResidentInTray;
             // Background runs need both autostart and staying resident in the tray. If either is
             // missing, a prompt is shown.
-            bool backgroundRunIsSet = mode != MelsaRa.AutoBackup.LibEngine.Windows.AutostartMode.None && stayResident;
+            bool backgroundRunIsSet = mode != MelsaRa.AutoBackup.LibEngine.Windows.AutostartMode.Disabled && stayResident;
 
             if (backgroundRunIsSet)
             {

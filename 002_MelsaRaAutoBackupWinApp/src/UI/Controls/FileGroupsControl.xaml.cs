@@ -114,7 +114,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             {
                 // Any ContentType other than Empty marks a built-in group; a single one in the
                 // selection disables Remove for the whole selection.
-                if (item.FileType != FileGroup.ContentType.Empty)
+                if (item.FileType != FileGroup.ContentType.Custom)
                 {
                     hasSystemItem = true;
                     break;

@@ -197,7 +197,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             _detailSourceRow.Set(source);
             _detailDestinationRow.Set(target);
             _detailSubfoldersRow.Set(SubfoldersText(pair));
-            _detailChangeDetectionRow.Set(pair.ChangeDetection == SyncPair.ChangeDetectionEnum.ChangeDetection_File
+            _detailChangeDetectionRow.Set(pair.ChangeDetection == SyncPair.ChangeDetectionEnum.MetadataPlusHash
                 ? Localization.ProgressPage_ChangeDetection_Content
                 : Localization.ProgressPage_ChangeDetection_Metadata);
             // Backup-mode pairs leave the disposal row empty, so it stays hidden.
@@ -205,8 +205,8 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             {
                 _detailDisposalRow.Set(pair.DeletionDisposal switch
                 {
-                    SyncPair.DeletionDisposalEnum.DeletionDisposal_Versions => Localization.ProgressPage_Disposal_Versions,
-                    SyncPair.DeletionDisposalEnum.DeletionDisposal_Permanent => Localization.ProgressPage_Disposal_Permanent,
+                    SyncPair.DeletionDisposalEnum.VersionedArchive => Localization.ProgressPage_Disposal_Versions,
+                    SyncPair.DeletionDisposalEnum.PermanentDelete => Localization.ProgressPage_Disposal_Permanent,
                     _ => Localization.ProgressPage_Disposal_RecycleBin,
                 });
             }
@@ -771,7 +771,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
 
         private static string ErrorSummary(ProgressStatus progressStatus)
         {
-            long failed = progressStatus.Files[FileObject.CopyResult.Failed].Count;
+            long failed = progressStatus.Files[FileObject.CopyResult.Error].Count;
             if (failed <= 0)
             {
                 return "";
@@ -779,12 +779,12 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             var parts = new List<string>();
             foreach (RunIssueReason reason in progressStatus.Errors.ReasonsByCount())
             {
-                // Skipped and up-to-date reasons are not failures and are left out of the error
-                // counts.
-                if (reason == RunIssueReason.Skipped || reason == RunIssueReason.AlreadyUpToDate)
+                // Items skipped as being on another volume are not failures and are left out of the
+                // error counts.
+                if (reason == RunIssueReason.SourceVolumeMismatch)
                 {
                     // The plain failed count is used when every listed reason was filtered out.
-                    continue; // Neither is a failure
+                    continue; // Not a failure
                 }
                 parts.Add(string.Format(CultureInfo.CurrentCulture, ErrorReasonTemplate(reason),
                     ((long)progressStatus.Errors.CountOf(reason)).PrettyNumberConverter()));
@@ -797,7 +797,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
 
         private void UpdateUpToDateRow(ProgressStatus progressStatus)
         {
-            FileStats upToDate = progressStatus.Files[FileObject.CopyResult.UpToDate];
+            FileStats upToDate = progressStatus.Files[FileObject.CopyResult.FileAlreadyExists];
             _progressUpToDateRow.Set(upToDate.Count > 0
                 ? String.Format(CultureInfo.CurrentCulture, Localization.ProgressPage_Progress_UpToDate_Template,
                     upToDate.Count.PrettyNumberConverter(), ((ulong)Math.Max(0, upToDate.Length)).ConvertBytes(2, true))
@@ -851,7 +851,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
 
         private void UpdateWarningCard(ProgressStatus progressStatus)
         {
-            bool driveMissing = progressStatus.OperationStatus == ProgressStatus.OperationStatusType.Drive_Missing;
+            bool driveMissing = progressStatus.OperationStatus == ProgressStatus.OperationStatusType.MissingDrive;
             if (driveMissing)
             {
                 WarningCardTitle.Text = Localization.ProgressPage_Warning_MissingDrive_Title;
@@ -1116,12 +1116,10 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             Elapsed.Stop();
             ClockTimer.Stop();
 
-            bool error = LastProgressStatus.Files[FileObject.CopyResult.Failed].Count > 0;
-            // Finished with warnings (no failures): obsolete versions left over or space
-            // reclaim notices in this run.
+            bool error = LastProgressStatus.Files[FileObject.CopyResult.Error].Count > 0;
+            // Finished with warnings (no failures): space reclaim notices in this run.
             bool warning = !error
-                && ((LastProgressStatus.LiveIssues?.CountOf(RunIssueReason.ObsoleteVersionsRemaining) ?? 0) > 0
-                    || LastProgressStatus.SpaceReclaims.Count > 0);
+                && LastProgressStatus.SpaceReclaims.Count > 0;
             HeroStatusText.Text = FinishedStatusText(cancelled, error, warning);
             // Cancelled and warning both use the warning brush ahead of error; a cancelled run
             // that also had failures is still shown in orange.
@@ -1147,8 +1145,8 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
             _progressScanFolderRow.IsVisible = false;
             _progressCleanupRow.IsVisible = false;
             HeroCompletedDuration.Text = TotalDurationText;
-            HeroCompletedTransferred.Text = LastProgressStatus.Files[FileObject.CopyResult.Copied].Length > 0
-                ? ((ulong)LastProgressStatus.Files[FileObject.CopyResult.Copied].Length).ConvertBytes(2, true)
+            HeroCompletedTransferred.Text = LastProgressStatus.Files[FileObject.CopyResult.Success].Length > 0
+                ? ((ulong)LastProgressStatus.Files[FileObject.CopyResult.Success].Length).ConvertBytes(2, true)
                 : "-";
             HeroCompletedFinishedAt.Text = System.DateTime.Now.ToString("g", System.Globalization.CultureInfo.CurrentCulture);
             ShowResultIcon(cancelled, error);
@@ -1321,8 +1319,8 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
 
         private static string ErrorReasonTemplate(RunIssueReason reason) => reason switch
         {
-            RunIssueReason.DestinationInsufficientSpace => Localization.ProgressPage_Error_Reason_DestinationFull,
-            RunIssueReason.NetworkError => Localization.ProgressPage_Error_Reason_DownloadFailed,
+            RunIssueReason.DestinationFull => Localization.ProgressPage_Error_Reason_DestinationFull,
+            RunIssueReason.DownloadFailed => Localization.ProgressPage_Error_Reason_DownloadFailed,
             RunIssueReason.NoSpaceToDownload => Localization.ProgressPage_Error_Reason_NoSpaceToDownload,
             _ => Localization.ProgressPage_Error_Reason_Failed,
         };
@@ -1330,16 +1328,16 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
         private static string SkippedSummary(ProgressStatus progressStatus)
         {
             var parts = new List<string>();
-            if (progressStatus.Files[FileObject.CopyResult.MissingSource].Count > 0)
+            if (progressStatus.Files[FileObject.CopyResult.FileWasDeleted].Count > 0)
             {
                 parts.Add(string.Format(CultureInfo.CurrentCulture, Localization.ProgressDialog_MissingFiles_Template,
-                    progressStatus.Files[FileObject.CopyResult.MissingSource].Count.PrettyNumberConverter(),
-                    ((ulong)Math.Max(0, progressStatus.Files[FileObject.CopyResult.MissingSource].Length)).ConvertBytes(2, true)));
+                    progressStatus.Files[FileObject.CopyResult.FileWasDeleted].Count.PrettyNumberConverter(),
+                    ((ulong)Math.Max(0, progressStatus.Files[FileObject.CopyResult.FileWasDeleted].Length)).ConvertBytes(2, true)));
             }
-            if (progressStatus.Files[FileObject.CopyResult.Locked].Count > 0)
+            if (progressStatus.Files[FileObject.CopyResult.FileIsLocked].Count > 0)
             {
                 parts.Add(string.Format(CultureInfo.CurrentCulture, Localization.ProgressDialog_LockedFiles_Template,
-                    progressStatus.Files[FileObject.CopyResult.Locked].Count.PrettyNumberConverter()));
+                    progressStatus.Files[FileObject.CopyResult.FileIsLocked].Count.PrettyNumberConverter()));
             }
             if (progressStatus.SkippedFiles.Count > 0)
             {

@@ -30,7 +30,7 @@ public partial class AdvancedSettingsDialog {
     /// </summary>
     private static readonly long[] FileSizeSteps = [0, 100 * KByte, 500 * KByte, 1024 * KByte, 2 * 1024 * KByte, 10 * 1024 * KByte, 100 * 1024 * KByte];
 
-    public AdvancedSettingsDialog(bool skipHidden, bool skipSystem, bool skipReadOnly, bool useHash, bool detectRenames, OnlineFileHandlingEnum online, ConflictPolicyEnum conflict, SyncModeEnum mode, long minFileSize, long maxFileSize, bool useRecordedDestinationState, bool confirmDeletions, DeletionDisposalEnum disposal = DeletionDisposalEnum.Trash) {
+    public AdvancedSettingsDialog(bool skipHidden, bool skipSystem, bool skipReadOnly, bool useHash, bool detectRenames, OnlineFileHandlingEnum online, ConflictPolicyEnum conflict, SyncModeEnum mode, long minFileSize, long maxFileSize, bool useRecordedDestinationState, bool confirmDeletions, DeletionDisposalEnum disposal = DeletionDisposalEnum.RecycleBin) {
         this.InitializeComponent();
         Adv_SkipHidden.IsChecked = skipHidden;
         Adv_SkipSystem.IsChecked = skipSystem;
@@ -54,15 +54,15 @@ public partial class AdvancedSettingsDialog {
         Adv_DisposalPanel.Visibility = mode == SyncModeEnum.Backup ? Visibility.Collapsed : Visibility.Visible;
         switch (conflict) {
             case ConflictPolicyEnum.KeepBoth: Adv_Conflict_KeepBoth.IsChecked = true; break;
-            case ConflictPolicyEnum.Left: Adv_Conflict_Left.IsChecked = true; break;
-            case ConflictPolicyEnum.Right: Adv_Conflict_Right.IsChecked = true; break;
+            case ConflictPolicyEnum.LeftWins: Adv_Conflict_Left.IsChecked = true; break;
+            case ConflictPolicyEnum.RightWins: Adv_Conflict_Right.IsChecked = true; break;
             case ConflictPolicyEnum.Skip: Adv_Conflict_Skip.IsChecked = true; break;
             // Newest also covers any value without its own button, and SelectedConflict returns it
             // when nothing else is checked.
             default: Adv_Conflict_Newest.IsChecked = true; break;
         }
         // Conflict choices only apply to modes that copy both ways.
-        bool showConflict = mode is SyncModeEnum.TwoWay or SyncModeEnum.Synchronize;
+        bool showConflict = mode is SyncModeEnum.Merge or SyncModeEnum.Synchronize;
         Adv_ConflictPanel.Visibility = showConflict ? Visibility.Visible : Visibility.Collapsed;
     }
 
@@ -89,12 +89,12 @@ public partial class AdvancedSettingsDialog {
     }
 
     private static bool ModeCanDelete(SyncModeEnum mode) {
-        return mode is SyncModeEnum.Mirror or SyncModeEnum.Synchronize;
+        return mode is SyncModeEnum.Echo or SyncModeEnum.Synchronize;
     }
 
     private void SelectDisposal(DeletionDisposalEnum disposal) {
         // Any value other than Delete maps to the recycle bin item.
-        string wanted = disposal == DeletionDisposalEnum.Delete ? "PermanentDelete" : "RecycleBin";
+        string wanted = disposal == DeletionDisposalEnum.PermanentDelete ? "PermanentDelete" : "RecycleBin";
         foreach (object? item in Adv_Disposal.Items) {
             if (item is not ComboBoxItem c) continue;
             if (string.Equals(c.Tag as string, wanted, System.StringComparison.Ordinal)) {
@@ -107,8 +107,8 @@ public partial class AdvancedSettingsDialog {
     }
 
     private DeletionDisposalEnum SelectedDisposal() {
-        if (Adv_Disposal.SelectedItem is ComboBoxItem { Tag: string s } && string.Equals(s, "PermanentDelete", System.StringComparison.Ordinal)) return DeletionDisposalEnum.Delete;
-        return DeletionDisposalEnum.Trash;
+        if (Adv_Disposal.SelectedItem is ComboBoxItem { Tag: string s } && string.Equals(s, "PermanentDelete", System.StringComparison.Ordinal)) return DeletionDisposalEnum.PermanentDelete;
+        return DeletionDisposalEnum.RecycleBin;
     }
 
     private void InitFileSizeCombos(long min, long max) {
@@ -181,14 +181,14 @@ public partial class AdvancedSettingsDialog {
             return result;
         }
         // With no parseable tag selected, Auto is returned.
-        return OnlineFileHandlingEnum.Auto;
+        return OnlineFileHandlingEnum.Smart;
     }
 
     private ConflictPolicyEnum SelectedConflict() {
         if (Adv_Conflict_KeepBoth.IsChecked == true) return ConflictPolicyEnum.KeepBoth;
-        if (Adv_Conflict_Left.IsChecked == true) return ConflictPolicyEnum.Left;
-        if (Adv_Conflict_Right.IsChecked == true) return ConflictPolicyEnum.Right;
+        if (Adv_Conflict_Left.IsChecked == true) return ConflictPolicyEnum.LeftWins;
+        if (Adv_Conflict_Right.IsChecked == true) return ConflictPolicyEnum.RightWins;
         if (Adv_Conflict_Skip.IsChecked == true) return ConflictPolicyEnum.Skip;
-        return ConflictPolicyEnum.Newest;
+        return ConflictPolicyEnum.NewestWins;
     }
 }

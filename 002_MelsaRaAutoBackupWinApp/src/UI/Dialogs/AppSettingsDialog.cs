@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows;
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.Windows;
@@ -10,7 +11,7 @@ using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.Base.Support;
 using MelsaRa.Shared.Lib.UI.Dialogs;
 using MelsaRa.Shared.Lib.UI.Settings;
-using TrayNotificationLevel = MelsaRa.AutoBackup.LibEngine.Configuration.Settings.TrayNotificationLevel;
+using TrayNotificationLevel = MelsaRa.AutoBackup.LibEngine.Settings.TrayNotificationLevel;
 using WinAppProperties = MelsaRa.AutoBackup.WinApp.Properties;
 
 namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
@@ -551,7 +552,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
             // as the log line and the message both state.
             AppConfig.Settings.PermanentLocationWanted = true;
             AppConfig.Settings.ProgramLocationConfigured = true;
-            AppConfig.Save(showError: true);
+            AppConfig.Save(true);
 
             Internals.Log?.Info("AppSettingsDialog: the user asked for the move to '{0}'; it happens at the next start.",
                 ProgramLocation.PermanentFolder);
@@ -599,7 +600,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
             // The choice is saved NOW, before the shortcuts are written, so that
             // the decision is kept even if the program stops in between.
             AppConfig.Settings.ProgramLocationConfigured = true;
-            AppConfig.Save(showError: true);
+            AppConfig.Save(true);
 
             // Each shortcut is written only if its own toggle changed, so an untouched shortcut
             // that the user created or removed by hand is left alone.

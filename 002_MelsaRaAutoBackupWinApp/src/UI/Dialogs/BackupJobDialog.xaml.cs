@@ -149,7 +149,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Logging.Internals.Log?.Debug("Initialize BackupJobItem/process items");
+            Shared.Lib.Base.Logging.Internals.Log?.Debug("Initialize BackupJobItem/process items");
 
             DataContext = BackupJobItemVM;
         }

@@ -42,8 +42,8 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
             else
             {
                 OriginalFileGroup = null;
-                NewFileGroup = new FileGroup(includeContent: FileGroup.ContentType.FileExtensions,
-                    Guid.NewGuid(), originalPathList: null);
+                NewFileGroup = new FileGroup(fileType: FileGroup.ContentType.Custom,
+                    Guid.NewGuid(), fileExtensions: null);
 
                 Title = Properties.Resources.FileGroupDialog_Title_Add;
             }
@@ -64,7 +64,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 
             // Only extension-based groups may be renamed; every other content type gets a
             // read-only name and a notice.
-            if (FileGroupVM.FileType == LibEngine.DataStructures.FileGroup.ContentType.FileExtensions)
+            if (FileGroupVM.FileType == LibEngine.DataStructures.FileGroup.ContentType.Custom)
             {
                 FileGroupDialog_Name_ReadOnly.Visibility = System.Windows.Visibility.Collapsed;
             }

@@ -25,7 +25,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 			{
 				return dialog.MsgBoxResult;
 			}
-			return MissingDriveResult.Undefined;
+			return MissingDriveResult.None;
 		}
 	}
 

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Controls = MelsaRa.Shared.Lib.UI.Controls;
 using System.Windows.Shell;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.Sync;
@@ -12,6 +11,7 @@ using MelsaRa.Shared.Lib.UI.Converter;
 
 namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 {
+  using Controls = MelsaRa.Shared.Lib.UI.Controls;
   public partial class ReportDialog : Window
   {
     private IReadOnlyList<RunReport> _reports = new List<RunReport>();
@@ -205,7 +205,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 
       SummaryRows.ItemsSource = rows;
 
-      bool hasOutcome = !report.IsLive && (report.Outcome == SyncPair.LastRunOutcomeEnum.Succeeded || report.Outcome == SyncPair.LastRunOutcomeEnum.SucceededWithErrors || report.Outcome == SyncPair.LastRunOutcomeEnum.SucceededWithSkipped || report.Outcome == SyncPair.LastRunOutcomeEnum.SucceededWithWarnings);
+      bool hasOutcome = !report.IsLive && (report.Outcome == SyncPair.LastRunOutcomeEnum.Success || report.Outcome == SyncPair.LastRunOutcomeEnum.CompletedWithErrors || report.Outcome == SyncPair.LastRunOutcomeEnum.CompletedWithSkipped || report.Outcome == SyncPair.LastRunOutcomeEnum.CompletedWithWarnings);
       // Totals appear only for one of the succeeded outcomes with a positive planned count.
       // Failed, cancelled and live runs show no total line.
       if (!hasOutcome || report.PlannedCount <= 0L)
@@ -355,10 +355,10 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 
     private static string OutcomeText(SyncPair.LastRunOutcomeEnum outcome) => outcome switch
     {
-      SyncPair.LastRunOutcomeEnum.Succeeded => Properties.Resources.Report_Outcome_Success,
-      SyncPair.LastRunOutcomeEnum.SucceededWithErrors => Properties.Resources.Report_Outcome_WithErrors,
-      SyncPair.LastRunOutcomeEnum.SucceededWithSkipped => Properties.Resources.Report_Outcome_WithSkipped,
-      SyncPair.LastRunOutcomeEnum.SucceededWithWarnings => Properties.Resources.Report_Outcome_WithWarnings,
+      SyncPair.LastRunOutcomeEnum.Success => Properties.Resources.Report_Outcome_Success,
+      SyncPair.LastRunOutcomeEnum.CompletedWithErrors => Properties.Resources.Report_Outcome_WithErrors,
+      SyncPair.LastRunOutcomeEnum.CompletedWithSkipped => Properties.Resources.Report_Outcome_WithSkipped,
+      SyncPair.LastRunOutcomeEnum.CompletedWithWarnings => Properties.Resources.Report_Outcome_WithWarnings,
       SyncPair.LastRunOutcomeEnum.Failed => Properties.Resources.Report_Outcome_Failed,
       SyncPair.LastRunOutcomeEnum.Cancelled => Properties.Resources.Report_Outcome_Cancelled,
       _ => "",
@@ -481,7 +481,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
         }
       }
 
-      private static readonly RunIssueReason[] QuietableReasons = new[] { RunIssueReason.Skipped, RunIssueReason.Error, RunIssueReason.AccessDenied };
+      private static readonly RunIssueReason[] QuietableReasons = new[] { RunIssueReason.SourceVolumeMismatch, RunIssueReason.Failed, RunIssueReason.Locked };
     }
   }
 }

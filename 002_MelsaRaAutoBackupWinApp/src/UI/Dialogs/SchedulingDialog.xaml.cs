@@ -250,7 +250,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
             {
                 Scheduling.RecurrencePattern.Weekly => CadenceChoice.Weekly,
                 Scheduling.RecurrencePattern.Monthly => CadenceChoice.Monthly,
-                Scheduling.RecurrencePattern.Interval => Scheduling.IntervalMinutes == 15 ? CadenceChoice.Every15 : CadenceChoice.Hourly,
+                Scheduling.RecurrencePattern.Hourly => Scheduling.IntervalMinutes == 15 ? CadenceChoice.Every15 : CadenceChoice.Hourly,
                 Scheduling.RecurrencePattern.Continuous => CadenceChoice.Continuous,
                 _ => CadenceChoice.Daily
             };
@@ -414,14 +414,14 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
                     break;
 
                 case CadenceChoice.Hourly:
-                    Scheduling.Recurrence = Scheduling.RecurrencePattern.Interval;
+                    Scheduling.Recurrence = Scheduling.RecurrencePattern.Hourly;
                     // Hourly is stored as a 60-minute interval. ChoiceFromScheduling reads any
                     // non-15 interval back as Hourly.
                     Scheduling.IntervalMinutes = 60;
                     break;
 
                 case CadenceChoice.Every15:
-                    Scheduling.Recurrence = Scheduling.RecurrencePattern.Interval;
+                    Scheduling.Recurrence = Scheduling.RecurrencePattern.Hourly;
                     Scheduling.IntervalMinutes = 15;
                     break;
 

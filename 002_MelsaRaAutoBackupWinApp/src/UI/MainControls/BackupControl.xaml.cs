@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
@@ -808,7 +809,7 @@ public partial class BackupControl : UserControl
                 continue;
 
             if (schedule)
-                pair.Schedule.DeferUntil(ScheduleCalculator.SkipTarget(pair.Schedule, now) ?? NextFullHour(now));
+                pair.Schedule.DeferUntil(ScheduleCalculator.SkipTarget(pair.Schedule, now) ?? NextFullHour(now), Scheduling.SkipCause.User);
             else
                 pair.Schedule.Enabled = false; // manual until they switch it on
         }
@@ -901,7 +902,7 @@ public partial class BackupControl : UserControl
                 {
                     // Online handling has no screen of its own: the smart choice is
                     // taken here, and the Summary card stays for changing it.
-                    if (_advOnlineHandling == SyncPair.OnlineFileHandlingEnum.NotSet)
+                    if (_advOnlineHandling == SyncPair.OnlineFileHandlingEnum.Ask)
                         _advOnlineHandling = ComputeSmartOnlineHandling();
 
                     GoToTargetStep();
@@ -1082,7 +1083,7 @@ public partial class BackupControl : UserControl
         // Without cloud bytes and without cloud sources, Download is returned and nothing is
         // decided.
         if (cloudBytes <= 0 && !anyCloudSource)
-            return SyncPair.OnlineFileHandlingEnum.Download; // no cloud sources at all - nothing to decide
+            return SyncPair.OnlineFileHandlingEnum.DownloadAll; // no cloud sources at all - nothing to decide
 
         // Headroom is measured on a source's volume - the cloud files are
         // materialised onto the machine.
@@ -1204,7 +1205,7 @@ public partial class BackupControl : UserControl
         Backup_ProgressControl.CallAfterFinishedFunction = UpdateAfterBackup;
 
         SyncPair.SyncModeEnum runMode = IsBackupWorkflow ? SyncPair.SyncModeEnum.Backup : SelectedMode;
-        Backup_ProgressControl.Init(runMode == SyncPair.SyncModeEnum.Backup ? ProgressControl.ViewType.BackupOnly : ProgressControl.ViewType.Sync, null);
+        Backup_ProgressControl.Init(runMode == SyncPair.SyncModeEnum.Backup ? ProgressControl.ViewType.Backup : ProgressControl.ViewType.Sync, null);
         Backup_ProgressControl.SetRunScope(newPairs);
 
         BackupWorker.ProgressChanged += RunBackup_Worker_ProgressChanged;
@@ -1241,10 +1242,10 @@ public partial class BackupControl : UserControl
     {
         get
         {
-            if (PairMode_Copy.IsChecked == true) return SyncPair.SyncModeEnum.Copy;
-            if (PairMode_Merge.IsChecked == true) return SyncPair.SyncModeEnum.TwoWayMerge;
-            if (PairMode_Mirror.IsChecked == true) return SyncPair.SyncModeEnum.Mirror;
-            if (PairMode_Sync.IsChecked == true) return SyncPair.SyncModeEnum.Sync;
+            if (PairMode_Copy.IsChecked == true) return SyncPair.SyncModeEnum.Contribute;
+            if (PairMode_Merge.IsChecked == true) return SyncPair.SyncModeEnum.Merge;
+            if (PairMode_Mirror.IsChecked == true) return SyncPair.SyncModeEnum.Echo;
+            if (PairMode_Sync.IsChecked == true) return SyncPair.SyncModeEnum.Synchronize;
             // With no radio checked, the mode reads as Backup.
             return SyncPair.SyncModeEnum.Backup;
         }
@@ -1325,12 +1326,12 @@ public partial class BackupControl : UserControl
         System.Windows.Media.Brush ink = ModeInkBrush(mode);
         System.Windows.Media.Brush mutedBrush = TryFindResource("TextMutedBrush") as System.Windows.Media.Brush;
 
-        bool bothWays = mode == SyncPair.SyncModeEnum.TwoWayMerge || mode == SyncPair.SyncModeEnum.Sync;
+        bool bothWays = mode == SyncPair.SyncModeEnum.Merge || mode == SyncPair.SyncModeEnum.Synchronize;
         Flow_ChangesArrow.Data = FlowGeometry(bothWays ? "FlowArrowBothGeo" : "FlowArrowRightGeo");
         Flow_ChangesArrow.Stroke = ink;
 
-        string deletionsGeo = mode == SyncPair.SyncModeEnum.Mirror ? "FlowArrowRightGeo"
-            : mode == SyncPair.SyncModeEnum.Sync ? "FlowArrowBothGeo"
+        string deletionsGeo = mode == SyncPair.SyncModeEnum.Echo ? "FlowArrowRightGeo"
+            : mode == SyncPair.SyncModeEnum.Synchronize ? "FlowArrowBothGeo"
             : "FlowDashGeo";
         Flow_DeletionsArrow.Data = FlowGeometry(deletionsGeo);
         // The deletions line is muted when there is no deletion flow; without the muted brush it
@@ -1354,10 +1355,10 @@ public partial class BackupControl : UserControl
     {
         string suffix = mode switch
         {
-            SyncPair.SyncModeEnum.Copy => "Copy",
-            SyncPair.SyncModeEnum.TwoWayMerge => "Merge",
-            SyncPair.SyncModeEnum.Mirror => "Mirror",
-            SyncPair.SyncModeEnum.Sync => "Sync",
+            SyncPair.SyncModeEnum.Contribute => "Copy",
+            SyncPair.SyncModeEnum.Merge => "Merge",
+            SyncPair.SyncModeEnum.Echo => "Mirror",
+            SyncPair.SyncModeEnum.Synchronize => "Sync",
             _ => "Backup"
         };
 
@@ -1371,10 +1372,10 @@ public partial class BackupControl : UserControl
     {
         switch (mode)
         {
-            case SyncPair.SyncModeEnum.Copy: PairMode_Copy.IsChecked = true; break;
-            case SyncPair.SyncModeEnum.TwoWayMerge: PairMode_Merge.IsChecked = true; break;
-            case SyncPair.SyncModeEnum.Mirror: PairMode_Mirror.IsChecked = true; break;
-            case SyncPair.SyncModeEnum.Sync: PairMode_Sync.IsChecked = true; break;
+            case SyncPair.SyncModeEnum.Contribute: PairMode_Copy.IsChecked = true; break;
+            case SyncPair.SyncModeEnum.Merge: PairMode_Merge.IsChecked = true; break;
+            case SyncPair.SyncModeEnum.Echo: PairMode_Mirror.IsChecked = true; break;
+            case SyncPair.SyncModeEnum.Synchronize: PairMode_Sync.IsChecked = true; break;
             default: PairMode_Backup.IsChecked = true; break;
         }
     }
@@ -1407,7 +1408,7 @@ public partial class BackupControl : UserControl
         {
             // The smart choice is made only when no value is set, so a user's or the defaults'
             // explicit choice is never overwritten.
-            if (_advOnlineHandling == SyncPair.OnlineFileHandlingEnum.NotSet)
+            if (_advOnlineHandling == SyncPair.OnlineFileHandlingEnum.Ask)
                 _advOnlineHandling = ComputeSmartOnlineHandling();
 
             int index = Array.IndexOf(OnlineHandlingChoices, _advOnlineHandling);
@@ -1441,7 +1442,7 @@ public partial class BackupControl : UserControl
     {
         // An out-of-range or empty selection reads as Download, the first choice.
         if (Summary_Online_Combo.SelectedIndex < 0 || Summary_Online_Combo.SelectedIndex >= OnlineHandlingChoices.Length)
-            return SyncPair.OnlineFileHandlingEnum.Download;
+            return SyncPair.OnlineFileHandlingEnum.DownloadAll;
 
         return OnlineHandlingChoices[Summary_Online_Combo.SelectedIndex];
     }
@@ -1449,7 +1450,7 @@ public partial class BackupControl : UserControl
     // Choice order of the card's combo box.
     private static readonly SyncPair.OnlineFileHandlingEnum[] OnlineHandlingChoices =
     {
-        SyncPair.OnlineFileHandlingEnum.Download,
+        SyncPair.OnlineFileHandlingEnum.DownloadAll,
         SyncPair.OnlineFileHandlingEnum.Smart,
         SyncPair.OnlineFileHandlingEnum.Skip
     };
@@ -1538,7 +1539,7 @@ public partial class BackupControl : UserControl
         _advSkipHidden = pair.SkipHidden;
         _advSkipSystem = pair.SkipSystem;
         _advSkipReadOnly = pair.SkipReadOnly;
-        _advUseHash = pair.ChangeDetection == SyncPair.ChangeDetectionEnum.SHA256;
+        _advUseHash = pair.ChangeDetection == SyncPair.ChangeDetectionEnum.MetadataPlusHash;
         _advDetectRenames = pair.DetectRenames;
         _advManagedRetention = pair.ManagedRetention;
         _advMaxVersionAgeDays = pair.MaxVersionAgeDays;
@@ -1587,7 +1588,7 @@ public partial class BackupControl : UserControl
         pair.SkipHidden = _advSkipHidden;
         pair.SkipSystem = _advSkipSystem;
         pair.SkipReadOnly = _advSkipReadOnly;
-        pair.ChangeDetection = _advUseHash ? SyncPair.ChangeDetectionEnum.SHA256 : SyncPair.ChangeDetectionEnum.LastWriteTime;
+        pair.ChangeDetection = _advUseHash ? SyncPair.ChangeDetectionEnum.MetadataPlusHash : SyncPair.ChangeDetectionEnum.MetadataOnly;
         pair.DetectRenames = _advDetectRenames;
         pair.ManagedRetention = _advManagedRetention;
         pair.MaxVersionAgeDays = _advMaxVersionAgeDays;
@@ -1689,8 +1690,8 @@ public partial class BackupControl : UserControl
             Enabled = true,
             FileGroupIDs = fileGroups,
             Origin = _streamlinedKind == StreamlinedKind.MyFiles
-                ? SyncPair.PairOriginEnum.UserFiles
-                : SyncPair.PairOriginEnum.UserCreated,
+                ? SyncPair.PairOriginEnum.MyFiles
+                : SyncPair.PairOriginEnum.Custom,
             EncryptDestination = _encryptDestination,
             ObfuscateNames = _obfuscateNames && _encryptDestination,
             // Name-protected destinations always ship with the recovery app.
@@ -1858,10 +1859,10 @@ public partial class BackupControl : UserControl
 
     private SyncEngine.MissingDriveResult ReportIOErrorToUser(string path)
     {
-        SyncEngine.MissingDriveResult result = SyncEngine.MissingDriveResult.AutomaticRetry;
+        SyncEngine.MissingDriveResult result = SyncEngine.MissingDriveResult.Retry;
 
         // The engine calls this from its worker thread. Wait() blocks that thread until the user
-        // answers, so the engine receives the dialog's choice and not the AutomaticRetry default.
+        // answers, so the engine receives the dialog's choice and not the Retry default.
         Dispatcher.BeginInvoke(() =>
         {
             // Cancel-Button has no functionality here, therefore hide it
@@ -2255,7 +2256,7 @@ public partial class BackupControl : UserControl
 
     private void BackupJobItem_New_Click(object sender, RoutedEventArgs e)
     {
-        BackupJobDialog dialog = new BackupJobDialog(BackupJobDialog.EditType.AddFolder, null)
+        BackupJobDialog dialog = new BackupJobDialog(BackupJobDialog.EditType.AddFolder)
         {
             Owner = System.Windows.Window.GetWindow(this),
             UpdateFuncCallback = ProcessBackupJobResult
@@ -2780,7 +2781,7 @@ public partial class BackupControl : UserControl
         string hour = new DateTime(2000, 1, 1, Math.Max(0, Math.Min(23, s.Hour)), 0, 0).ToString("t", CultureInfo.CurrentCulture);
         return s.Recurrence switch
         {
-            Scheduling.RecurrencePattern.Immediately
+            Scheduling.RecurrencePattern.Continuous
                 => Properties.Resources.Detail_Schedule_Continuous,
             Scheduling.RecurrencePattern.Hourly
                 when s.IntervalMinutes == 15 => Properties.Resources.Detail_Schedule_Every15,

@@ -538,7 +538,7 @@ public partial class RestoreControl
         // actual read.
         try
         {
-            check = DestinationVolumeGuard.Check(pair, allowFreshFolders: true);
+            check = DestinationVolumeGuard.Check(pair);
         }
         catch (Exception ex)
         {
@@ -574,12 +574,12 @@ public partial class RestoreControl
         SelectStep(TabItem_SelectFilesToRestore);
         switch (check.State)
         {
-            case DestinationVolumeState.WrongDrive:
+            case DestinationVolumeState.WrongVolume:
                 ShowArchiveNotice(AppResources.Issue_WrongDrive_Title, string.Format(CultureInfo.CurrentCulture, AppResources.Issue_WrongDrive_Detail, check.Found?.DisplayName ?? string.Empty,
                     check.Expected?.DisplayName ?? pair.Right ?? string.Empty));
 
                 break;
-            case DestinationVolumeState.StructureMissing:
+            case DestinationVolumeState.NotConnected:
                 ShowArchiveNotice(AppResources.Restore_ArchiveUnavailable_Title, string.Format(CultureInfo.CurrentCulture, AppResources.Restore_ArchiveUnavailable_Detail, check.Expected?.DisplayName ?? pair.Right ?? string.Empty));
 
                 break;
@@ -1204,7 +1204,7 @@ public partial class RestoreControl
 
     private MelsaRa.AutoBackup.LibEngine.BusinessLogic.Engine.MissingDriveResult ReportIOErrorToUser(string path)
     {
-        var retVal = MelsaRa.AutoBackup.LibEngine.BusinessLogic.Engine.MissingDriveResult.CancelBackup;
+        var retVal = MelsaRa.AutoBackup.LibEngine.BusinessLogic.Engine.MissingDriveResult.Cancel;
 
         // Wait blocks the calling thread until the user has answered the dialog on the UI thread.
         // The answer is then in retVal when it is returned.
@@ -1691,7 +1691,7 @@ public partial class RestoreControl
 
         // Gets unique identifier from the application's configuration file.
         AppConfig.AllBackupSetsList.Reset();
-        tmpBackupSetList.GetBackupSet(path);
+        tmpBackupSetList.GetBackupSet(path, null);
 
         AppConfig.RestoreJobs.Clear();
 

@@ -1,4 +1,5 @@
 using System;
+using Configuration = MelsaRa.AutoBackup.LibEngine.Configuration;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

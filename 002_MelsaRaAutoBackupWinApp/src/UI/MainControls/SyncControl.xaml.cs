@@ -6,7 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
+using Settings = MelsaRa.AutoBackup.LibEngine.Settings;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.AutoBackup.WinApp.Logic;
@@ -894,8 +896,8 @@ public partial class SyncControl : UserControl
         // Only the folder problems lead to the editor; any other issue action does nothing here.
         switch (vm.IssueAction)
         {
-            case PairIssueAction.Folders:
-            case PairIssueAction.FolderMissing:
+            case PairIssueAction.EditSources:
+            case PairIssueAction.ChooseDestination:
                 EditPairRequested?.Invoke(vm.SyncPair);
                 break;
         }
@@ -1101,7 +1103,7 @@ public partial class SyncControl : UserControl
             pair.SkipHidden,
             pair.SkipSystem,
             pair.SkipReadOnly,
-            pair.ChangeDetection == SyncPair.ChangeDetectionEnum.Hash,
+            pair.ChangeDetection == SyncPair.ChangeDetectionEnum.MetadataPlusHash,
             pair.DetectRenames,
             pair.OnlineFileHandling,
             pair.ConflictPolicy,
@@ -1123,7 +1125,7 @@ public partial class SyncControl : UserControl
         pair.SkipReadOnly = dialog.SkipReadOnly;
         // The dialog's hash flag maps to the two change-detection modes; any other stored mode
         // becomes DateTimeSize once it is saved here.
-        pair.ChangeDetection = dialog.UseHash ? SyncPair.ChangeDetectionEnum.Hash : SyncPair.ChangeDetectionEnum.DateTimeSize;
+        pair.ChangeDetection = dialog.UseHash ? SyncPair.ChangeDetectionEnum.MetadataPlusHash : SyncPair.ChangeDetectionEnum.MetadataOnly;
         pair.DetectRenames = dialog.DetectRenames;
         pair.OnlineFileHandling = dialog.OnlineHandling;
         pair.ConflictPolicy = dialog.Conflict;
@@ -1854,9 +1856,9 @@ public partial class SyncControl : UserControl
             IsBackupWording ? RunKind.Backup : RunKind.Sync,
             _pendingPairs.Count > 0 ? _pendingPairs[0] : null,
             () => CancelApplyRun(),
-            allowMinimizeToTray: false,
-            scope: _pendingPairs,
-            progressPageRequested: RevealProgressPage);
+            background: false,
+            pairs: _pendingPairs,
+            reveal: RevealProgressPage);
         // The list is captured in a local so the continuation restarts exactly these pairs even if
         // _pendingPairs is replaced by a later preview before the interruption is noticed.
         List<SyncPair> toContinue = _pendingPairs;
@@ -1958,6 +1960,6 @@ public partial class SyncControl : UserControl
     // Runs never ask the user about a missing drive; the engine is told to give up on it.
     private Engine.MissingDriveResult ReportIOErrorToUser(string path)
     {
-        return Engine.MissingDriveResult.Abort;
+        return Engine.MissingDriveResult.Cancel;
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibUI.UIElements;
 using MelsaRa.AutoBackup.WinApp.Logic;
@@ -187,6 +188,29 @@ namespace MelsaRa.AutoBackup.WinApp.UI.MainControls
             // The status refresh comes last, after the mode path and the destination list are both
             // in place.
             UpdateStatsAndButtons();
+        }
+
+        /// <summary>
+        /// Creates the list of managed destinations in DestinationsHost (Backup-To mode), once.
+        /// </summary>
+        private void InitBackupDestinations()
+        {
+            if (_destinationsControl != null)
+            {
+                return;
+            }
+
+            _destinationService = new MelsaRa.AutoBackup.WinApp.Logic.BackupDestinationService();
+            _destinationEnvironment = new BackupDestinationEnvironment { GetSourceDriveRootsCallback = _sourceDrivesCallback };
+            _destinationsControl = new BackupDestinationsControl(_destinationService, _destinationEnvironment)
+            {
+                EstimatedBackupSize = _MinimumSpaceRequired
+            };
+            _destinationsControl.DestinationSelected += DestinationsControl_DestinationSelected;
+            _destinationsControl.DestinationsChanged += DestinationsControl_DestinationsChanged;
+            _destinationsControl.SelectionCleared += DestinationsControl_SelectionCleared;
+            DestinationsHost.Content = _destinationsControl;
+            PreselectFromTargetPath();
         }
 
         /// <summary>

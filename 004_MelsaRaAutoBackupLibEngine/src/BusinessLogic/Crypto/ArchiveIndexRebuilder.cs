@@ -81,7 +81,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                         found.Add(new ArchiveIndexEntry
                         {
                             Path = reader.Metadata.RelativePath,
-                            Blob = Path.GetRelativePath(data, blob).Replace('/', '\\'),
+                            Blob = Path.GetRelativePath(data, blob),
                             Size = reader.Header.PlainLength,
                             SourceLastWriteUtc = reader.Header.SourceLastWriteUtc,
                             ContentMac = mac.Length == 0 ? string.Empty : Convert.ToBase64String(mac),

@@ -377,8 +377,8 @@ public sealed class ObfuscatedArchive
                 continue;
             }
 
-            string directory = Path.GetDirectoryName(entry.Path) ?? string.Empty;
-            string name = Path.GetFileName(entry.Path);
+            string directory = DirectoryOf(entry.Path);
+            string name = NameOf(entry.Path);
 
             // Suffix 0 is tried first and higher suffixes only on collision. An artifact still
             // colliding after 9999 is left out of the presentation.
@@ -419,9 +419,9 @@ public sealed class ObfuscatedArchive
 
         foreach (KeyValuePair<string, ArchiveIndexEntry> file in Presentation())
         {
-            string directory = Path.GetDirectoryName(file.Key) ?? string.Empty;
+            string directory = DirectoryOf(file.Key);
 
-            EnsureDirectory(layout, directory).Files.Add(new PresentedFile(Path.GetFileName(file.Key), file.Value));
+            EnsureDirectory(layout, directory).Files.Add(new PresentedFile(NameOf(file.Key), file.Value));
         }
 
         _layout = layout;
@@ -441,11 +441,11 @@ public sealed class ObfuscatedArchive
         PresentedDirectory created = new PresentedDirectory();
         map[directory] = created;
 
-        string parent = Path.GetDirectoryName(directory) ?? string.Empty;
+        string parent = DirectoryOf(directory);
 
         // Recursing before returning adds this folder to its parent once, creating any missing
         // ancestors. E.g. "a\b\c" with none present creates "a", then "a\b", then "a\b\c".
-        EnsureDirectory(map, parent).Directories.Add(Path.GetFileName(directory));
+        EnsureDirectory(map, parent).Directories.Add(NameOf(directory));
 
         return created;
     }
@@ -500,6 +500,11 @@ public sealed class ObfuscatedArchive
     {
         return directory.Length == 0 ? name : directory.TrimEnd('\\') + "\\" + name;
     }
+
+    // Logical paths are split at '\' on every platform, as on Windows.
+    private static string DirectoryOf(string path) => path.LastIndexOf('\\') is int i and >= 0 ? path[..i] : string.Empty;
+
+    private static string NameOf(string path) => path[(path.LastIndexOf('\\') + 1)..];
 
     // Index-side aggregates. `FileCount` includes every superseded/stamped version.
     // `StoredBytes` recomputes each entry's stored length from its plain size and its

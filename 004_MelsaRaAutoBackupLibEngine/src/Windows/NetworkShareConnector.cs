@@ -1,12 +1,11 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.Shared.Lib.Base.Storage;
 
 using Logging = MelsaRa.Shared.Lib.Base.Logging;
 
-namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic;
+namespace MelsaRa.AutoBackup.LibEngine.Windows;
 
 /// <summary>Connects UNC shares with the credentials stored for the share root.</summary>
 public static class NetworkShareConnector
