@@ -349,4 +349,58 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
             Shell("umount", small);
         }
     }
+
+    [Fact]
+    public void Destination_short_of_its_reserve_gets_old_versions_removed_after_the_run()
+    {
+        DateTime old = DateTime.Now.AddDays(-5);
+        Write(_left, "a.txt", "current");
+        Write(_right, PairArchiveReader.MakeArtifactName("a.txt", old), "oldest");
+        Write(_right, PairArchiveReader.MakeArtifactName("a.txt", old.AddDays(1)), "older");
+        var pair = Pair(Mode.Echo);
+        const long used = 33L << 30; // a reserve of 1 GiB
+
+        var engine = Run(pair, e => e.RetentionCapacityOverride = _ => (used, (1L << 30) - 3));
+
+        SpaceReclaimNotice notice = Assert.Single(engine.RunResult.SpaceReclaims);
+        Assert.Equal(3, notice.DeficitBytes);
+        Assert.Equal(1, notice.Deleted);
+        Assert.False(notice.Skipped);
+        Assert.DoesNotContain(PairArchiveReader.MakeArtifactName("a.txt", old), Files(_right));
+        Assert.Contains(PairArchiveReader.MakeArtifactName("a.txt", old.AddDays(1)), Files(_right));
+        Assert.Equal(Outcome.Success, pair.LastRunOutcome);
+    }
+
+    // ---- 10. Recovery kit ----
+
+    [Fact]
+    public void Backup_run_places_the_recovery_launch_config_and_readme_at_the_destination()
+    {
+        Write(_left, "a.txt", "alpha");
+        var pair = Pair(Mode.Backup);
+
+        Run(pair);
+
+        RecoveryLaunchConfig? config = RecoveryLaunchConfig.TryLoad(_right);
+        Assert.NotNull(config);
+        Assert.Equal(pair.Name, config!.PairName);
+        Assert.False(config.Encrypted);
+        Assert.True(File.Exists(Path.Combine(_right, RecoveryDeployment.ReadmeFileName)));
+    }
+
+    [Fact]
+    public void Recovery_kit_of_an_encrypted_backup_names_its_vault()
+    {
+        Vault.Create("pair", "pw", out VaultDescriptor descriptor, out _,
+            kdf: new KdfParameters { MemoryKiB = 8192, Iterations = 1, Parallelism = 1, Salt = Convert.ToBase64String(new byte[16]) }).Dispose();
+
+        RecoveryDeployment.Deploy(_right, null!, descriptor, "secret pair", SyncPair.RecoveryAppCopyEnum.None, obfuscatedNames: true);
+
+        RecoveryLaunchConfig config = RecoveryLaunchConfig.TryLoad(_right)!;
+        Assert.True(config.Encrypted);
+        Assert.True(config.ObfuscatedNames);
+        Assert.Equal(descriptor.ShortId, config.VaultId);
+        string readme = File.ReadAllText(Path.Combine(_right, RecoveryDeployment.ReadmeFileName));
+        Assert.Contains("secret pair", readme);
+    }
 }

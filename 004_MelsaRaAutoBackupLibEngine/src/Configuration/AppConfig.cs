@@ -375,6 +375,7 @@ public static class AppConfig
             if (pairs is null)
                 return;
             change(pairs);
+            SettingsAreDirty = true;
         }
     }
 
