@@ -140,8 +140,8 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Write(_left, "a.txt", "v2--", DateTime.UtcNow.AddMinutes(-10));
         Run(pair);
 
-        string[] versions = Files(_right).Where(f => PairArchiveReader.TryParseArtifact(f, out _, out _)).ToArray();
-        Assert.Equal("v1-", File.ReadAllText(Path.Combine(_right, Assert.Single(versions))));
+        Assert.Equal("v2--", Read(_right, "a.txt"));
+        Assert.Single(Files(_right), f => PairArchiveReader.TryParseArtifact(f, out _, out _));
     }
 
     // ---- 9. Restore ----
@@ -362,7 +362,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
 
         var engine = Run(pair, e => e.RetentionCapacityOverride = _ => (used, (1L << 30) - 3));
 
-        SpaceReclaimNotice notice = Assert.Single(engine.RunResult.SpaceReclaims);
+        var notice = Assert.Single(engine.RunResult.SpaceReclaims);
         Assert.Equal(3, notice.DeficitBytes);
         Assert.Equal(1, notice.Deleted);
         Assert.False(notice.Skipped);
@@ -400,7 +400,9 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.True(config.Encrypted);
         Assert.True(config.ObfuscatedNames);
         Assert.Equal(descriptor.ShortId, config.VaultId);
+        // The readme names the vault and the index file the archive really keeps.
         string readme = File.ReadAllText(Path.Combine(_right, RecoveryDeployment.ReadmeFileName));
-        Assert.Contains("secret pair", readme);
+        Assert.Contains(descriptor.ShortId, readme);
+        Assert.Contains(ArchiveIndexStore.FileName, readme);
     }
 }

@@ -14,7 +14,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
     public static class ArchiveIndexStore
     {
         /// <summary>Name of the index file in the destination root.</summary>
-        public const string FileName = "_dradenix-index.bin";
+        public const string FileName = "_dradenix-index.dat";
 
         private const byte Format = 1;
         private const int PrefixSize = 5;
