@@ -405,4 +405,46 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.Contains(descriptor.ShortId, readme);
         Assert.Contains(ArchiveIndexStore.FileName, readme);
     }
+
+    [Fact]
+    public void Restore_from_a_backup_set_list_puts_the_backed_up_files_at_the_chosen_target()
+    {
+        // A backup job's run as the engine records it: the job's scan, each file copied under the location by its
+        // source path, the set file written by BackupSetList.Write into the location's set folder.
+        Write(_left, "a.txt", "alpha");
+        Write(_left, Path.Combine("sub", "b.txt"), "beta");
+        LibEngine.Configuration.AppConfig.Settings.Target.Path = _right;
+        var job = new BackupJob(_left);
+        job.ScanForChangedItems();
+        string Under(string root, string path) => Shared.Lib.Base.FileEx.FileOps.PathCombine(root, path.Replace(":", ""));
+        void Copy(FileObject folder)
+        {
+            foreach (FileObject item in folder.Children)
+            {
+                if (item.IsFolder) { Copy(item); continue; }
+                Directory.CreateDirectory(Path.GetDirectoryName(Under(_right, item.FullPath))!);
+                File.Copy(item.FullPath, Under(_right, item.FullPath));
+                item.Result = FileObject.CopyResult.Success;
+            }
+        }
+        Copy(job.ChangedItems!.Root);
+        var backupSet = new BackupSet(job.ID, _right, _right) { BackupJob = job, CreationTime = DateTime.Now };
+        backupSet.BackupFolderList.Add(job.ChangedItems);
+        string setFolder = Directory.CreateDirectory(Path.Combine(_right, LibEngine.DataStructures.FilesAndFolders.BackupSetSubfolderForAppData)).FullName;
+        new BackupSetList { backupSet }.Write(setFolder);
+
+        // As the restore wizard does: read the sets at the chosen location, restore the picked one to the target.
+        LibEngine.Configuration.AppConfig.AllBackupSetsList.Reset();
+        var found = new BackupSetList();
+        found.GetBackupSet(_right, null);
+        var engine = new RestoreEngine();
+        engine.InitRestore(new BackupSetList { Assert.Single(found) });
+        string target = Path.Combine(_dir, "restored");
+        engine.SetTargetPath(target);
+        Assert.True(engine.RunSync());
+
+        Assert.False(engine.Issues.HasAny);
+        Assert.Equal("alpha", Read(Under(target, _left), "a.txt"));
+        Assert.Equal("beta", Read(Under(target, _left), Path.Combine("sub", "b.txt")));
+    }
 }

@@ -226,7 +226,7 @@ public static class DestinationEndpointResolver
         {
             // An explicit type overrides the address heuristics below; any other type falls
             // through to them.
-            if (type.Equals("S3Compatible", StringComparison.OrdinalIgnoreCase)) return true;
+            if (type.Equals("S3Compatible", StringComparison.OrdinalIgnoreCase) || type.Equals("S3", StringComparison.OrdinalIgnoreCase)) return true;
             if (type.Equals("WebDav", StringComparison.OrdinalIgnoreCase)) return false;
         }
 

@@ -122,8 +122,6 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 		private static List<string> ScanFolder(string folder, string fileToFind, bool recursive = true) {
 			List<string> foundList = [];
 
-			fileToFind = fileToFind.ToUpperInvariant();
-
 			Stack<DirectoryInfo> dirsInFolder = new();
 
 			DirectoryInfo localFolderRootInfo = new(folder.PrependMaxPathPrefix());
