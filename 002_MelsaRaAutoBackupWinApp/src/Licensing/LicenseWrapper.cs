@@ -1,7 +1,6 @@
 using MelsaRa.License.ClientLib;
 using MelsaRa.License.ClientLib.Crypto;
 using MelsaRa.License.SharedLib;
-using MelsaRa.License.SharedLib.Crypto;
 using MelsaRa.License.SharedLib.Data;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.Shared.Lib.Base.Logging;
