@@ -26,13 +26,10 @@ public static class OlderVersionCompatibility
 
     /// <summary>
     /// Older versions have no SourceUnavailable; they get the general SideUnavailable instead.
-    /// They have no None either; they get Failed, which with no errors counted reads as clean.
     /// </summary>
     public static RunIssueReason ForOlderVersions(RunIssueReason reason)
     {
         // An unavailable source is reported as an unavailable side of the pair.
-        if (reason == RunIssueReason.None)
-            return RunIssueReason.Failed;
         return reason == RunIssueReason.SourceUnavailable
                 ? RunIssueReason.SideUnavailable
                 : reason;

@@ -143,7 +143,9 @@ namespace MelsaRa.Shared.Lib.Base.FileEx
         public static string PathCombine(this string path1, string path2)
         {
             path1 ??= string.Empty;
-            path2 = (path2 ?? string.Empty).TrimStart(Separators);
+            path2 ??= string.Empty;
+            if (path1.Length > 0)
+                path2 = path2.TrimStart(Separators);
             if (!OperatingSystem.IsWindows())
                 path2 = path2.Replace('\\', Path.DirectorySeparatorChar);
             return Path.Combine(path1, path2);

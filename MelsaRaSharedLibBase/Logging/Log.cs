@@ -6,21 +6,18 @@ using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using MelsaRa.Shared.Lib.Base.Config;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 
 namespace MelsaRa.Shared.Lib.Base.Logging
 {
 	/// <summary>
-	/// The process-wide diagnostic log over log4net (the engine's LogEngine plus Debug).
+	/// The process-wide diagnostic log over log4net: the members of the engine's LogEngine that are called, plus Debug.
 	/// Lines read "[yyyy-MM-dd HH:mm:ss,fff] [version] [LEVEL] - message".
 	/// </summary>
 	public class Log
 	{
 		private bool _initialized;
 		private string _loggerName = "";
-		private readonly Dictionary<string, DateTime> ErrorDateMap = [];
 		private ILog _logger;
 		private FileAppender _fileAppender;
 		private bool _writeToConsoleToo;
@@ -72,10 +69,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 			Hierarchy hierarchy =
 				(Hierarchy)LogManager.GetRepository();
 
-			// Unsubscribe first to prevent duplicate event registrations if Initialize is called more than once
-			hierarchy.ConfigurationChanged -= this.OnConfigurationChanged;
-			hierarchy.ConfigurationChanged += this.OnConfigurationChanged;
-
 			// Only 10, 20, 50 and 100 are known; any other value, including 0, turns logging off.
 			switch (logLevel) {
 				case 10:
@@ -109,8 +102,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 			patternLayout.ConversionPattern = $"[%date] [{Product.VersionString}] [%-5level] - %message%newline";
 			patternLayout.ActivateOptions();
 
-
-
 			//init Filters
 
 			LoggerMatchFilter loggerFilter = new();
@@ -139,23 +130,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 			hierarchy.Root.Level = Level.All;
 			hierarchy.Configured = true;
 		}
-
-		private void OnConfigurationChanged(object sender, EventArgs e) {
-
-		}
-
-
-		public static string DumpObject(object logObject) {
-			try {
-				TextWriter o = new StringWriter();
-				ObjectDumper.Write(logObject, 1, o, true);
-				return o.ToString();
-			} catch {
-				// dis be handle to avoid the program to fuzz around if the log dump fails
-				return "";
-			}
-		}
-
 
 		public bool IsDebugEnabled() {
 			bool bInclude = this._writeToConsoleToo || (this._writeToEventlogToo && !this._writeToEventlogOnlyErrorOrAbove);
@@ -214,7 +188,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 			}
 		}
 
-
 		public bool IsWarningEnabled() {
 			bool bInclude = this._writeToConsoleToo || (this._writeToEventlogToo && !this._writeToEventlogOnlyErrorOrAbove);
 			return bInclude || this._logger != null && this._logger.IsWarnEnabled;
@@ -236,19 +209,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 		public void Warning(string message, params object[] parameters) {
 			if (IsWarningEnabled()) {
 				Warning(string.Format(message, parameters));
-			}
-		}
-		public void Warning(Exception ex, string message, params object[] parameters) {
-			if (IsWarningEnabled()) {
-				Warning(AppendException(string.Format(message, parameters), ex));
-			}
-		}
-		public void Warning(Exception ex) {
-			if (ex == null) {
-				throw new ArgumentNullException("ex");
-			}
-			if (IsWarningEnabled()) {
-				Warning(GetFormatedException(ex));
 			}
 		}
 
@@ -282,78 +242,6 @@ namespace MelsaRa.Shared.Lib.Base.Logging
 		public void Error(string message, Exception ex) {
 			if (IsErrorEnabled()) {
                 Error(AppendException(message, ex));
-			}
-		}
-		public void Error(Exception ex) {
-			if (IsErrorEnabled()) {
-				Error(GetFormatedException(ex));
-			}
-		}
-		/// <summary>
-		/// The same text is written at most once per 24 hours; the map lives in memory, so a
-		/// restart writes it again.
-		/// </summary>
-		public void ErrorOnce(string message) {
-			// Write only every 24 hours, and always after a fresh start
-			if (ErrorDateMap.ContainsKey(message)) {
-				if (ErrorDateMap[message] > (DateTime.Now - new TimeSpan(1, 0, 0, 0))) {
-					return;
-				}
-				ErrorDateMap[message] = DateTime.Now;
-			} else {
-				ErrorDateMap.Add(message, DateTime.Now);
-			}
-
-			Error(message);
-		}
-
-		public void ErrorOnce(Exception ex) {
-			if (ex == null) {
-				throw new ArgumentNullException("ex");
-			}
-			if (IsErrorEnabled()) {
-				ErrorOnce(GetFormatedException(ex));
-			}
-		}
-		public void ErrorOnce(string message, Exception ex) {
-			if (IsErrorEnabled()) {
-				ErrorOnce(AppendException(message, ex));
-			}
-		}
-
-
-		public bool IsFatalEnabled() {
-			return (_writeToConsoleToo || _writeToEventlogToo || (this._logger != null && this._logger.IsFatalEnabled));
-		}
-		public void Fatal(string message) {
-			try {
-				if (_writeToConsoleToo) {
-					Console.WriteLine(message);
-				}
-				if (_writeToEventlogToo && OperatingSystem.IsWindows()) {
-					EventLog.WriteEntry(_loggerName, message, EventLogEntryType.Error);
-				}
-				_logger.Fatal(message);
-			} catch {
-				// swallow exception
-			}
-		}
-		public void Fatal(string message, params object[] parameters) {
-			if (IsFatalEnabled()) {
-				Fatal(string.Format(message , parameters));
-			}
-		}
-		public void Fatal(string message, Exception ex) {
-			if (IsFatalEnabled()) {
-				Fatal(AppendException(message , ex));
-			}
-		}
-		public void Fatal(Exception ex) {
-			if (ex == null) {
-				throw new ArgumentNullException("ex");
-			}
-			if (IsFatalEnabled()) {
-				Fatal(GetFormatedException(ex));
 			}
 		}
 

@@ -5,7 +5,6 @@ namespace MelsaRa.Shared.Lib.Base.Storage
     /// </summary>
     public interface IFileStore : IDisposable
     {
-        bool IsLocalFileSystem { get; }
         bool PreservesTimestamps { get; }
         bool HasRealDirectories { get; }
 
@@ -21,7 +20,6 @@ namespace MelsaRa.Shared.Lib.Base.Storage
         void DeleteFile(string relativePath, CancellationToken cancellationToken = default);
         void DeleteDirectory(string relativePath, bool recursive, CancellationToken cancellationToken = default);
         void Move(string relativeSourcePath, string relativeTargetPath, CancellationToken cancellationToken = default);
-        void SetLastWriteTimeUtc(string relativePath, DateTime lastWriteTimeUtc, CancellationToken cancellationToken = default);
         (long totalBytes, long availableBytes)? GetCapacity(CancellationToken cancellationToken = default);
     }
 }

@@ -5,6 +5,5 @@ namespace MelsaRa.Shared.Lib.Base.Support
     {
         public UserCanceledException() : base("The operation was canceled by the user.") { }
         public UserCanceledException(string message) : base(message) { }
-        public UserCanceledException(string message, Exception innerException) : base(message, innerException) { }
     }
 }

@@ -8,8 +8,7 @@ namespace MelsaRa.Shared.Lib.UI.Controls
     {
         Info,
         Ok,
-        Warn,
-        Error
+        Warn
     }
 
     /// <summary>
@@ -74,7 +73,6 @@ namespace MelsaRa.Shared.Lib.UI.Controls
             {
                 InfoPanelStatus.Ok => ("\uE73E", Color.FromRgb(0x10, 0x7C, 0x10)),
                 InfoPanelStatus.Warn => ("\uE7BA", Color.FromRgb(0xC1, 0x7A, 0x00)),
-                InfoPanelStatus.Error => ("\uEA39", Color.FromRgb(0xC4, 0x2B, 0x1C)),
                 _ => ("\uE946", Color.FromRgb(0x00, 0x5F, 0xB8))
             };
 

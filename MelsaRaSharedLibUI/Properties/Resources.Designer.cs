@@ -14,8 +14,6 @@ namespace MelsaRa.Shared.Lib.UI.Properties
 
         public static CultureInfo? Culture { get; set; }
 
-        public static string DefaultRestoreToName => ResourceManager.GetString("DefaultRestoreToName", Culture) ?? "";
-
         public static string Button_Files => ResourceManager.GetString("Button_Files", Culture) ?? "";
 
         public static string Button_Log => ResourceManager.GetString("Button_Log", Culture) ?? "";

@@ -146,7 +146,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
 
     // ---- 9. Restore ----
 
-    private static RestoreEngine Restore(FileObject tree, DateTime pointInTime, string target, ArchiveSource? archive, string from)
+    internal static RestoreEngine Restore(FileObject tree, DateTime pointInTime, string target, ArchiveSource? archive, string from)
     {
         var engine = new RestoreEngine { Archive = archive! };
         engine.InitRestoreFromPairArchive(tree, pointInTime, from);

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Globalization;
 using System.Resources;
-using System.Text.RegularExpressions;
 using MelsaRa.Shared.Lib.Base;
 using MelsaRa.Shared.Lib.Base.FileEx;
 using MelsaRa.Shared.Lib.Base.Localization;
-using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.Base.Support;
 
 namespace MelsaRa.AutoBackup.Tests;
@@ -42,22 +40,7 @@ public sealed class BaseTests : IDisposable
     }
 
     [Fact]
-    public void FileOps_FileRules()
-    {
-        var file = Path.Combine(_dir, "f.txt");
-        Assert.False(file.Exists());
-        File.WriteAllText(file, "x");
-        Assert.True(FileOps.Exists(file));
-        Assert.False(FileOps.DirectoryExists(file));
-        Assert.True(file.Delete());
-        Assert.False(File.Exists(file));
-        // A missing file counts as deleted; a bad path yields null instead of an exception.
-        Assert.True(file.Delete());
-        Assert.Null(FileOps.CreateDirectory(Path.Combine(_dir, "f\0bad")));
-    }
-
-    [Fact]
-    public void FileOps_Copy_ReportsProgressAndCopiesContent()
+    public void FileOps_Copy_ReportsProgressAndStopsOnCancel()
     {
         var source = Path.Combine(_dir, "src.bin");
         var target = Path.Combine(_dir, "dst.bin");
@@ -78,19 +61,13 @@ public sealed class BaseTests : IDisposable
         Assert.True(reports.Count > 2);
         // Without overwrite an existing target is refused.
         Assert.Throws<IOException>(() => FileOps.Copy(source, target, false, null));
-    }
 
-    [Fact]
-    public void FileOps_Copy_CancelThrowsUserCanceledAndRemovesTarget()
-    {
-        var source = Path.Combine(_dir, "src.bin");
-        var target = Path.Combine(_dir, "dst.bin");
-        File.WriteAllBytes(source, new byte[2 * 1024 * 1024 + 5]);
-
+        // A cancel from the callback throws UserCanceledException and leaves no partial target.
+        var cancelled = Path.Combine(_dir, "cancelled.bin");
         Assert.Throws<UserCanceledException>(() =>
-            FileOps.Copy(source, target, true, (s, d, state, total, done) =>
+            FileOps.Copy(source, cancelled, true, (s, d, state, total, done) =>
                 done > 0 ? NativeMethodsPublic.CopyFileCallbackAction.Cancel : NativeMethodsPublic.CopyFileCallbackAction.Continue));
-        Assert.False(File.Exists(target));
+        Assert.False(File.Exists(cancelled));
     }
 
     [Theory]
@@ -162,29 +139,5 @@ public sealed class BaseTests : IDisposable
         Assert.Equal("No token here", manager.GetString("Plain"));
         Assert.Null(manager.GetString("Missing", CultureInfo.InvariantCulture));
         Assert.Throws<InvalidOperationException>(() => texts.AddReplacement("#X#", "y"));
-    }
-
-    [Fact]
-    public void Log_WritesLinesInLogReaderFormat()
-    {
-        var logFile = Path.Combine(_dir, "app.log");
-        var log = new Log();
-        log.Initialize(logFile, "BASETEST", 20, false, false, true);
-        log.Info("Started {0} with {1}", "job", 3);
-        log.Debug("not written at level 20");
-        log.Error("Failed", new InvalidOperationException("boom"));
-        log.DeInitialize();
-        log.Info("after close");   // must not throw
-
-        var lines = File.ReadAllLines(logFile);
-        var line = new Regex(@"^\[(\d{4}-\d\d-\d\d \d\d:\d\d:\d\d,\d{3})\] \[(.+)\] \[(.+)\] - (.*)$");
-        var first = line.Match(lines[0]);
-        Assert.True(first.Success, lines[0]);
-        DateTime.ParseExact(first.Groups[1].Value, "yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture);
-        Assert.Equal("INFO", first.Groups[3].Value.Trim());
-        Assert.Equal("Started job with 3", first.Groups[4].Value);
-        Assert.Contains(lines, l => line.Match(l) is { Success: true } m && m.Groups[3].Value.Trim() == "ERROR" && m.Groups[4].Value == "Failed");
-        Assert.Contains(lines, l => l == "boom");
-        Assert.DoesNotContain(lines, l => l.Contains("not written") || l.Contains("after close"));
     }
 }

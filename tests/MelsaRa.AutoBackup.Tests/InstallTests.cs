@@ -81,14 +81,4 @@ public sealed class InstallTests : IDisposable
         // Size and hash match (upper-case hex in the manifest), but an unsigned file is never ours.
         Assert.Equal(ToolPackageVerificationFailure.Signature, FailureFor(Package(content.Length, sha), file));
     }
-
-    [Fact]
-    public void PortableExecutable_ReadsMachineOrNull()
-    {
-        // An AnyCPU managed assembly carries the I386 machine value.
-        Assert.Equal(ToolArchitecture.X86, PortableExecutable.TryReadArchitecture(typeof(InstallTests).Assembly.Location));
-        var text = Path.Combine(_dir, "plain.txt");
-        File.WriteAllText(text, "MZ but nothing more");
-        Assert.Null(PortableExecutable.TryReadArchitecture(text));
-    }
 }

@@ -134,7 +134,7 @@ public sealed class RemoteStoreTests : IClassFixture<RemoteHostsFixture>, IDispo
     {
         string address = S3Address(bucket);
         AppConfig.Settings.BackupDestinations.Add(new BackupDestinationEntry { Name = "S3", Path = address, Type = "S3", UseSsl = false, Prefix = prefix });
-        WindowsCredentialStore.Write("s3://127.0.0.1:" + _hosts.S3Port + "/" + bucket, RemoteHostsFixture.S3Key, RemoteHostsFixture.S3Secret);
+        WindowsCredentialStore.Write(address, RemoteHostsFixture.S3Key, RemoteHostsFixture.S3Secret);
         return address;
     }
 
@@ -155,7 +155,7 @@ public sealed class RemoteStoreTests : IClassFixture<RemoteHostsFixture>, IDispo
         return source;
     }
 
-    /// <summary>A backup pair to the remote root through SyncEngine, then a file read back from it as a restore reads it.</summary>
+    /// <summary>A backup pair to the remote root through SyncEngine, then its files restored from it as the restore step does.</summary>
     private void BackUpAndRestore(string remoteRoot)
     {
         var source = MakeSource();
@@ -171,30 +171,26 @@ public sealed class RemoteStoreTests : IClassFixture<RemoteHostsFixture>, IDispo
             Assert.Contains("a.txt", files);
             Assert.Contains("b.txt", files);
         }
-
-        // Read back through the engine's archive reader, which the restore copies from.
-        using var archive = ArchiveSource.For(remoteRoot);
-        Assert.True(archive.IsRemote);
-        Assert.True(archive.DirectoryExists(remoteRoot));
-        Assert.Equal(new[] { "a.txt", "b.txt" }, archive.ReadDirectory(remoteRoot).Files
-            .Select(f => f.FullPath.Substring(remoteRoot.Length + 1)).Where(n => n.EndsWith(".txt") && n != "HOW-TO-RECOVER.txt").OrderBy(n => n));
-        Assert.Equal("bravo", Restore(archive, remoteRoot + @"\b.txt"));
+        Assert.Equal("bravo", Restore(remoteRoot));
 
         // A changed file goes over again on the next run.
         File.WriteAllText(Path.Combine(source, "b.txt"), "bravo, second version");
         engine = new SyncEngine { IsPreview = false };
         engine.SetParameter(pair);
         Assert.True(engine.RunSync());
-        Assert.Equal("bravo, second version", Restore(archive, remoteRoot + @"\b.txt"));
+        Assert.Equal("bravo, second version", Restore(remoteRoot));
     }
 
-    private string Restore(ArchiveSource archive, string fullPath)
+    /// <summary>The pair archive's latest files restored to a fresh folder; b.txt's content is returned.</summary>
+    private string Restore(string remoteRoot)
     {
+        using var archive = ArchiveSource.For(remoteRoot);
+        Assert.True(archive.IsRemote);
+        FileObject tree = PairArchiveReader.BuildTree(remoteRoot, PairArchiveReader.Latest, archive);
         var target = Path.Combine(_dir, "restored-" + Guid.NewGuid().ToString("N"));
-        using (var read = archive.OpenRead(fullPath))
-        using (var write = File.Create(target))
-            read.CopyTo(write);
-        return File.ReadAllText(target);
+        Assert.False(ArchiveVaultRestoreTests.Restore(tree, DateTime.Now, target, archive, remoteRoot).Issues.HasAny);
+        Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
+        return File.ReadAllText(Path.Combine(target, "b.txt"));
     }
 
     [Fact]

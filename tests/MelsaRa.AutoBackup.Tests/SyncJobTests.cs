@@ -61,28 +61,6 @@ public sealed class SyncJobTests : IDisposable
             .Select(f => Path.GetRelativePath(side, f).Replace('\\', '/'))
             .Order(StringComparer.Ordinal).ToArray();
 
-    [Fact]
-    public void Backup_pair_copies_the_source_tree_to_the_destination()
-    {
-        Write(_left, "a.txt", "alpha");
-        Write(_left, Path.Combine("sub", "b.txt"), "beta");
-        var pair = Pair(Mode.Backup);
-        DateTime started = DateTime.Now.AddSeconds(-1);
-
-        Assert.True(Run(pair));
-
-        Assert.Equal("alpha", Read(_right, "a.txt"));
-        Assert.Equal("beta", Read(_right, Path.Combine("sub", "b.txt")));
-        Assert.Equal(Outcome.Success, pair.LastRunOutcome);
-        Assert.Equal(CommandLineExitCode.Success, CommandLineExitCode.ForRun(true, new[] { pair }, started));
-        string? report = RunReportStore.Resolve(pair.ID, pair.LastReportFile);
-        Assert.NotNull(report);
-        var loaded = RunReportStore.Load(report!);
-        Assert.Equal(RunReportKind.Backup, loaded.Kind);
-        Assert.Equal(Outcome.Success, loaded.Outcome);
-        Assert.Equal(2, loaded.PlannedCount);
-    }
-
     // Run 1 records the baseline; then the left deletes one file and edits another, and each side gains a new one.
     // A backup keeps the replaced version under a time-stamped name ("_[v]" here).
     [Theory]

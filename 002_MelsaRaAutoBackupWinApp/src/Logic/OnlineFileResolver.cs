@@ -7,6 +7,7 @@ using System.Windows;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.WinApp.Properties;
+using MelsaRa.Shared.Lib.Base.FileEx;
 using MelsaRa.Shared.Lib.Base.Logging;
 using MelsaRa.Shared.Lib.UI.Converter;
 
@@ -39,9 +40,12 @@ public static class OnlineFileResolver
             long free = -1, total = 0;
             try
             {
-                var drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(pair.Left))!);
-                free = drive.AvailableFreeSpace;
-                total = drive.TotalSize;
+                var drive = FileOps.GetDriveInfo(pair.Left);
+                if (drive is not null)
+                {
+                    free = drive.AvailableFreeSpace;
+                    total = drive.TotalSize;
+                }
             }
             catch (Exception ex)
             {

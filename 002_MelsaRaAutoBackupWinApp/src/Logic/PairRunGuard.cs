@@ -16,12 +16,6 @@ public sealed class PairRunGuard : IDisposable
 
     private PairRunGuard(Guid pairId) => _pairId = pairId;
 
-    /// <summary>True while some run holds the pair.</summary>
-    public static bool IsHeld(Guid pairId)
-    {
-        lock (_held) return _held.Contains(pairId);
-    }
-
     /// <summary>
     /// Takes the pair for the caller; null when another run already holds it. Disposing the
     /// returned guard releases the pair.

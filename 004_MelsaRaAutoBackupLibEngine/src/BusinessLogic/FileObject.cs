@@ -476,9 +476,8 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         private void UpdateFullPath()
         {
-            // Null Path or Name are treated as empty so the combine never receives null. Off
-            // Windows a root named by an absolute path ("/home/x") keeps its leading separator.
-            this._FullPath = string.IsNullOrEmpty(this.Path) && !OperatingSystem.IsWindows() ? this.Name ?? "" : FileOps.PathCombine(this.Path ?? "", this.Name ?? "");
+            // Null Path or Name are treated as empty so the combine never receives null.
+            this._FullPath = FileOps.PathCombine(this.Path ?? "", this.Name ?? "");
         }
 
         private bool _IsEnabled = true;

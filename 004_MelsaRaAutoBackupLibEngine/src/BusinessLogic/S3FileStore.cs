@@ -296,11 +296,11 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         }
 
         /// <summary>Backslashes become "/" and separators at both ends are cut, e.g. "\a\b\" becomes "a/b".</summary>
-        private static String Normalize( String relativePath )
+        internal static String Normalize( String relativePath )
             => (relativePath ?? String.Empty).Replace( '\\', '/' ).Trim( '/' );
 
         /// <summary>A key below the prefix in the engine's form, with backslashes.</summary>
-        private static String ToEngine( String relative ) => relative.Replace( '/', '\\' );
+        internal static String ToEngine( String relative ) => relative.Replace( '/', '\\' );
 
         private static DateTime ToUtc( DateTime? time )
             => time.HasValue ? time.Value.ToUniversalTime() : DateTime.MinValue;

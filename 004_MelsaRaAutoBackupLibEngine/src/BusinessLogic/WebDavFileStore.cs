@@ -105,7 +105,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public FileStoreEntry GetEntry( String relativePath, CancellationToken cancellationToken = default )
         {
-            var uri = UriOf( Normalize( relativePath ), collection: false );
+            var uri = UriOf( S3FileStore.Normalize( relativePath ), collection: false );
             using var response = Send( () => PropFindRequest( uri, "0", AllProps ), cancellationToken );
             if ( response.StatusCode == HttpStatusCode.NotFound )
                 return null;
@@ -121,7 +121,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         public IEnumerable<FileStoreEntry> Enumerate( String relativePath, Boolean recursive, CancellationToken cancellationToken = default )
         {
             var pending = new Queue<String>();
-            pending.Enqueue( Normalize( relativePath ) );
+            pending.Enqueue( S3FileStore.Normalize( relativePath ) );
             while ( pending.Count > 0 )
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -136,7 +136,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                         throw Failure( "list", uri, response );
                     entries = ParseMultiStatus( response, cancellationToken ).ToList();
                 }
-                var self = ToEngine( folder );
+                var self = S3FileStore.ToEngine( folder );
                 foreach ( var entry in entries )
                 {
                     // The collection itself is part of its Depth 1 answer.
@@ -152,7 +152,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         public void WriteFile( String localSourcePath, String relativeTargetPath, Boolean overwrite,
             FileStoreProgress onProgress = null, CancellationToken cancellationToken = default )
         {
-            var relative = Normalize( relativeTargetPath );
+            var relative = S3FileStore.Normalize( relativeTargetPath );
             if ( !overwrite && FileExists( relative, cancellationToken ) )
                 throw new IOException( "The file '" + relativeTargetPath + "' already exists on the WebDAV server." );
             CreateParent( relative, cancellationToken );
@@ -170,7 +170,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public void WriteBytes( String relativePath, Byte[] content, CancellationToken cancellationToken = default )
         {
-            var relative = Normalize( relativePath );
+            var relative = S3FileStore.Normalize( relativePath );
             CreateParent( relative, cancellationToken );
             var uri = UriOf( relative, collection: false );
             using var response = Send( () => new HttpRequestMessage( HttpMethod.Put, uri )
@@ -187,7 +187,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         /// </summary>
         public Stream OpenRead( String relativePath, CancellationToken cancellationToken = default )
         {
-            var uri = UriOf( Normalize( relativePath ), collection: false );
+            var uri = UriOf( S3FileStore.Normalize( relativePath ), collection: false );
             using var response = Send( () => new HttpRequestMessage( HttpMethod.Get, uri ), cancellationToken, HttpCompletionOption.ResponseHeadersRead );
             if ( response.StatusCode == HttpStatusCode.NotFound )
                 throw new FileNotFoundException( "The file '" + relativePath + "' is not on the WebDAV server.", relativePath );
@@ -199,7 +199,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public void DeleteFile( String relativePath, CancellationToken cancellationToken = default )
         {
-            var uri = UriOf( Normalize( relativePath ), collection: false );
+            var uri = UriOf( S3FileStore.Normalize( relativePath ), collection: false );
             using var response = Send( () => new HttpRequestMessage( HttpMethod.Delete, uri ), cancellationToken );
             // A file that is already gone counts as deleted.
             if ( !response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.NotFound )
@@ -208,7 +208,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public void DeleteDirectory( String relativePath, Boolean recursive, CancellationToken cancellationToken = default )
         {
-            var relative = Normalize( relativePath );
+            var relative = S3FileStore.Normalize( relativePath );
             // DELETE on a collection always removes its content, so a folder with content is
             // refused here unless asked to be recursive, like a local folder.
             if ( !recursive && Enumerate( relative, recursive: false, cancellationToken ).Any() )
@@ -222,9 +222,9 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public void Move( String relativeSourcePath, String relativeTargetPath, CancellationToken cancellationToken = default )
         {
-            var target = Normalize( relativeTargetPath );
+            var target = S3FileStore.Normalize( relativeTargetPath );
             CreateParent( target, cancellationToken );
-            var sourceUri = UriOf( Normalize( relativeSourcePath ), collection: false );
+            var sourceUri = UriOf( S3FileStore.Normalize( relativeSourcePath ), collection: false );
             var targetUri = UriOf( target, collection: false );
             using var response = Send( () =>
             {
@@ -346,7 +346,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 var modified = DateTimeOffset.TryParse( modifiedText, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var time )
                     ? time.UtcDateTime
                     : DateTime.MinValue;
-                yield return new FileStoreEntry( ToEngine( relative ), isDirectory, isDirectory ? 0 : length, modified );
+                yield return new FileStoreEntry( S3FileStore.ToEngine( relative ), isDirectory, isDirectory ? 0 : length, modified );
             }
         }
 
@@ -367,13 +367,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         }
 
         private static String[] Segments( String relativePath )
-            => Normalize( relativePath ).Split( '/', StringSplitOptions.RemoveEmptyEntries );
-
-        /// <summary>Backslashes become "/" and separators at both ends are cut, e.g. "\a\b\" becomes "a/b".</summary>
-        private static String Normalize( String relativePath )
-            => (relativePath ?? String.Empty).Replace( '\\', '/' ).Trim( '/' );
-
-        private static String ToEngine( String relative ) => relative.Replace( '/', '\\' );
+            => S3FileStore.Normalize( relativePath ).Split( '/', StringSplitOptions.RemoveEmptyEntries );
 
         private static IOException Failure( String action, Uri uri, HttpResponseMessage response )
         {

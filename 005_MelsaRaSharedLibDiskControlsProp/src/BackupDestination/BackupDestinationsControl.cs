@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using MelsaRa.Shared.Lib.UI.Converter;
+using MelsaRa.Shared.Lib.UI.Dialogs;
 using Res = MelsaRa.Shared.Lib.DiskControls.Properties.Resources;
 
 namespace MelsaRa.Shared.Lib.DiskControls.BackupDestination
@@ -144,7 +146,7 @@ namespace MelsaRa.Shared.Lib.DiskControls.BackupDestination
 
             string status = d.IsAvailable && d.Status == BackupDestinationStatus.Valid ? Res.BackupDestinations_Status_Available : Res.BackupDestinations_Status_NotAvailable;
             string space = d.TotalSpace > 0
-                ? string.Format(Res.BackupDestinations_FreeOfTotal, DestinationFormat.Bytes(d.FreeSpace), DestinationFormat.Bytes(d.TotalSpace))
+                ? string.Format(Res.BackupDestinations_FreeOfTotal, d.FreeSpace.ConvertBytes(), d.TotalSpace.ConvertBytes())
                 : Res.BackupDestinations_CapacityUnknown;
             string line = status + " · " + space;
             if (d.TotalSpace > 0 && _estimatedBackupSize > 0 && d.FreeSpace < _estimatedBackupSize)
@@ -229,11 +231,7 @@ namespace MelsaRa.Shared.Lib.DiskControls.BackupDestination
             if (d == null || !d.IsConfigured) return;
 
             string question = string.Format(Res.BackupDestinations_RemoveConfirm, d.Name);
-            Window? owner = Window.GetWindow(this);
-            MessageBoxResult answer = owner != null
-                ? MessageBox.Show(owner, question, Res.BackupDestinations_Remove, MessageBoxButton.YesNo, MessageBoxImage.Question)
-                : MessageBox.Show(question, Res.BackupDestinations_Remove, MessageBoxButton.YesNo, MessageBoxImage.Question);
-            if (answer != MessageBoxResult.Yes)
+            if (MessageBoxEx.Show(question, Res.BackupDestinations_Remove, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             {
                 return;
             }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using MelsaRa.Shared.Lib.UI.Converter;
 using Res = MelsaRa.Shared.Lib.DiskControls.Properties.Resources;
 
 namespace MelsaRa.Shared.Lib.DiskControls.FileBackup
@@ -143,7 +144,7 @@ namespace MelsaRa.Shared.Lib.DiskControls.FileBackup
             StatsText.Text = selected.Count == 0
                 ? Res.BackupSource_NoFiles
                 : string.Format(CultureInfo.CurrentCulture, Res.BackupSource_SelectedCount, selected.Count) + "  ·  "
-                  + string.Format(CultureInfo.CurrentCulture, Res.BackupSource_EstimatedSize, SourceBytesConverter.Format(bytes));
+                  + string.Format(CultureInfo.CurrentCulture, Res.BackupSource_EstimatedSize, bytes.ConvertBytes());
         }
 
         private void UpdateHints()
@@ -228,11 +229,9 @@ namespace MelsaRa.Shared.Lib.DiskControls.FileBackup
     /// <summary>Shows a byte count (long or long?) as a readable size; empty when unknown.</summary>
     public sealed class SourceBytesConverter : IValueConverter
     {
-        public static string Format(long bytes) => MelsaRa.Shared.Lib.UI.Converter.Converter.ConvertBytes(bytes, 2) ?? string.Empty;
-
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is long bytes ? Format(bytes) : string.Empty;
+            return value is long bytes ? bytes.ConvertBytes() : string.Empty;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;

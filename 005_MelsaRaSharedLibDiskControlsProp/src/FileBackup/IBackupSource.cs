@@ -19,7 +19,6 @@ namespace MelsaRa.Shared.Lib.DiskControls.FileBackup
         bool IsOneDrive { get; }
         bool CanRemove { get; }
         bool IsExclusiveChoice { get; }
-        string LocationText { get; }
         string SortKey { get; }
     }
 

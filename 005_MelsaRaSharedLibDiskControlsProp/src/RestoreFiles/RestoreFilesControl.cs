@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using MelsaRa.Shared.Lib.UI.Converter;
 using Res = MelsaRa.Shared.Lib.DiskControls.Properties.Resources;
 
 namespace MelsaRa.Shared.Lib.DiskControls.RestoreFiles
@@ -147,7 +148,7 @@ namespace MelsaRa.Shared.Lib.DiskControls.RestoreFiles
             header.Children.Add(new TextBlock { Text = node.Name, VerticalAlignment = VerticalAlignment.Center });
             long size = node.IsFile ? node.Length : node.ChildrenFilesLength;
             DateTime? time = node.IsFile ? node.CreationTime : node.ChildrenMaxCreationTime;
-            string details = Bytes(size) + (time != null ? "  ·  " + time.Value.ToString("g", CultureInfo.CurrentCulture) : string.Empty);
+            string details = size.ConvertBytes() + (time != null ? "  ·  " + time.Value.ToString("g", CultureInfo.CurrentCulture) : string.Empty);
             header.Children.Add(new TextBlock { Text = details, Opacity = 0.6, Margin = new Thickness(12, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
 
             var item = new TreeViewItem { Header = header, ToolTip = node.FullPath };
@@ -198,9 +199,7 @@ namespace MelsaRa.Shared.Lib.DiskControls.RestoreFiles
             int count = root.AllSelectedChildren.Count;
             _selectionText.Text = count == 0
                 ? Res.FileRestoreSelection_NoSelection
-                : string.Format(CultureInfo.CurrentCulture, Res.FileRestoreSelection_ItemsSelected, count.ToString("N0", CultureInfo.CurrentCulture), Bytes(root.ChildrenFilesLengthEnabled));
+                : string.Format(CultureInfo.CurrentCulture, Res.FileRestoreSelection_ItemsSelected, count.ToString("N0", CultureInfo.CurrentCulture), root.ChildrenFilesLengthEnabled.ConvertBytes());
         }
-
-        private static string Bytes(long bytes) => MelsaRa.Shared.Lib.UI.Converter.Converter.ConvertBytes(bytes, 2) ?? string.Empty;
     }
 }

@@ -20,7 +20,6 @@ namespace MelsaRa.Shared.Lib.DiskControls.RestoreFiles
         private readonly TextBlock _oldest = new() { Opacity = 0.75 };
         private readonly DispatcherTimer _settle = new() { Interval = TimeSpan.FromMilliseconds(400) };
         private List<DateTime> _points = new();
-        private DateTime? _firstBackup;
         private bool _settingPoints;
 
         /// <summary>The user chose this point in time.</summary>
@@ -77,9 +76,9 @@ namespace MelsaRa.Shared.Lib.DiskControls.RestoreFiles
                 _points = (stamps ?? new List<DateTime>()).Distinct().OrderBy(d => d).ToList();
                 if (firstBackup != null && (_points.Count == 0 || firstBackup.Value < _points[0])) _points.Insert(0, firstBackup.Value);
                 if (newestChange != null && (_points.Count == 0 || newestChange.Value > _points[_points.Count - 1])) _points.Add(newestChange.Value);
-                _firstBackup = firstBackup ?? (_points.Count > 0 ? _points[0] : null);
-                _oldest.Text = _firstBackup != null
-                    ? string.Format(CultureInfo.CurrentCulture, Res.RestoreTimeline_AsOf_Oldest, _firstBackup.Value.ToString("d", CultureInfo.CurrentCulture))
+                DateTime? oldest = firstBackup ?? (_points.Count > 0 ? _points[0] : null);
+                _oldest.Text = oldest != null
+                    ? string.Format(CultureInfo.CurrentCulture, Res.RestoreTimeline_AsOf_Oldest, oldest.Value.ToString("d", CultureInfo.CurrentCulture))
                     : Res.RestoreTimeline_Oldest;
                 _slider.Maximum = Math.Max(0, _points.Count - 1);
                 _slider.Value = _slider.Maximum;

@@ -123,8 +123,7 @@ public partial class MainWindow : Window
     }
 
     /// <summary>Whether any enabled pair has an enabled schedule.</summary>
-    public static bool HasEnabledScheduledPair()
-        => AppConfig.Settings?.Pairs?.Any(p => p is not null && p.Enabled && p.Schedule is { Enabled: true }) == true;
+    public static bool HasEnabledScheduledPair() => SetupPrompt.HasScheduledPair();
 
     /// <summary>Shows the window when it is hidden or minimised, hides it otherwise (tray double-click).</summary>
     public void ToggleVisibility()
@@ -158,7 +157,7 @@ public partial class MainWindow : Window
     public void ContinueTrayBackup(List<SyncPair> pairs)
     {
         SyncPair? pair = (pairs ?? new List<SyncPair>())
-            .Select(p => FindPair(p?.ID ?? Guid.Empty))
+            .Select(p => AppConfig.Settings?.Pairs?.FindById(p?.ID ?? Guid.Empty))
             .FirstOrDefault(p => p is not null);
         if (pair is null)
         {
@@ -395,14 +394,15 @@ public partial class MainWindow : Window
     private async Task<int> RunFromCommandLineAsync()
     {
         AppStartUI.Parameters param = StartParameters ?? new AppStartUI.Parameters { RunBackup = RunBackup };
-        List<SyncPair> pairs = (AppConfig.Settings?.Pairs ?? new SyncPairCollection()).Where(p => p is not null).ToList();
+        SyncPairCollection all = AppConfig.Settings?.Pairs ?? new SyncPairCollection();
+        List<SyncPair> pairs = all.Where(p => p is not null).ToList();
         List<SyncPair> run;
 
         if (!string.IsNullOrEmpty(param.SyncId) || !string.IsNullOrEmpty(param.SyncName))
         {
             List<SyncPair> match = !string.IsNullOrEmpty(param.SyncId)
-                ? (Guid.TryParse(param.SyncId, out Guid id) ? pairs.Where(p => p.ID == id).ToList() : new List<SyncPair>())
-                : pairs.Where(p => string.Equals(p.Name, param.SyncName, StringComparison.OrdinalIgnoreCase)).ToList();
+                ? (Guid.TryParse(param.SyncId, out Guid id) && all.FindById(id) is SyncPair byId ? new List<SyncPair> { byId } : new List<SyncPair>())
+                : all.FindAllByName(param.SyncName!);
             if (match.Count == 0)
             {
                 Log?.Warning("Command line: no pair '{0}'", param.SyncId + param.SyncName);
@@ -560,7 +560,7 @@ public partial class MainWindow : Window
     private void NavigateTo(NotifyTarget target)
     {
         ShowAndActivate();
-        SyncPair? pair = FindPair(target?.PairId ?? Guid.Empty);
+        SyncPair? pair = AppConfig.Settings?.Pairs?.FindById(target?.PairId ?? Guid.Empty);
         switch (target?.Kind)
         {
             case NotifyTargetKind.PairDetail when pair is not null:
@@ -586,9 +586,6 @@ public partial class MainWindow : Window
                 break;
         }
     }
-
-    private static SyncPair? FindPair(Guid id)
-        => id == Guid.Empty ? null : AppConfig.Settings?.Pairs?.FirstOrDefault(p => p is not null && p.ID == id);
 
     /// <summary>Tray "Create backup now": the enabled backup pairs run through the agent.</summary>
     private void CreateBackupNow()

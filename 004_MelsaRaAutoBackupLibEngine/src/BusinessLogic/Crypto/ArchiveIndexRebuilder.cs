@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using OOLogging = MelsaRa.Shared.Lib.Base.Logging;
+using Logging = MelsaRa.Shared.Lib.Base.Logging;
 
 namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
 {
@@ -39,7 +39,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
             }
             catch (Exception ex)
             {
-                OOLogging.Internals.Log?.Debug("Looking for stored files in '{0}' failed: {1}", root, ex.Message);
+                Logging.Internals.Log?.Debug("Looking for stored files in '{0}' failed: {1}", root, ex.Message);
                 return false;
             }
         }
@@ -92,7 +92,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                 catch (Exception ex)
                 {
                     unreadable++;
-                    OOLogging.Internals.Log?.Debug("The stored file '{0}' could not be read: {1}", blob, ex.Message);
+                    Logging.Internals.Log?.Debug("The stored file '{0}' could not be read: {1}", blob, ex.Message);
                 }
 
                 progress?.Report(++seen);
@@ -110,7 +110,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                 }
             }
 
-            OOLogging.Internals.Log?.Info("Rebuilt the index of '{0}': {1} stored file(s) recovered, {2} unreadable{3}", root, recovered, unreadable, cancelled ? ", cancelled" : "");
+            Logging.Internals.Log?.Info("Rebuilt the index of '{0}': {1} stored file(s) recovered, {2} unreadable{3}", root, recovered, unreadable, cancelled ? ", cancelled" : "");
             return new RebuildResult { Index = index, Recovered = recovered, Unreadable = unreadable, Cancelled = cancelled };
         }
     }

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 
-using OOLogging = MelsaRa.Shared.Lib.Base.Logging;
+using Logging = MelsaRa.Shared.Lib.Base.Logging;
 
 namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
 {
@@ -42,7 +42,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                 int headerSize = PrefixSize + VaultFormat.NonceSize + VaultFormat.TagSize;
                 if (blob.Length < headerSize || !blob.AsSpan(0, 4).SequenceEqual(VaultFormat.Magic) || blob[4] != Format)
                 {
-                    OOLogging.Internals.Log?.Warning("'{0}' is not an index file this version can read", path);
+                    Logging.Internals.Log?.Warning("'{0}' is not an index file this version can read", path);
                     return null;
                 }
 
@@ -52,7 +52,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                                                           blob.AsSpan(0, PrefixSize));
                 if (plain == null)
                 {
-                    OOLogging.Internals.Log?.Warning("The index '{0}' does not open with this vault or is damaged", path);
+                    Logging.Internals.Log?.Warning("The index '{0}' does not open with this vault or is damaged", path);
                     return null;
                 }
 
@@ -68,7 +68,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
             }
             catch (Exception ex)
             {
-                OOLogging.Internals.Log?.Warning("Reading the index '{0}' failed: {1}", path, ex.Message);
+                Logging.Internals.Log?.Warning("Reading the index '{0}' failed: {1}", path, ex.Message);
                 return null;
             }
         }
