@@ -6,9 +6,12 @@ namespace MelsaRa.Shared.Lib.Base.FileEx
         private const int WaitTimeoutMs = 5000;
         private const int RetryDelayMs = 50;
 
-        /// <summary>Creates (or truncates) a file for writing; no one else may open it meanwhile.</summary>
-        public static FileStream CreateTextFile(string path) =>
-            new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
+        /// <summary>Creates (or truncates) a file for writing, with its folder; no one else may open it meanwhile.</summary>
+        public static FileStream CreateTextFile(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
+            return new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
+        }
 
         /// <summary>
         /// Waits until the file can be opened for reading, for at most a few seconds; false when it

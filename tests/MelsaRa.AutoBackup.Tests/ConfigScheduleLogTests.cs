@@ -60,6 +60,15 @@ public class ConfigScheduleLogTests
     }
 
     [Fact]
+    public void Init_on_a_fresh_profile_creates_the_settings_folder_and_file()
+    {
+        using var cfg = AppConfigRedirect.Apply(init: false);
+        Directory.Delete(cfg.Folder);
+        Assert.True(AppConfig.Init());
+        Assert.True(File.Exists(CfgFile(cfg)));
+    }
+
+    [Fact]
     public void Save_merges_what_another_process_wrote_and_does_not_bring_back_a_removed_pair()
     {
         using var cfg = AppConfigRedirect.Apply();
