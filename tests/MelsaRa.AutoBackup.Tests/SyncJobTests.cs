@@ -210,6 +210,26 @@ public sealed class SyncJobTests : IDisposable
     }
 
     [Fact]
+    public void Catching_up_a_backup_copies_a_file_changed_since_its_copy_failed()
+    {
+        Write(_left, "held.dat", "v2");
+        Directory.CreateDirectory(Path.Combine(_right, "held.dat"));
+        var pair = Pair(Mode.Backup);
+        Assert.True(Run(pair));
+        Assert.Single(new SyncEngine().LoadPendingWork(pair).Items);
+
+        // The destination still holds an older copy, and the source changes again before the catch-up.
+        Directory.Delete(Path.Combine(_right, "held.dat"));
+        Write(_right, "held.dat", "v1");
+        Write(_left, "held.dat", "v3");
+        Assert.True(Run(pair, e => e.RetryPendingOnly = true));
+
+        Assert.Equal("v3", Read(_right, "held.dat"));
+        Assert.Equal(Outcome.Success, pair.LastRunOutcome);
+        Assert.Empty(new SyncEngine().LoadPendingWork(pair).Items);
+    }
+
+    [Fact]
     public void A_pair_whose_source_folder_is_missing_fails_without_touching_the_destination()
     {
         Write(_right, "kept.dat", "kept");

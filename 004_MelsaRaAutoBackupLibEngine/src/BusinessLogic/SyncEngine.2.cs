@@ -430,10 +430,10 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     }
 
                     // A file the destination lacks is a copy; for one it already has, the
-                    // operation depends on the sync mode. Whether the content changed was settled
-                    // by the trigger that recorded it.
+                    // operation depends on the sync mode. A Backup pair leaves an identical copy
+                    // alone and puts a changed one aside (VersionCopy), as its full run does.
                     SyncOp op = !TargetFileExists(rPath) ? SyncOp.Copy
-                        : pair.SyncMode == SyncPair.SyncModeEnum.Backup ? SyncOp.SkipIdentical
+                        : pair.SyncMode == SyncPair.SyncModeEnum.Backup ? (IdenticalFiles(source, rPath) ? SyncOp.SkipIdentical : SyncOp.VersionCopy)
                         : SyncOp.Overwrite;
                     // All catch-up actions go left to right; deletions and moves never appear
                     // here, since those set RequiresFullRun above.
@@ -488,6 +488,20 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         private bool CanRetryWithoutScanning(SyncPair pair)
         {
             return !TargetIsRemote && !TargetIsEncrypted && !TargetIsObfuscated;
+        }
+
+        /// <summary>
+        /// Same length and the same content checksum. A file that cannot be read is not identical.
+        /// </summary>
+        private static bool IdenticalFiles(FileInfo source, string target)
+        {
+            var info = new FileInfo(target);
+            if (!info.Exists || info.Length != source.Length)
+            {
+                return false;
+            }
+            string hash = TryComputeHash(source.FullName);
+            return hash != null && string.Equals(hash, TryComputeHash(target), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
