@@ -230,6 +230,31 @@ public sealed class SyncJobTests : IDisposable
     }
 
     [Fact]
+    public void A_preview_after_a_destination_change_keeps_the_baseline_and_pending_work()
+    {
+        Write(_left, "held.dat", "v1");
+        Directory.CreateDirectory(Path.Combine(_right, "held.dat"));
+        var pair = Pair(Mode.Backup);
+        Assert.True(Run(pair));
+        string baselines = LibEngine.Configuration.AppConfig.SyncBaselineFolder;
+        Dictionary<string, string> Recorded() => Directory.GetFiles(baselines, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.ReadAllText);
+        var before = Recorded();
+
+        pair.RightPath = new LibEngine.DataStructures.DrivePath(Path.Combine(_dir, "elsewhere"));
+        var engine = new SyncEngine { IsPreview = true };
+        engine.SetParameter(pair);
+        Assert.True(engine.RunSync());
+        Assert.Equal(1, engine.PreviewPlan!.CountCopy);
+        Assert.Equal(before, Recorded());
+        Assert.Single(new SyncEngine().LoadPendingWork(pair).Items);
+
+        engine.IsPreview = false;
+        Assert.True(engine.RunSync());
+        Assert.Equal("v1", Read(pair.Right, "held.dat"));
+        Assert.Empty(new SyncEngine().LoadPendingWork(pair).Items);
+    }
+
+    [Fact]
     public void A_pair_whose_source_folder_is_missing_fails_without_touching_the_destination()
     {
         Write(_right, "kept.dat", "kept");

@@ -752,9 +752,11 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             FolderSnapshot? rightScan;
             SyncPlan plan;
 
-            using (var tracker = new ChangeTracker(baselineDb, OptionsFor(pair)))
+            // A preview changes nothing: it reads a foreign baseline as the reset would leave it
+            // (empty, from no file), and the reset waits for the run that applies its plan.
+            using (var tracker = new ChangeTracker(foreignBaseline && IsPreview ? string.Empty : baselineDb, OptionsFor(pair)))
             {
-                if (foreignBaseline)
+                if (foreignBaseline && !IsPreview)
                 {
                     // Reset before the right side's recorded state is read. A foreign baseline
                     // therefore yields no recorded state, and the right side is scanned.
@@ -831,6 +833,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 RightUnreadable = rightUnreadable,
                 Excluded = excluded,
                 Dropped = dropped,
+                ResetForeignBaseline = foreignBaseline && IsPreview,
             };
         }
 

@@ -133,6 +133,13 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         private void ApplyFullRun(PreparedRun run)
         {
             SyncPair pair = run.Pair;
+            if (run.ResetForeignBaseline)
+            {
+                using (var tracker = new ChangeTracker(run.BaselineDb, OptionsFor(pair)))
+                {
+                    ResetBaseline(tracker, run.BaselineDb, run.Left, run.Right);
+                }
+            }
             Apply(run.Plan);
             // A one-way run mirrors the source's folder structure to the destination;
             // an obfuscated archive keeps no folder structure.

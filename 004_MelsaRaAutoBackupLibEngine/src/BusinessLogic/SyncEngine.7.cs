@@ -42,6 +42,9 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             public PathZone Excluded { get; set; } = PathZone.Empty;
             public bool IncludeSubfolders { get; set; }
             public SyncPlan Plan { get; set; }
+
+            /// <summary>True when a preview planned over a foreign baseline: applying the run resets it first.</summary>
+            public bool ResetForeignBaseline { get; set; }
         }
 
         // everything / folder / file plus record-level exceptions
