@@ -152,6 +152,12 @@ namespace MelsaRa.Shared.Lib.DiskControls.Properties {
             }
         }
         
+        public static string BackupDestinations_AddNetworkShare_UserName {
+            get {
+                return ResourceManager.GetString("BackupDestinations_AddNetworkShare_UserName", resourceCulture);
+            }
+        }
+        
         public static string BackupDestinations_AddS3_AccessKeyId {
             get {
                 return ResourceManager.GetString("BackupDestinations_AddS3_AccessKeyId", resourceCulture);

@@ -692,6 +692,15 @@ namespace MelsaRa.AutoBackup.WinApp.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        public static string Button_Back {
+            get {
+                return ((string)(global::MelsaRa.AutoBackup.WinApp.Properties.Resources.ResourceManager.GetString("Button_Back", resourceCulture)));
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Durchsuchen....
         /// </summary>
         public static string Button_BrowseForFolder {
