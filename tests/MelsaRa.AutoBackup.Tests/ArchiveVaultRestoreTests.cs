@@ -1,4 +1,5 @@
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
+using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Logic;
 using Mode = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair.SyncModeEnum;
@@ -255,6 +256,25 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Restore(tree, DateTime.Now, target, archive, _right);
         Assert.Equal("secret alpha", Read(target, "a.txt"));
         Assert.Equal("secret beta", Read(target, Path.Combine("sub", "b.txt")));
+    }
+
+    [Fact]
+    public void Vault_pair_opens_its_vault_once_per_run_and_a_scheduled_run_uses_the_cached_key()
+    {
+        Write(_left, "a.txt", "secret alpha");
+        var pair = EncryptedPair(obfuscate: false);
+        var keys = new NewVaultKeySource("correct horse");
+        RunEncrypted(pair, keys);
+        Assert.Equal(1, keys.Calls);
+
+        // The app caches the key once the password was given; the agent's runs open the vault from that cache.
+        using (Vault vault = Vault.TryUnlock(VaultStore.TryLoad(_right, null)!, "correct horse")!)
+            Assert.True(new VaultKeyCache(AppConfig.VaultKeyCacheDirectory).Store(pair.ID.ToString(), vault));
+        Write(_left, "b.txt", "secret beta");
+        Run(pair, e => e.VaultKeySource = new CachedVaultKeySource(new VaultKeyCache(AppConfig.VaultKeyCacheDirectory)));
+
+        Assert.Equal(Outcome.Success, pair.LastRunOutcome);
+        Assert.Contains("b.txt" + VaultFormat.FileSuffix, Files(_right));
     }
 
     [Fact]

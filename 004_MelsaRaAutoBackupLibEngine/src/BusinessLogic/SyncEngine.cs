@@ -816,9 +816,9 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         private void EnsureTargetStore(SyncPair? pair)
         {
             string root = pair?.Right ?? string.Empty;
-            // The same root, compared without case, reuses the open store. This way several pairs
-            // on one destination open it only once.
-            if (_targetStore is not null && string.Equals(_targetStoreRoot, root, StringComparison.OrdinalIgnoreCase))
+            // The same root, compared without case, reuses the open store (a local root has none)
+            // and its vault. This way several pairs on one destination open it only once.
+            if ((_targetStore is not null || !DestinationStorage.IsRemote(root)) && string.Equals(_targetStoreRoot, root, StringComparison.OrdinalIgnoreCase))
                 return;
 
             // Releasing the store also releases the vault, so a change of destination always drops
@@ -829,7 +829,10 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // their session too. They return here with no target store, which keeps TargetIsRemote
             // false.
             if (!DestinationStorage.IsRemote(root))
+            {
+                _targetStoreRoot = root;
                 return;
+            }
 
             // Two-way pairs are refused for remote roots, since such a root keeps no baseline
             // database of its own.

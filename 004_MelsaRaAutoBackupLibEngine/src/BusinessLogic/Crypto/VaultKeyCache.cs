@@ -1,5 +1,6 @@
 using MelsaRa.AutoBackup.LibEngine.Properties;
 using MelsaRa.Shared.Lib.Base.Logging;
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -14,22 +15,30 @@ public sealed class VaultKeyCache
 {
     private readonly string _directory;
 
+    /// <summary>Off Windows there is no DPAPI: the key is kept in memory, for the process, under its cache file's path.</summary>
+    private static readonly ConcurrentDictionary<string, byte[]> Memory = new(StringComparer.Ordinal);
+
     public VaultKeyCache(string directory)
     {
         // A null directory is rejected here, so every path built later has a root.
         _directory = directory ?? throw new ArgumentNullException(nameof(directory));
     }
 
-    public bool Exists(string pairId) => File.Exists(PathFor(pairId));
+    public bool Exists(string pairId) => File.Exists(PathFor(pairId)) || Memory.ContainsKey(PathFor(pairId));
 
-    /// <summary>Stores the vault's master key for the pair; false when the key is not exportable (a recovered
-    /// vault) or DPAPI is unavailable.</summary>
+    /// <summary>Stores the vault's master key for the pair (in memory off Windows); false when the key is not
+    /// exportable (a recovered vault) or DPAPI fails.</summary>
     public bool Store(string pairId, Vault vault)
     {
         if (vault == null) throw new ArgumentNullException(nameof(vault));
         var master = vault.ExportMasterKey();
         try
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                Memory[PathFor(pairId)] = (byte[])master.Clone();
+                return true;
+            }
             // The entropy binds the blob to this pair id, and CurrentUser scope means only the
             // same Windows user can unprotect it.
             var protectedBytes = ProtectedData.Protect(master, Entropy(pairId), DataProtectionScope.CurrentUser);
@@ -54,6 +63,7 @@ public sealed class VaultKeyCache
     public Vault? TryUnlock(string pairId, VaultDescriptor descriptor)
     {
         var path = PathFor(pairId);
+        if (Memory.TryGetValue(path, out var kept)) return Vault.TryUnlockWithMasterKey(descriptor, kept);
         if (!File.Exists(path)) return null;
         byte[]? master = null;
         try
@@ -83,6 +93,7 @@ public sealed class VaultKeyCache
             // Drops the key and the recorded descriptor together; a failure is only logged and
             // never thrown.
             var path = PathFor(pairId);
+            if (Memory.TryRemove(path, out var kept)) CryptographicOperations.ZeroMemory(kept);
             if (File.Exists(path)) File.Delete(path);
             var descriptorPath = DescriptorPathFor(pairId);
             if (File.Exists(descriptorPath)) File.Delete(descriptorPath);
