@@ -363,6 +363,10 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
             Assert.Equal(Outcome.CompletedWithErrors, pair.LastRunOutcome);
             Assert.Equal(LibEngine.Sync.RunIssueReason.DestinationFull, pair.LastRunErrorReason);
             Assert.True(pair.LastRunDestinationShortfall > 0);
+            // The retention reserve is worked out from the used bytes, not the volume's size.
+            var volume = new DriveInfo(small);
+            using var archive = ArchiveSource.Local(small);
+            Assert.Equal((volume.TotalSize - volume.AvailableFreeSpace, volume.AvailableFreeSpace), SyncEngine.RetentionCapacity(archive));
         }
         finally
         {

@@ -165,7 +165,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         /// report a capacity.
         /// </summary>
         public static Func<ArchiveSource, (long Used, long Free)?> RetentionCapacity { get; set; } =
-            archive => archive.GetCapacity();
+            archive => archive.GetCapacity() is (long total, long free) ? (total - free, free) : null;
 
         /// <summary>
         /// Test override for <see cref="RetentionCapacity"/>; intercepts the capacity query of every
