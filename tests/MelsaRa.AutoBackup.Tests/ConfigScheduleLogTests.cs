@@ -127,6 +127,23 @@ public class ConfigScheduleLogTests
     }
 
     [Fact]
+    public void Init_moves_an_older_configuration_to_hourly_backups_and_flags_the_upgrade_notice()
+    {
+        using var cfg = AppConfigRedirect.Apply(init: false);
+        var pair = new SyncPair("Docs", "a", "b", SyncPair.SyncModeEnum.Backup)
+        {
+            Schedule = new Scheduling { Enabled = true, Recurrence = Scheduling.RecurrencePattern.Daily },
+        };
+        var old = new Settings { PairsSchemaVersion = 1, SchedulingSchemaVersion = 0 };
+        old.Pairs.Add(pair);
+        WriteFile(CfgFile(cfg), old);
+
+        Assert.True(AppConfig.Init());
+        Assert.True(AppConfig.Settings.Scheduling.Migrated);
+        Assert.Equal(Scheduling.RecurrencePattern.Hourly, ReadFile(CfgFile(cfg)).Pairs.Single().Schedule.Recurrence);
+    }
+
+    [Fact]
     public void An_unreadable_configuration_is_kept_aside_and_not_overwritten_until_replaced()
     {
         using var cfg = AppConfigRedirect.Apply(init: false);
@@ -163,7 +180,7 @@ public class ConfigScheduleLogTests
     }
 
     [Fact]
-    public void A_never_run_pair_waits_for_its_stored_first_run_unless_it_runs_by_interval()
+    public void A_never_run_pair_waits_for_its_stored_first_run_unless_it_runs_by_interval_or_continuously()
     {
         var now = At("2024-03-05 10:00");
         var daily = new Scheduling { Enabled = true, Recurrence = Scheduling.RecurrencePattern.Daily };
@@ -174,6 +191,8 @@ public class ConfigScheduleLogTests
 
         var hourly = new Scheduling { Enabled = true, Recurrence = Scheduling.RecurrencePattern.Hourly };
         Assert.True(ScheduleCalculator.IsPairDue(hourly, default, now));
+        var continuous = new Scheduling { Enabled = true, Recurrence = Scheduling.RecurrencePattern.Continuous };
+        Assert.True(ScheduleCalculator.IsPairDue(continuous, default, now));
 
         // A disabled schedule is never due and has no next run.
         hourly.Enabled = false;

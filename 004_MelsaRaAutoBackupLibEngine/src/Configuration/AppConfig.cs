@@ -1168,7 +1168,10 @@ public static class AppConfig
             }
 
             if (migrated > 0)
+            {
+                Settings.Scheduling.Migrated = true;
                 Logging.Internals.Log?.Debug($"Scheduling migration: {migrated} backup pair(s) set to hourly cadence.");
+            }
             return true;
         }
         catch (Exception ex)

@@ -114,7 +114,7 @@ public static class ScheduleCalculator
     /// <summary>
     /// Ist das <b>Paar</b> seit dem letzten Lauf fällig?
     ///
-    /// Ist ein Paar mit nicht intervallgebundenem Rhythmus <b>nie gelaufen</b>,
+    /// Ist ein Paar mit Kalenderrhythmus (weder Intervall noch Dauerlauf) <b>nie gelaufen</b>,
     /// wird es fällig, sobald sein gespeicherter <see cref="Scheduling.NextRun"/>
     /// erreicht ist; ohne diesen Termin ist es nicht fällig. Sonst gilt
     /// <see cref="IsDue"/>.
@@ -124,9 +124,9 @@ public static class ScheduleCalculator
         if (s == null || !s.Enabled) return false;
         if (IsSkipped(s, now)) return false;
 
-        // The NextRun shortcut applies only to never-run non-interval pairs; interval pairs fall
-        // through to IsDue, which runs them immediately.
-        if (!IsIntervalCadence(s))
+        // The NextRun shortcut applies only to never-run calendar pairs; interval and continuous
+        // pairs fall through to IsDue, which runs them immediately.
+        if (!IsIntervalCadence(s) && !IsContinuous(s))
         {
             if (lastRun == default)
             {

@@ -402,7 +402,7 @@ public static class ProgramLocation
   {
     try
     {
-      string legacy = Path.Combine(AppConfig.StartupPath, "OOAutoBackup.cfg");
+      string legacy = Path.Combine(AppConfig.StartupPath, Globals.ConfigFilename);
       string target = AppConfig.ConfigFullPathFilenameForWriting;
 
       if (!File.Exists(legacy))
