@@ -222,8 +222,7 @@ public partial class App
 
         // Check parameters
         Internals.Log?.Info("Parsing parameters");
-        // A parse failure shows a message and returns without an explicit shutdown; the
-        // application then has no window open.
+        // A parse failure shows a message and ends the application with the failure exit code.
         if (!parseOk)
         {
             Internals.Log?.Error("Wrong or invalid parameters: " + e.Args);
@@ -232,6 +231,7 @@ public partial class App
                     Environment.CommandLine, AppResources.App_CommandLine_Usage),
                 AppResources.ApplicationName,
                 MessageBoxButton.OK, MessageBoxImage.Error);
+            Shutdown(CommandLineExitCode.Failed);
             return;
         }
 

@@ -1,4 +1,5 @@
 using System.Windows;
+using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.WinApp.UI.Dialogs;
@@ -31,7 +32,8 @@ internal static class ArchiveUnlock
         {
             // A descriptor that fails to load is logged and treated like a missing one, so the
             // caller sees no encrypted backup.
-            descriptor = VaultStore.TryLoad(archivePath, null);
+            using ArchiveSource archive = ArchiveSource.For(archivePath);
+            descriptor = archive.TryLoadVaultDescriptor();
         }
         catch (Exception ex)
         {

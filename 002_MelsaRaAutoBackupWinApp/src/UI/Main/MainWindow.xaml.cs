@@ -70,6 +70,7 @@ public partial class MainWindow : Window
         HomePage.PairsChanged += () => { ApplyIdleSleepSetting(); _tray?.Refresh(); };
         HomePage.ShowProgramLocationSettingsRequested += () => OpenSettings(AppSettingsDialog.Page.ProgramLocation);
         HomePage.FixBackgroundRunRequested += () => { BackgroundRunPrompt.Ask(this); HomePage.UpdateInfoTexts(); };
+        HomePage.OverviewPairList.CallAfterFinishedFunction = (_, shutdownComputer, exitApplication) => FinishAfterRun(shutdownComputer, exitApplication);
 
         CreatePairPage.AddBackupClick += (s, e) => ShowBackupWizard(() => BackupPage.InitWizard(false));
         CreatePairPage.AddSyncClick += (s, e) => ShowBackupWizard(BackupPage.InitWizardForSync);
@@ -602,7 +603,10 @@ public partial class MainWindow : Window
     private void OpenSettings(AppSettingsDialog.Page page)
     {
         var dialog = new AppSettingsDialog(page);
-        dialog.ShowDialog(this);
+        if (dialog.ShowDialog(this))
+        {
+            AppConfig.Save(true);
+        }
 
         if (dialog.UninstallCompleted)
         {

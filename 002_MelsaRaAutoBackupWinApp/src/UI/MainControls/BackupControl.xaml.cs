@@ -1203,6 +1203,7 @@ public partial class BackupControl : UserControl
 
         Backup_ProgressControl.WorkerEngine = engine;
         Backup_ProgressControl.CallAfterFinishedFunction = UpdateAfterBackup;
+        Backup_ProgressControl.ShowLog = ShowLog;
 
         SyncPair.SyncModeEnum runMode = IsBackupWorkflow ? SyncPair.SyncModeEnum.Backup : SelectedMode;
         Backup_ProgressControl.Init(runMode == SyncPair.SyncModeEnum.Backup ? ProgressControl.ViewType.Backup : ProgressControl.ViewType.Sync, null);
@@ -1704,6 +1705,8 @@ public partial class BackupControl : UserControl
         ApplyAdvancedToPair(pair);
         if (IsBackupWorkflow)
             pair.Schedule = (_backupWorkflowSchedule ?? DefaultBackupWorkflowSchedule()).Clone() as Scheduling;
+        else
+            pair.Schedule = AppConfig.Settings.Scheduling.Clone() as Scheduling;
         return new List<SyncPair> { pair };
     }
 

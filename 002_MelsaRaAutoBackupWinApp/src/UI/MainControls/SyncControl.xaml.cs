@@ -37,6 +37,7 @@ public partial class SyncControl : UserControl
     public event Action<SyncPair> PairSelectionChanged;
     public event Action<SyncPair> RestorePairRequested;         // user: inspect and recover that folder
     public event Action MyFilesDetailClosed;                    // My Vault's detail page just closed
+    public Action<bool, bool, bool> CallAfterFinishedFunction { get; set; }
 
     private readonly SyncPairViewModelCollection SyncPairListVM = new();
     private BackgroundWorker _previewWorker;
@@ -1843,6 +1844,7 @@ public partial class SyncControl : UserControl
         Sync_Progress.Children.Add(_syncProgressControl);
         _syncProgressControl.WorkerEngine = _applyEngine;
         _syncProgressControl.CallAfterFinishedFunction = AfterSync;
+        _syncProgressControl.ShowLog = filename => new LogDialog(filename) { Owner = Window.GetWindow(this) }.ShowDialog();
         _syncProgressControl.Init(IsBackupWording ? ProgressControl.ViewType.Backup : ProgressControl.ViewType.Sync);
         _syncProgressControl.SetRunScope(_pendingPairs);
 
@@ -1955,6 +1957,7 @@ public partial class SyncControl : UserControl
         UpdateButtons();
 
         ShowList();
+        CallAfterFinishedFunction?.Invoke(wasRun, shutdownComputer, exitApplication);
     }
 
     // Runs never ask the user about a missing drive; the engine is told to give up on it.
