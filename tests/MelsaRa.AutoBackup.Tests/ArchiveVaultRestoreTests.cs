@@ -187,7 +187,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
 
     // ---- 8. Encrypted vault pair ----
 
-    private sealed class NewVaultKeySource(string password) : IVaultKeySource
+    internal sealed class NewVaultKeySource(string password) : IVaultKeySource
     {
         public string? RecoveryKey { get; private set; }
         public int Calls { get; private set; }

@@ -5,6 +5,7 @@ using Amazon.Runtime;
 using Amazon.S3;
 using MelsaRa.AutoBackup.LibEngine;
 using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
+using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Configuration;
 using MelsaRa.AutoBackup.LibEngine.Windows;
 using MelsaRa.Shared.Lib.Base.Storage;
@@ -182,9 +183,9 @@ public sealed class RemoteStoreTests : IClassFixture<RemoteHostsFixture>, IDispo
     }
 
     /// <summary>The pair archive's latest files restored to a fresh folder; b.txt's content is returned.</summary>
-    private string Restore(string remoteRoot)
+    private string Restore(string remoteRoot, Vault? vault = null)
     {
-        using var archive = ArchiveSource.For(remoteRoot);
+        using var archive = ArchiveSource.For(remoteRoot).WithVault(vault);
         Assert.True(archive.IsRemote);
         FileObject tree = PairArchiveReader.BuildTree(remoteRoot, PairArchiveReader.Latest, archive);
         var target = Path.Combine(_dir, "restored-" + Guid.NewGuid().ToString("N"));
@@ -198,6 +199,24 @@ public sealed class RemoteStoreTests : IClassFixture<RemoteHostsFixture>, IDispo
     {
         var address = AddS3Destination(_hosts.NewBucket(), prefix: "pc1");
         BackUpAndRestore(address + "/daily");
+    }
+
+    [Fact]
+    public void S3_EncryptedBackupIsFoundThroughItsStoreAndRestoresPlain()
+    {
+        var remoteRoot = AddS3Destination(_hosts.NewBucket()) + "/vault";
+        var pair = new SyncPair("remote vault", MakeSource(), remoteRoot) { EncryptDestination = true };
+        var engine = new SyncEngine { VaultKeySource = new ArchiveVaultRestoreTests.NewVaultKeySource("pw"), VaultCache = new VaultKeyCache(Path.Combine(_dir, "keys")) };
+        engine.SetParameter(pair);
+        Assert.True(engine.RunSync());
+
+        // The restore and search pages read the vault through the destination's store; the local disk holds none.
+        Assert.Null(VaultStore.TryLoad(remoteRoot, null));
+        VaultDescriptor? descriptor;
+        using (var archive = ArchiveSource.For(remoteRoot))
+            descriptor = archive.TryLoadVaultDescriptor();
+        using Vault vault = Vault.TryUnlock(descriptor!, "pw")!;
+        Assert.Equal("bravo", Restore(remoteRoot, vault));
     }
 
     [Fact]
