@@ -11,7 +11,8 @@ using System.Diagnostics;
 namespace MelsaRa.Shared.Lib.Base.Logging
 {
 	/// <summary>
-	/// The process-wide diagnostic log over log4net: the members of the engine's LogEngine that are called, plus Debug.
+	/// The process-wide diagnostic log over log4net: writes debug, info, warning and error lines to a log file
+	/// (and, when asked, to the console and the event log).
 	/// Lines read "[yyyy-MM-dd HH:mm:ss,fff] [version] [LEVEL] - message".
 	/// </summary>
 	public class Log

@@ -4,6 +4,7 @@ using MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto;
 using MelsaRa.AutoBackup.LibEngine.Logic;
 using Mode = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair.SyncModeEnum;
 using Outcome = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair.LastRunOutcomeEnum;
+using static MelsaRa.AutoBackup.Tests.TestFiles;
 
 namespace MelsaRa.AutoBackup.Tests;
 
@@ -45,27 +46,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         return engine;
     }
 
-    private static void Write(string side, string rel, string text, DateTime? whenUtc = null)
-    {
-        string path = Path.Combine(side, rel);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, text);
-        File.SetLastWriteTimeUtc(path, whenUtc ?? DateTime.UtcNow.AddMinutes(-10));
-    }
-
-    private static string[] Files(string side) =>
-        Directory.Exists(side)
-            ? Directory.GetFiles(side, "*", SearchOption.AllDirectories)
-                .Select(f => Path.GetRelativePath(side, f).Replace('\\', '/')).Order(StringComparer.Ordinal).ToArray()
-            : [];
-
-    private static string? Read(string side, string rel)
-    {
-        string path = Path.Combine(side, rel);
-        return File.Exists(path) ? File.ReadAllText(path) : null;
-    }
-
-    // ---- 6. Versioned archive ----
+    // ---- Versioned archive ----
 
     [Fact]
     public void Versioned_archive_keeps_overwritten_and_deleted_files_as_versions()
@@ -145,7 +126,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.Single(Files(_right), f => PairArchiveReader.TryParseArtifact(f, out _, out _));
     }
 
-    // ---- 9. Restore ----
+    // ---- Restore ----
 
     internal static RestoreEngine Restore(FileObject tree, DateTime pointInTime, string target, ArchiveSource? archive, string from)
     {
@@ -185,7 +166,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.Equal("bee", Read(target, Path.Combine("sub", "b.txt")));
     }
 
-    // ---- 8. Encrypted vault pair ----
+    // ---- Encrypted vault pair ----
 
     internal sealed class NewVaultKeySource(string password) : IVaultKeySource
     {
@@ -322,7 +303,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.Equal("secret beta", Read(target, Path.Combine("sub", "b.txt")));
     }
 
-    // ---- 7. Free space ----
+    // ---- Free space ----
 
     /// <summary>Runs only where a small tmpfs volume can be mounted (root on Linux): the engine reads a full destination from the copy's own failure.</summary>
     public sealed class SmallVolumeFactAttribute : FactAttribute
@@ -395,7 +376,7 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
         Assert.Equal(Outcome.Success, pair.LastRunOutcome);
     }
 
-    // ---- 10. Recovery kit ----
+    // ---- Recovery kit ----
 
     [Fact]
     public void Backup_run_places_the_recovery_launch_config_and_readme_at_the_destination()

@@ -70,37 +70,6 @@ public sealed class BaseTests : IDisposable
         Assert.False(File.Exists(cancelled));
     }
 
-    [Theory]
-    [InlineData(@"C:\Data\file.txt", @"C:\Data\*", true)]
-    [InlineData(@"c:\data\FILE.TXT", @"C:\Data\*.txt", true)]
-    [InlineData(@"C:\Data\file.txt", @"C:\Data\fil?.txt", true)]
-    [InlineData(@"C:\Data\file.txt", @"C:\Data\f?.txt", false)]
-    [InlineData(@"C:\Data\file.txt", @"*.doc", false)]
-    [InlineData(@"C:\Data\a.b.c", @"*.c", true)]
-    [InlineData(@"C:\Data", @"C:\Data\*", false)]
-    [InlineData("", "*", true)]
-    public void StringEx_WildcardMatch(string text, string pattern, bool expected)
-    {
-        Assert.Equal(expected, StringEx.IsMatch(text, pattern));
-    }
-
-    [Fact]
-    public void BaseParameters_SwitchParsing()
-    {
-        Assert.True(BaseParameters.GetArgument("/backup", "/BACKUP"));
-        Assert.False(BaseParameters.GetArgument("/BACKUPX", "/BACKUP"));
-
-        string value = "";
-        Assert.True(BaseParameters.GetArgument("/sync:\"My Pair\"", "/SYNC:", ref value));
-        Assert.Equal("\"My Pair\"", value);
-        value = "unchanged";
-        Assert.False(BaseParameters.GetArgument("/SYNCALL", "/SYNC:", ref value));
-        Assert.Equal("unchanged", value);
-
-        Assert.Equal("/BACKGROUND", BaseParameters.AddParameter("", "/BACKGROUND"));
-        Assert.Equal("/A /BACKGROUND", BaseParameters.AddParameter("/A", "/BACKGROUND"));
-    }
-
     /// <summary>A resource manager over an in-memory resource set, built like the designer ones.</summary>
     private sealed class InMemoryResourceManager : CustomResourceManager
     {

@@ -11,7 +11,7 @@ using BaseLog = MelsaRa.Shared.Lib.Base.Logging.Log;
 
 namespace MelsaRa.AutoBackup.Tests;
 
-/// <summary>Issue 5, jobs 11-16: configuration, scheduling, command line, logs/reports, exclusions/templates, drive identity.</summary>
+/// <summary>Configuration, scheduling, command line, logs and reports, exclusions and templates, drive identity.</summary>
 public class ConfigScheduleLogTests
 {
     private static DateTime At(string text) => DateTime.ParseExact(text, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
@@ -30,7 +30,7 @@ public class ConfigScheduleLogTests
         new XmlSerializer(typeof(Settings)).Serialize(stream, settings);
     }
 
-    // ---- Job 11: configuration ----
+    // ---- Configuration ----
 
     [Fact]
     public void Configuration_is_saved_loaded_and_reloaded_keeping_this_process_pairs()
@@ -163,7 +163,7 @@ public class ConfigScheduleLogTests
         Assert.NotNull(ReadFile(CfgFile(cfg)));
     }
 
-    // ---- Job 12: scheduling ----
+    // ---- Scheduling ----
 
     [Theory]
     [InlineData(Scheduling.RecurrencePattern.Daily, 18, 0, "2024-03-04 19:00", "2024-03-05 17:00", false, "2024-03-05 18:00")]
@@ -233,7 +233,7 @@ public class ConfigScheduleLogTests
         Assert.Null(ScheduleDeferral.AfterUserCancel(null, At("2024-03-05 12:00")));
     }
 
-    // ---- Job 13: command line ----
+    // ---- Command line ----
 
     [Fact]
     public void Command_line_switches_are_parsed()
@@ -263,7 +263,7 @@ public class ConfigScheduleLogTests
         Assert.True(new AppStartUI().ParseParameters(Array.Empty<string>()));
     }
 
-    // ---- Job 14: logs and reports ----
+    // ---- Logs and reports ----
 
     [Fact]
     public void Log_lines_written_by_the_logs_are_read_back_by_the_log_reader()
@@ -334,7 +334,7 @@ public class ConfigScheduleLogTests
         Assert.Null(RunReportStore.Load(Path.Combine(RunReportStore.Folder, "missing.xml")));
     }
 
-    // ---- Job 15: exclusions, file groups, target-folder templates ----
+    // ---- Exclusions, file groups, target-folder templates ----
 
     [Fact]
     public void Exclusions_match_a_folder_and_wildcards_ignoring_case()
@@ -375,7 +375,7 @@ public class ConfigScheduleLogTests
         Assert.Equal(string.Empty, TargetFolderTemplate.Expand("   ", now));
     }
 
-    // ---- Job 16: drive identity ----
+    // ---- Drive identity ----
 
     [Fact]
     public void A_saved_target_is_relocated_to_the_volume_that_matches_by_label_type_and_size()

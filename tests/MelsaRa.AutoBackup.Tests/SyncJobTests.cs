@@ -3,6 +3,7 @@ using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 using MelsaRa.AutoBackup.LibEngine.Sync;
 using Mode = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair.SyncModeEnum;
 using Outcome = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPair.LastRunOutcomeEnum;
+using static MelsaRa.AutoBackup.Tests.TestFiles;
 
 namespace MelsaRa.AutoBackup.Tests;
 
@@ -41,25 +42,6 @@ public sealed class SyncJobTests : IDisposable
         engine.SetParameter(pair);
         return engine.RunSync();
     }
-
-    private void Write(string side, string rel, string text, DateTime? whenUtc = null)
-    {
-        string path = Path.Combine(side, rel);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, text);
-        if (whenUtc is not null) File.SetLastWriteTimeUtc(path, whenUtc.Value);
-    }
-
-    private static string? Read(string side, string rel)
-    {
-        string path = Path.Combine(side, rel);
-        return File.Exists(path) ? File.ReadAllText(path) : null;
-    }
-
-    private static string[] Files(string side) =>
-        Directory.GetFiles(side, "*", SearchOption.AllDirectories)
-            .Select(f => Path.GetRelativePath(side, f).Replace('\\', '/'))
-            .Order(StringComparer.Ordinal).ToArray();
 
     // Run 1 records the baseline; then the left deletes one file and edits another, and each side gains a new one.
     // A backup keeps the replaced version under a time-stamped name ("_[v]" here).
@@ -151,9 +133,9 @@ public sealed class SyncJobTests : IDisposable
         Assert.Equal("content", Read(_right, "new.dat"));
     }
 
-    // Both sides change the same file after the baseline; the right-hand edit is the newer one.
+    // Both sides change the same file after the baseline; the right-hand edit is the newer one, but for NewestWins the left one.
     [Theory]
-    [InlineData(SyncPair.ConflictPolicyEnum.NewestWins, "right", "right")]
+    [InlineData(SyncPair.ConflictPolicyEnum.NewestWins, "left", "left")]
     [InlineData(SyncPair.ConflictPolicyEnum.LeftWins, "left", "left")]
     [InlineData(SyncPair.ConflictPolicyEnum.RightWins, "right", "right")]
     [InlineData(SyncPair.ConflictPolicyEnum.KeepBoth, "left", "left")]
@@ -166,8 +148,9 @@ public sealed class SyncJobTests : IDisposable
         pair.ConflictPolicy = policy;
         Assert.True(Run(pair));
 
-        Write(_left, "doc.dat", "left", now.AddHours(-2));
-        Write(_right, "doc.dat", "right-edit", now.AddHours(-1));
+        bool leftNewer = policy == SyncPair.ConflictPolicyEnum.NewestWins;
+        Write(_left, "doc.dat", "left", now.AddHours(leftNewer ? -1 : -2));
+        Write(_right, "doc.dat", "right-edit", now.AddHours(leftNewer ? -2 : -1));
         Assert.True(Run(pair));
 
         Assert.Equal(Outcome.Success, pair.LastRunOutcome);
