@@ -80,9 +80,11 @@ public partial class MainWindow : Window
         BackupPage.BackToChooserAction = () => ShowPage(CreatePairPage);
         BackupPage.SetTitleFunction = (title, allowNavigation) => { SetHeading(title, null); SetNavigationEnabled(allowNavigation); };
         BackupPage.UpdateMainToolbarCallback = progressShown => SetNavigationEnabled(!progressShown);
+        BackupPage.BackupJobItemsDataGrid_Init();
 
         RestorePage.CallAfterFinishedFunction = RestoreFinished;
         RestorePage.SetTitleFunction = (title, allowNavigation) => { SetHeading(title, null); SetNavigationEnabled(allowNavigation); };
+        RestorePage.BackupItemsDataGrid_Init();
 
         SchedulingPage.CallAfterFinishedFunction = ShowHome;
         SchedulingPage.CallAfterUpdatedFunction = () =>
