@@ -116,6 +116,8 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
         public void Init(ViewType runType, DateTime? startedAt = null)
         {
             View = runType;
+            Finished = false;
+            LastUpdate = TimeSpan.MinValue;
             // Core-supplied start time.
             StartedAt = startedAt ?? DateTime.Now;
             // Time that passed before this page took over the run.
