@@ -160,23 +160,32 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
 
 						using (archive)
 						{
-							foreach (SearchHit hit in EnumerateArchive(archive, root, pairName, pattern, searchText, cts.Token))
+							try
 							{
-								cts.Token.ThrowIfCancellationRequested();
-								batch.Add(hit);
-								totalHits++;
-								if (batch.Count >= UIBatchSize)
+								foreach (SearchHit hit in EnumerateArchive(archive, root, pairName, pattern, searchText, cts.Token))
 								{
-									FlushBatch();
+									cts.Token.ThrowIfCancellationRequested();
+									batch.Add(hit);
+									totalHits++;
+									if (batch.Count >= UIBatchSize)
+									{
+										FlushBatch();
+									}
+									// Counted after the hit is queued, so exactly MaxResults hits are
+									// shown. The break leaves this destination and the flag then
+									// leaves the destination loop.
+									if (totalHits >= MaxResults)
+									{
+										limitReached = true;
+										break;
+									}
 								}
-								// Counted after the hit is queued, so exactly MaxResults hits are
-								// shown. The break leaves this destination and the flag then
-								// leaves the destination loop.
-								if (totalHits >= MaxResults)
-								{
-									limitReached = true;
-									break;
-								}
+							}
+							catch (Exception ex) when (ex is not OperationCanceledException)
+							{
+								// A destination that fails while being read is reported as unreachable.
+								searchedRoots--;
+								skipped.Add(new SkippedRoot(root, pairName, SkipReason.Unreachable));
 							}
 						}
 
