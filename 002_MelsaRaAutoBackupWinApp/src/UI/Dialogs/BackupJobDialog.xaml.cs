@@ -123,8 +123,10 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
 
         private void UpdateDialog()
         {
-            // OK stays disabled until the source path names an existing directory.
-            bool enable = Shared.Lib.Base.FileEx.FileOps.DirectoryExists(BackupJobItemVM.SourcePath);
+            // OK stays disabled until the source path names an existing file or directory, as the edit type requires.
+            bool enable = IsFileSource ?
+                System.IO.File.Exists(BackupJobItemVM.SourcePath) :
+                Shared.Lib.Base.FileEx.FileOps.DirectoryExists(BackupJobItemVM.SourcePath);
 
             OK.IsEnabled = enable;
         }
