@@ -765,6 +765,7 @@ public partial class RestoreControl
             // superseded is logged but stays silent.
             if (!token.IsCancellationRequested && ReferenceEquals(_archiveScanCts, scanCts))
             {
+                FilesToRestore = null;
                 MessageBoxEx.Show(AppResources.Restore_ReadingArchive_Failed, AppResources.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Warning, false);
             }
         }
@@ -1547,11 +1548,17 @@ public partial class RestoreControl
         {
             using (new WaitCursor())
             {
-                // Each selected item deletes the folders of its child sets. The host is then told,
-                // so it can reload the list.
+                // A selected root deletes the folders of its child sets, any other selected set its
+                // own folder. The host is then told, so it can reload the list.
                 foreach (BackupSetViewModel? selected in BackupItemsDataGrid.SelectedItems)
                 {
-                    foreach (BackupSetViewModel child in selected!.Children)
+                    if (!selected!.IsRoot)
+                    {
+                        selected.BackupSet!.DeleteBackupFolder();
+                        continue;
+                    }
+
+                    foreach (BackupSetViewModel child in selected.Children)
                     {
                         child.BackupSet!.DeleteBackupFolder();
                     }
