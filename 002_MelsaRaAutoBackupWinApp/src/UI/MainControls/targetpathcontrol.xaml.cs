@@ -618,6 +618,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.MainControls
                 StatusMessagesPanel.Visibility = Visibility.Collapsed;
 
                 UpdateDestinationPathLine();
+                UpdateIgnoreFreeSpaceOption();
                 UpdateButtons();
                 return;
             }
