@@ -93,7 +93,7 @@ public class BackupJobViewModel : ObservableObject, ICloneable
                 else
                 {
                     // Enabling starts a scan only when the job has no completed scan yet.
-                    if (IsScanMissing == true)
+                    if ((BackupJob.Enabled == true) && (IsScanMissing == true))
                     {
                         //
                         // Repeat the Scan if already run or get the results from database [if this is the first time]
