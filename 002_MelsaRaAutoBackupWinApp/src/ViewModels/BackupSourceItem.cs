@@ -274,7 +274,8 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                 bool isSelected = value == true;
                 // Null and false both count as not selected, so setting null on an unselected row
                 // does nothing, and setting null on a selected row removes it.
-                if (isSelected == (Selected == true))
+                bool? current = Selected;
+                if (isSelected ? current == true : current == false)
                     return;
 
                 if (IsGroup)
