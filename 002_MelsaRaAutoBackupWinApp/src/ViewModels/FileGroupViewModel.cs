@@ -51,10 +51,9 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
         }
 
         /// <summary>
-        /// Multiline lets ^ and $ match at each line, so one matching line is enough for the whole
-        /// text to pass.
+        /// The whole text, across all lines, must consist of allowed characters to pass.
         /// </summary>
-        private static readonly Regex _regex = new Regex(@"^[0-9a-zA-Z,\r\n ]+$", RegexOptions.Multiline);
+        private static readonly Regex _regex = new Regex(@"\A[0-9a-zA-Z,\r\n ]+\z");
 
         public static bool IsTextAllowedInFileExtensions(string text)
         {
