@@ -187,6 +187,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                                 if (SyncPair.Enabled != value)
                                 {
                                         SyncPair.Enabled = value;
+                                        _issueComputed = false;
                                         RaisePropertyChanged(nameof(IsEnabled));
                                         // Disabled is the first check in ComputeIssue, so the
                                         // health, status text and brush all change with this flag.
@@ -1461,11 +1462,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                                         bool anySource = false;
                                         foreach (PairSource source in SyncPair.SourceFolders)
                                         {
-                                                // Only folders count for a multi-source pair, while
-                                                // FindMissingSource also accepts files, so a pair
-                                                // whose only sources are files reads as unreachable
-                                                // here.
-                                                if (source != null && !String.IsNullOrWhiteSpace(source.Path) && FileOps.DirectoryExists(source.Path))
+                                                if (source != null && !String.IsNullOrWhiteSpace(source.Path) && SourceIsThere(source.Path))
                                                 {
                                                         anySource = true;
                                                         break;
@@ -1479,7 +1476,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                                 // A single-source pair needs both the source and the destination
                                 // folder to exist, so a remote or not yet created destination
                                 // reads as unreachable.
-                                return !String.IsNullOrEmpty(SyncPair.Left) && FileOps.DirectoryExists(SyncPair.Left) && FileOps.DirectoryExists(SyncPair.Right);
+                                return !String.IsNullOrEmpty(SyncPair.Left) && SourceIsThere(SyncPair.Left) && FileOps.DirectoryExists(SyncPair.Right);
                         }
                         catch
                         {
