@@ -149,9 +149,10 @@ public sealed class ArchiveSource : IDisposable
             return Local(root);
         }
 
+        IFileStore? store = null;
         try
         {
-            IFileStore? store = DestinationStorage.TryOpen(root);
+            store = DestinationStorage.TryOpen(root);
             if (store != null)
             {
                 // Checking availability here means an unreachable container fails now, while it is
@@ -163,6 +164,14 @@ public sealed class ArchiveSource : IDisposable
         catch (Exception ex)
         {
             Logging.Internals.Log?.Error($"Opening the archive '{root}' for reading failed", ex);
+            try
+            {
+                store?.Dispose();
+            }
+            catch (Exception disposeEx)
+            {
+                Logging.Internals.Log?.Debug("Closing the archive failed: {0}", disposeEx.Message);
+            }
         }
 
         // Falling back to a source with no store makes the root be treated as a local path.
