@@ -412,6 +412,22 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
     }
 
     [Fact]
+    public void Backup_job_scan_covers_a_subfolder_again_once_the_job_that_held_it_is_disabled()
+    {
+        Write(_left, "a.txt", "alpha");
+        Write(_left, Path.Combine("sub", "b.txt"), "beta");
+        var job = new BackupJob(_left);
+        var inner = new BackupJob(Path.Combine(_left, "sub"));
+        LibEngine.Configuration.AppConfig.Settings.BackupJobs.AddRange(new[] { job, inner });
+        job.ScanForChangedItems();
+        Assert.Equal(1, job.ChangedFilesCount);
+
+        inner.Enabled = false;
+        job.ScanForChangedItems();
+        Assert.Equal(2, job.ChangedFilesCount);
+    }
+
+    [Fact]
     public void Restore_from_a_backup_set_list_puts_the_backed_up_files_at_the_chosen_target()
     {
         // A backup job's run as the engine records it: the job's scan, each file copied under the location by its

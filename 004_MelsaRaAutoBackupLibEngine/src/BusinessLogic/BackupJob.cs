@@ -213,6 +213,7 @@ public class BackupJob : Base<BackupJob>
                 _onlineOnlyCount = 0;
                 _onlineOnlyLength = 0;
 
+                OtherBackupsToExclude.Clear();
                 foreach (var backupJob in MelsaRa.AutoBackup.LibEngine.Configuration.AppConfig.Settings.BackupJobs.FindAll(p => p.Enabled == true))
                 {
                     if (backupJob == this)
