@@ -170,7 +170,7 @@ public class BackupSet : ICloneable
   public string GetBackupSubfolder()
   {
     string str = this.CreationTime.ToString("yyyyMMdd_HHmmss");
-    return string.Format("Backup", (object) str);
+    return string.Format("Backup_{0}", (object) str);
   }
 
   /// <summary>
