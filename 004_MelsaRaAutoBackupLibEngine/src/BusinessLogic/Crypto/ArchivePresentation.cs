@@ -299,9 +299,13 @@ public sealed class ObfuscatedArchive
             return false;
         }
 
-        // Remove whatever currently sits at the destination path before re-pointing, so it
-        // does not collide with the renamed entry.
-        RemoveCurrent(toLogicalPath);
+        // Remove any other entry currently sitting at the destination path before re-pointing,
+        // so it does not collide with the renamed entry.
+        ArchiveIndexEntry? existing = Index.Current(toLogicalPath);
+        if (existing != null && !ReferenceEquals(existing, entry))
+        {
+            RemoveVersion(existing);
+        }
         Index.Retarget(entry, toLogicalPath);
         MarkChanged();
 
