@@ -238,6 +238,26 @@ public sealed class SyncJobTests : IDisposable
     }
 
     [Fact]
+    public async Task A_paused_run_that_is_cancelled_ends_as_cancelled()
+    {
+        Write(_left, "a.dat", "a");
+        Write(_left, "b.dat", "b");
+        var pair = Pair(Mode.Backup);
+        var engine = new SyncEngine();
+        // The user pauses at the first file and cancels while paused, as from the tray.
+        engine.ProgressCallback = status =>
+        {
+            if (string.IsNullOrEmpty(status.TargetPath)) return;
+            engine.ProgressCallback = null;
+            engine.Pause();
+            engine.Cancel();
+        };
+        engine.SetParameter(pair);
+        Assert.False(await Task.Run(engine.RunSync).WaitAsync(TimeSpan.FromSeconds(30)));
+        Assert.Equal(Outcome.Cancelled, pair.LastRunOutcome);
+    }
+
+    [Fact]
     public void A_pair_whose_source_folder_is_missing_fails_without_touching_the_destination()
     {
         Write(_right, "kept.dat", "kept");

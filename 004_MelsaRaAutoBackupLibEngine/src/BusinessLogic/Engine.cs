@@ -86,6 +86,8 @@ public class Engine
         if (!userRequested) _cancelledBySystem = true;
         _cancelledByUser = userRequested;
         Worker?.CancelAsync();
+        // Release a paused copy thread so the cancel can take effect.
+        PauseEvent.Set();
     }
 
     /// <summary>
