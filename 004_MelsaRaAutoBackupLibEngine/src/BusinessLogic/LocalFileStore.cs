@@ -18,9 +18,12 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         public LocalFileStore( String root )
         {
-            // Trailing separators are trimmed so that ToRelative can cut the root off by its
-            // length; a null root becomes empty and is refused by EnsureAvailable.
+            // Trailing separators are trimmed, except one after a drive designator, so that
+            // ToRelative can cut the root off by its length; a null root becomes empty and is
+            // refused by EnsureAvailable.
             _root = (root ?? String.Empty).TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar );
+            if ( _root.Length > 0 && _root.Length < root.Length && _root[_root.Length - 1] == Path.VolumeSeparatorChar )
+                _root += Path.DirectorySeparatorChar;
         }
 
         /// <summary>
