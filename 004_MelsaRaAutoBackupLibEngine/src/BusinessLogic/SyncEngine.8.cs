@@ -29,7 +29,7 @@ public partial class SyncEngine : Engine
 
             // The exception set is copied, so later changes to the caller's collection do not
             // alter this zone; comparison is ordinal, so keys must already be in normalised form.
-            SyncEngine.PathZone result = new(Array.Empty<string>(), Array.Empty<string>(), new HashSet<string>(keys, StringComparer.Ordinal));
+            SyncEngine.PathZone result = new(Array.Empty<string>(), Array.Empty<string>(), new HashSet<string>(_except != null ? keys.Concat(_except) : keys, StringComparer.Ordinal));
             result._folders.UnionWith(_folders);
             result._files.UnionWith(_files);
             if (_everything)
