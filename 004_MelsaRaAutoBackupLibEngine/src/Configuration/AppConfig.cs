@@ -238,6 +238,7 @@ public static class AppConfig
         if (pi.GetValue(target) != value)
         {
             pi.SetValue(target, value);
+            SettingsAreDirty = true;
         }
     }
 
