@@ -59,10 +59,10 @@ public class CloudFileInfo
 	}
 
 	/// <summary>
-	/// Keeps the existing attributes and adds the recall-on-data-access and unpinned bits.
+	/// Keeps the existing attributes except the pinned bit and adds the recall-on-data-access and unpinned bits.
 	/// </summary>
 	public void MakeAvailableOnlineOnly() {
-		System.IO.File.SetAttributes(FileInfo.FullName, (System.IO.FileAttributes)((int)FileAttributes |
+		System.IO.File.SetAttributes(FileInfo.FullName, (System.IO.FileAttributes)(((int)FileAttributes & ~(int)Attribute.FILE_ATTRIBUTE_PINNED) |
 		                                                (int)Attribute.FILE_ATTRIBUTE_RECALL_ON_DATA_ACCESS |
 		                                                (int)Attribute.FILE_ATTRIBUTE_UNPINNED));
 
