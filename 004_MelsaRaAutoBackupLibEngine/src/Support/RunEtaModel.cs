@@ -93,7 +93,10 @@ namespace MelsaRa.AutoBackup.LibEngine.Support
             // When a counter goes backwards a new transfer has started, so everything is reset
             // before the new position is taken in.
             if (bytesDone < _lastBytes || filesDone < _lastFiles)
+            {
                 Reset();
+                _windowStart = elapsed;
+            }
 
             if (bytesDone > _lastBytes || filesDone > _lastFiles)
                 _lastProgressAt = elapsed;
