@@ -583,10 +583,11 @@ namespace MelsaRa.AutoBackup.LibEngine.Windows
             }
 
             string fallback = RepairBaseFolder;
-            // The fallback base is removed whenever this process does not run from below it, which
-            // includes the normal start after a repaired one.
+            // The fallback base is removed when this process does not run from below it and no other
+            // instance of the program is running, which includes the normal start after a repaired one.
             if (Directory.Exists(fallback) &&
-                (currentFolder == null || !IsInside(Normalise(currentFolder), Normalise(fallback))))
+                (currentFolder == null || !IsInside(Normalise(currentFolder), Normalise(fallback))) &&
+                !AnotherInstanceRuns())
             {
                 // A single quiet attempt, because a fallback folder still in use by another
                 // process is expected here.
@@ -869,6 +870,34 @@ namespace MelsaRa.AutoBackup.LibEngine.Windows
             Log?.Info("BundleExtraction: restarting with a fresh unpacked folder below '{0}' ({1}); '{2}' will be removed",
                 fallback, reason, folder);
             return true;
+        }
+
+        private static bool AnotherInstanceRuns()
+        {
+            try
+            {
+                string name = Path.GetFileNameWithoutExtension(Product.ExecutablePath);
+                if (string.IsNullOrEmpty(name))
+                {
+                    return true;
+                }
+                int own;
+                using (Process self = Process.GetCurrentProcess())
+                {
+                    own = self.Id;
+                }
+                bool found = false;
+                foreach (Process other in Process.GetProcessesByName(name))
+                {
+                    found |= other.Id != own;
+                    other.Dispose();
+                }
+                return found;
+            }
+            catch
+            {
+                return true;
+            }
         }
 
         private static bool WithdrawPendingRemoval(BundleExtractionState state)
