@@ -25,8 +25,8 @@ public class BackupJobCollection : List<BackupJob>
   /// </summary>
   public void Update(BackupJob item)
   {
-    BackupJob backupJob = Find((Predicate<BackupJob>) (p => p.ID == item.ID));
-    if (backupJob != (BackupJob) null)
+    BackupJob backupJob = Find(p => p.ID == item.ID);
+    if (backupJob != null)
       Remove(backupJob);
     Add(item);
   }
@@ -56,7 +56,7 @@ public class BackupJobCollection : List<BackupJob>
       if (StringEx.IsMatch(backupJob.Source.AddMissingDirectorySeparator(), folder.AddMissingDirectorySeparator()))
         return backupJob;
     }
-    return (BackupJob) null;
+    return null;
   }
 
   /// <summary>
@@ -65,7 +65,7 @@ public class BackupJobCollection : List<BackupJob>
   /// </summary>
   public static bool RemoveJob(BackupJob backupJob)
   {
-    if (backupJob == (BackupJob) null)
+    if (backupJob == null)
       return false;
     AppConfig.Settings.BackupJobs.Remove(backupJob);
     return true;
@@ -73,7 +73,7 @@ public class BackupJobCollection : List<BackupJob>
 
   public bool ContainsBackupJob(BackupJob backupJob)
   {
-    return this.Exists((Predicate<BackupJob>) (p => p == backupJob));
+    return this.Exists(p => p == backupJob);
   }
 
   /// <summary>
@@ -130,7 +130,7 @@ public class BackupJobCollection : List<BackupJob>
     if (string.IsNullOrEmpty(path))
       return false;
     BackupJob existingFolder = AppConfig.Settings.BackupJobs.FindExistingFolder(path);
-    if (existingFolder == (BackupJob) null)
+    if (existingFolder == null)
       return false;
     return !mediaFileTypesOnly || existingFolder.FileGroupIDs != null ? BackupJobCollection.RemoveJob(existingFolder) : false;
   }
@@ -142,7 +142,7 @@ public class BackupJobCollection : List<BackupJob>
   public static bool ContainsVisibleFolderInBackup(string path, bool mediaFileTypesOnly = false)
   {
     BackupJob existingFolder = AppConfig.Settings.BackupJobs.FindExistingFolder(path);
-    if (existingFolder == (BackupJob) null)
+    if (existingFolder == null)
       return false;
     if (existingFolder.FileGroupIDs == null)
       return !mediaFileTypesOnly;
@@ -151,7 +151,7 @@ public class BackupJobCollection : List<BackupJob>
 
   public static int CountEnabledBackupFolders
   {
-    get => AppConfig.Settings.BackupJobs.FindAll((Predicate<BackupJob>) (p => p.Enabled)).Count;
+    get => AppConfig.Settings.BackupJobs.FindAll(p => p.Enabled).Count;
   }
 
   /// <summary>
@@ -169,12 +169,12 @@ public class BackupJobCollection : List<BackupJob>
     if (!path.DirectoryExists())
       return false;
     BackupJob existingFolder = AppConfig.Settings.BackupJobs.FindExistingFolder(path);
-    if (existingFolder != (BackupJob) null)
+    if (existingFolder != null)
     {
       existingFolder.Enabled = true;
       existingFolder.IncludeSubfolders = includeSubfolders;
       // Setting null switches the job back to all file types.
-      existingFolder.FileGroupIDs = mediaFileTypesOnly ? BackupJobCollection.GetBuiltInFileGroupsIDs() : (List<Guid>) null;
+      existingFolder.FileGroupIDs = mediaFileTypesOnly ? BackupJobCollection.GetBuiltInFileGroupsIDs() : null;
     }
     else
     {
@@ -184,7 +184,7 @@ public class BackupJobCollection : List<BackupJob>
         Source = path,
         SourceType = BackupJob.Type.Folder,
         IncludeSubfolders = includeSubfolders,
-        Comment = commentTemplate == null ? string.Empty : string.Format(commentTemplate, (object) timeStamp),
+        Comment = commentTemplate == null ? string.Empty : string.Format(commentTemplate, timeStamp),
         DateLastModified = timeStamp
       };
       if (mediaFileTypesOnly)
@@ -206,7 +206,7 @@ public class BackupJobCollection : List<BackupJob>
     if (!path.Exists())
       return false;
     BackupJob existingFolder = AppConfig.Settings.BackupJobs.FindExistingFolder(path);
-    if (existingFolder != (BackupJob) null)
+    if (existingFolder != null)
     {
       existingFolder.Enabled = true;
       existingFolder.IncludeSubfolders = false;
@@ -219,7 +219,7 @@ public class BackupJobCollection : List<BackupJob>
         Source = path,
         SourceType = BackupJob.Type.File,
         IncludeSubfolders = false,
-        Comment = commentTemplate == null ? string.Empty : string.Format(commentTemplate, (object) timeStamp),
+        Comment = commentTemplate == null ? string.Empty : string.Format(commentTemplate, timeStamp),
         DateLastModified = timeStamp
       };
       AppConfig.Settings.BackupJobs.Add(existingFolder);

@@ -115,10 +115,10 @@ public class BackupSet : ICloneable
     {
       List<FileObject> files = GetFiles();
       // Longest paths sort first, so deeper items are handled before their parents.
-      files.Sort((IComparer<FileObject>) new FileObjectByLengthComparer());
-      foreach (FileObject fileObject in files.FindAll((Predicate<FileObject>) (p => p.IsFile)))
+      files.Sort(new FileObjectByLengthComparer());
+      foreach (FileObject fileObject in files.FindAll(p => p.IsFile))
         fileObject.Delete();
-      foreach (FileObject fileObject in files.FindAll((Predicate<FileObject>) (p => p.IsFolder)))
+      foreach (FileObject fileObject in files.FindAll(p => p.IsFolder))
       {
         if (fileObject.IsRoot)
           new DirectoryInfo(fileObject.BackupPath).DeleteEmptyFoldersRecursiveUpToParent(new DirectoryInfo(this.RootPath));
@@ -157,7 +157,7 @@ public class BackupSet : ICloneable
         {
           FileObject fileItem = fileObject;
           fileItem.BackupPath = this.Path.PathCombine(fileItem.Path.RemoveColonFromPath());
-          if (!sourceTree.Exists((Predicate<FileObject>) (p => p.CheckIdentity(fileItem))))
+          if (!sourceTree.Exists(p => p.CheckIdentity(fileItem)))
             sourceTree.Add(fileItem);
           if (fileItem.IsFolder)
             fileObjectStack.Push(fileItem);
@@ -170,7 +170,7 @@ public class BackupSet : ICloneable
   public string GetBackupSubfolder()
   {
     string str = this.CreationTime.ToString("yyyyMMdd_HHmmss");
-    return string.Format("Backup_{0}", (object) str);
+    return string.Format("Backup_{0}", str);
   }
 
   /// <summary>

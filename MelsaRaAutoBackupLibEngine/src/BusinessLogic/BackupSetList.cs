@@ -61,7 +61,7 @@ public class BackupSetList : List<BackupSet>
   public void GetBackupSet(string path, Guid? sourceID)
   {
     this.Clear();
-    this.AddRange((IEnumerable<BackupSet>) AppConfig.AllBackupSetsList.GetBackupSet(path, sourceID));
+    this.AddRange(AppConfig.AllBackupSetsList.GetBackupSet(path, sourceID));
   }
 
   /// <summary>
@@ -73,10 +73,10 @@ public class BackupSetList : List<BackupSet>
   {
     if (this.Count == 0)
       return;
-    foreach (BackupSet backupSet in (List<BackupSet>) this)
+    foreach (BackupSet backupSet in this)
       backupSet.RemoveUnsuccessfulFiles();
     string path2 = System.IO.Path.Combine(folder, DataStructures.FilesAndFolders.GetBackupSetFilename(this[0].CreationTime));
-    Log?.Debug("Saving BackupSet to {0}", (object) path2);
+    Log?.Debug("Saving BackupSet to {0}", path2);
     using (MemoryStream source = new MemoryStream())
     {
       XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
@@ -84,13 +84,13 @@ public class BackupSetList : List<BackupSet>
       // set.
       namespaces.Add("", "");
       XmlSerializer xmlSerializer = new XmlSerializer(typeof (BackupSet));
-      using (XmlWriter w = XmlWriter.Create((Stream) source))
+      using (XmlWriter w = XmlWriter.Create(source))
       {
         w.WriteStartDocument();
         w.WriteStartElement("BackupSetList");
-        foreach (BackupSet o in (List<BackupSet>) this)
+        foreach (BackupSet o in this)
         {
-          xmlSerializer.Serialize(w, (object) o, namespaces);
+          xmlSerializer.Serialize(w, o, namespaces);
           w.Flush();
         }
         w.WriteEndElement();
@@ -98,8 +98,8 @@ public class BackupSetList : List<BackupSet>
       }
       using (FileStream fileStream = File.Create(path2.PrependMaxPathPrefix()))
       {
-        using (GZipStream gzipStream = new GZipStream((Stream) fileStream, CompressionMode.Compress))
-          source.WriteTo((Stream) gzipStream);
+        using (GZipStream gzipStream = new GZipStream(fileStream, CompressionMode.Compress))
+          source.WriteTo(gzipStream);
       }
     }
   }
@@ -110,7 +110,7 @@ public class BackupSetList : List<BackupSet>
     foreach (BackupFolder backup in backupSet.BackupFolderList)
     {
       FileObject sourceTree = backup.Root.Clone() as FileObject;
-      FileObject b1 = fileObject.Children.Find((Predicate<FileObject>) (p => p.FullPath == sourceTree.FullPath));
+      FileObject b1 = fileObject.Children.Find(p => p.FullPath == sourceTree.FullPath);
       if (b1 == null)
       {
         fileObject.Children.Add(sourceTree);
@@ -132,7 +132,7 @@ public class BackupSetList : List<BackupSet>
     foreach (FileObject fileObject in sourceTree.Children.ToArray())
     {
       FileObject itemToCopy = fileObject;
-      FileObject subFolder = targetTree.Children.Find((Predicate<FileObject>) (p => p.FullPath == itemToCopy.FullPath));
+      FileObject subFolder = targetTree.Children.Find(p => p.FullPath == itemToCopy.FullPath);
       if (subFolder == null || !subFolder.CheckIdentity(itemToCopy))
         targetTree.Children.Add(itemToCopy);
       if (subFolder != null && subFolder.IsFolder)
@@ -158,14 +158,14 @@ public class BackupSetList : List<BackupSet>
   public BackupSet MergeBackupsIntoOneSet(Guid sourceID, BackupSet startingBackupSet = null)
   {
     BackupSet backupSet = new BackupSet(sourceID);
-    List<BackupSet> list = this.OrderByDescending<BackupSet, DateTime>((Func<BackupSet, DateTime>) (p => p.CreationTime)).ToList<BackupSet>();
+    List<BackupSet> list = this.OrderByDescending<BackupSet, DateTime>(p => p.CreationTime).ToList<BackupSet>();
     if (startingBackupSet != null)
-      list = list.Where<BackupSet>((Func<BackupSet, bool>) (p => p.CreationTime <= startingBackupSet.CreationTime)).ToList<BackupSet>();
+      list = list.Where<BackupSet>(p => p.CreationTime <= startingBackupSet.CreationTime).ToList<BackupSet>();
     foreach (BackupSet item in list)
     {
       foreach (BackupFolder backupItem in item.BackupFolderList)
       {
-        BackupFolder backupFolder = backupSet.BackupFolderList.Find((Predicate<BackupFolder>) (p => p.SourcePath == backupItem.SourcePath));
+        BackupFolder backupFolder = backupSet.BackupFolderList.Find(p => p.SourcePath == backupItem.SourcePath);
         if (backupFolder == null)
         {
           string path = item.Path.PathCombine(backupItem.SourcePath.RemoveColonFromPath());
@@ -173,7 +173,7 @@ public class BackupSetList : List<BackupSet>
           {
             Root = new FileObject()
             {
-              Parent = (FileObject) null,
+              Parent = null,
               Name = backupItem.SourcePath,
               IsFolder = true,
               BackupPath = path
