@@ -34,7 +34,7 @@ public sealed class ToolManifestClient
     private const int CopyBufferSize = 81920;
 
     /// <summary>Largest manifest accepted, in bytes.</summary>
-    private const long MaxManifestBytes = 65536;
+    private const long MaxManifestBytes = ToolManifest.MaximumBytes;
 
     /// <summary>
     /// The connection pool must not be recreated lightly, so the default client shared by all instances lives in a static field.

@@ -141,10 +141,10 @@ public static class CloudFiles
     /// Mask of the attributes that <see cref="System.IO.File.SetAttributes(string,FileAttributes)"/> is handed.
     /// </summary>
     private const FileAttributes SettableAttributes =
-        (FileAttributes)(0x00000001 /*ReadOnly*/ | 0x00000002 /*Hidden*/ | 0x00000004 /*System*/
-            | 0x00000020 /*Archive*/ | 0x00000080 /*Normal*/ | 0x00000100 /*Temporary*/
-            | 0x00001000 /*Offline*/ | 0x00002000 /*NotContentIndexed*/
-            | 0x00080000 /*Pinned*/ | 0x00100000 /*Unpinned*/);
+        FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System
+            | FileAttributes.Archive | FileAttributes.Normal | FileAttributes.Temporary
+            | FileAttributes.Offline | FileAttributes.NotContentIndexed
+            | Pinned | Unpinned;
 
     /// <summary>Whether the file is a cloud placeholder - content available only with the provider.</summary>
     public static bool IsOnlineOnly(FileAttributes attr)

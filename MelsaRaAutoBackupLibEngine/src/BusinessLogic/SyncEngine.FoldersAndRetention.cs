@@ -464,7 +464,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // min(10, fallback). The version count works the same way with 3 as the cap, so 5
             // becomes 3 and 0 becomes 3.
             maxAgeDays = maxAgeDays > 0 ? Math.Min(maxAgeDays, FallbackVersionMaxAgeDays) : FallbackVersionMaxAgeDays;
-            maxVersions = maxVersions > 0 ? Math.Min(maxVersions, 3) : 3;
+            maxVersions = maxVersions > 0 ? Math.Min(maxVersions, FallbackVersionsPerFile) : FallbackVersionsPerFile;
             return true;
         }
 

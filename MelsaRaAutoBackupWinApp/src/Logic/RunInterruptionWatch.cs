@@ -767,7 +767,7 @@ internal static class RunInterruptionWatch
     /// then given up with a log entry, rather than waiting forever or being started on top of the
     /// other run.
     /// </summary>
-    private static void ResumeWhenIdle(Action continueRun, int maxTicks = 30)
+    private static void ResumeWhenIdle(Action continueRun, int maxTicks = IdleWaitMaxTicks)
     {
         // Only one wait exists at a time. A new wait replaces any earlier one.
         _idleWaitTimer?.Stop();

@@ -1395,7 +1395,7 @@ namespace MelsaRa.AutoBackup.WinApp.ViewModels
                                         break;
                                 case Scheduling.RecurrencePattern.Hourly:
                                         // An interval of 0 or less means 60 minutes.
-                                        cutoff = TimeSpan.FromMinutes(schedule.IntervalMinutes > 0 ? schedule.IntervalMinutes : 60);
+                                        cutoff = TimeSpan.FromMinutes(schedule.IntervalMinutes > 0 ? schedule.IntervalMinutes : ScheduleCalculator.DefaultIntervalMinutes);
                                         break;
                                 default:
                                         cutoff = TimeSpan.FromDays(1);

@@ -64,7 +64,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
 
             // Each file gets its own fresh 256-bit key. The header is built from it together with
             // the vault.
-            _fileKey = RandomNumberGenerator.GetBytes(32);
+            _fileKey = RandomNumberGenerator.GetBytes(VaultFormat.KeySize);
             _header  = EncryptedFileHeader.Create(vault, _fileKey, plainLength, cs,
                                                   sourceLastWriteUtc, contentMac,
                                                   metadataPlain != null);
@@ -72,7 +72,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
             _chunkCount = _header.ChunkCount;
             // The tag size is 16 bytes, matching every tag array below. The key array stays alive
             // and is zeroed only in Dispose.
-            _gcm        = new AesGcm(_fileKey, 16);
+            _gcm        = new AesGcm(_fileKey, VaultFormat.TagSize);
             _buffer     = new byte[cs];
 
             // The header goes out in the constructor, so the output order is always header, then
@@ -88,11 +88,11 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
         private void WriteMetadata(byte[] plain)
         {
             byte[] cipher = new byte[plain.Length];
-            byte[] tag    = new byte[16];
+            byte[] tag    = new byte[VaultFormat.TagSize];
 
             _gcm.Encrypt(_header.MetadataNonce(), plain, cipher, tag, _header.MetadataAad(plain.Length));
 
-            byte[] lengthField = new byte[4];
+            byte[] lengthField = new byte[VaultFormat.MetadataLengthPrefixSize];
             BinaryPrimitives.WriteInt32LittleEndian(lengthField, plain.Length);
             _output.Write(lengthField, 0, lengthField.Length);
             _output.Write(cipher, 0, cipher.Length);
@@ -173,7 +173,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
         private void FlushChunk(bool isLast)
         {
             byte[] cipher = new byte[_bufferUsed];
-            byte[] tag    = new byte[16];
+            byte[] tag    = new byte[VaultFormat.TagSize];
             _gcm.Encrypt(_header.ChunkNonce(_chunkIndex), _buffer.AsSpan(0, _bufferUsed),
                          cipher, tag, _header.ChunkAad(_chunkIndex, isLast));
             _output.Write(cipher, 0, cipher.Length);
