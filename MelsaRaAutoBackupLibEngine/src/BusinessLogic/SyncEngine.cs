@@ -532,7 +532,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     // tally could not be made the label keeps its previous value (and its real age), and
                     // the version-count line gets the archive's own backup stamps - at least one per run
                     // of this pair. The finished tally is filed next to the catalog: a catalog can exist
-                    // without a finished tally (docs/catalog-state.md), and a fresh catalog is what
+                    // without a finished tally, and a fresh catalog is what
                     // invalidates the saved tally - so record-replacing runs sweep (RetryCrashedReplacements).
                     if (!_pairTotalsKnown)
                     {
@@ -565,7 +565,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                         // own writes are learned as the new normal - ordinary change events stay
                         // suspended until the timer fires. The incomplete side of a pair that
                         // could not run stays ordinary's via ScheduledOplockDeferral.Step, and
-                        // an incomplete run changes nothing (docs/source-sync-state.md).
+                        // an incomplete run changes nothing.
                         SourceVolumeGuard.RecordAll(pair);
                         PruneAfterRun(pair);
                     }
@@ -782,13 +782,13 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
         private bool TargetIsRemote => _targetStore is not null;
 
         /// <summary>
-        /// True when the destination volume NAME-BINDING says the right drive - #5: the reading commandline
+        /// True when the destination volume NAME-BINDING says the right drive - the reading commandline
         /// GUI path reached the destination folders directly, so a drive-letter rotation earlier in the
         /// day (the wrong drive under the same letter, or no drive under a letter whose source side
         /// exists) was all-green crawls whose content the icon cycle then read as complete. A wrong
         /// volume is deferred for a short gap (the intended backup soon); an absent one waits a full
-        /// day, and its space guard Vanished verdict already counted the attempt - attempts, not calendar
-        /// (docs/destination-binding.md). The identity- and safety-net branches park folders watched
+        /// day, and its space guard Vanished verdict already counted the attempt - attempts, not calendar.
+        /// The identity- and safety-net branches park folders watched
         /// through a store the Vanished verdicts ignore, so this gate bounds them too.
         /// </summary>
         private bool DestinationVolumeIsRight(SyncPair pair)

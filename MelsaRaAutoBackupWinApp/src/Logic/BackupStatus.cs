@@ -29,8 +29,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic {
 
         #region Progress surfaces
 
-        // 7.2.1006: "stell sicher dass immer nur eine Anzeige Progress Bar / mit Ziel
-        // Quelle Fortschritt und Restzeit angezeigt ist" - das Einleiten-Band oben und der Fortschrittsbalken
+        // Das Einleiten-Band oben und der Fortschrittsbalken
         // darunter im Mehrfachlauf-Dialog sind ZWEI Surfaces derselben Wahrheit. Sichtbar, sobald EINES von
         // beiden da ist.
         //
@@ -44,7 +43,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic {
         /// <summary>
         /// Something is now showing a progress view of its own - the run console or the progress window -
         /// or has stopped doing so.
-        /// 7.2.1012: jede hiervon ist eine der ZWEI Sichten - das Einleiten-Band UND
+        /// Jede hiervon ist eine der ZWEI Sichten - das Einleiten-Band UND
         /// die Uebersicht im Mehrfachlauf-Dialog.
         /// </summary>
         public void SetProgressSurfaceVisible(object owner, bool visible) {
@@ -394,10 +393,9 @@ namespace MelsaRa.AutoBackup.WinApp.Logic {
                    == MessageBoxResult.Yes;
         }
 
-        #region Shared X-4 view model for the run console, the header band and the tray
+        #region Shared view model for the run console, the header band and the tray
         //
-        // 7.2.1005 (client): „im Fortschrittsfenster und im Tray muessen wir auch alle auf denselben Status
-        // achten." Readers pull these off this one object, like the progress windows already did.
+        // Readers pull these off this one object, like the progress windows already did.
 
         public Visibility StatusHeadVisibility => IsRunning ? Visibility.Visible : Visibility.Collapsed;
 

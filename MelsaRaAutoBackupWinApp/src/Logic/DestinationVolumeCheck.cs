@@ -45,7 +45,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
             return false;
         }
 
-        /// <summary>Every pair whose backup destination is held by a different disk (Decision 2026-R.14-A).</summary>
+        /// <summary>Every pair whose backup destination is held by a different disk.</summary>
         public static List<(SyncPair Pair, DestinationVolumeResult Result)> FindWrongVolumes(IEnumerable<SyncPair> pairs)
         {
             var wrong = new List<(SyncPair, DestinationVolumeResult)>();

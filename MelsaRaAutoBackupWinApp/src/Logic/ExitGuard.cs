@@ -18,7 +18,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
    /// that cancel path, so exit simply drives it and then exits. State is observed via the
    /// <see cref="BackupStatus"/> singleton and, for automatic runs (which bypass it),
    /// <see cref="BackupAgent.AutomaticRunActive"/> – the Agent Screen/tray rendering source of truth,
-   /// so every "is it running" reader stays consistent (Decision 2026-26).
+   /// so every "is it running" reader stays consistent.
    /// The dialog sequence is delegated to
    /// <see cref="LibEngine.BusinessLogic.ExitDuringRun.MayExitAsync"/>.
    /// </summary>
@@ -87,7 +87,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
       /// <summary>
       /// Gate an exit request that may mutate state (restart/shutdown): returns <c>true</c> ONLY once
       /// nothing can still be running (and confirms the stop) – a restart is never due while a backup
-      /// runs (Decision 2026-29 §3). Shared by the Quit paths and the tray-wrapper's restart/shutdown.
+      /// runs. Shared by the Quit paths and the tray-wrapper's restart/shutdown.
       /// </summary>
       public static Task<bool> MayExitAsync() => LibEngine.BusinessLogic.ExitDuringRun.MayExitAsync(
          new RunningWork(), new Questions(), LibEngine.BusinessLogic.ExitDuringRun.StopTimeout);

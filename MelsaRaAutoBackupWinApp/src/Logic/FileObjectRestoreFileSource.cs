@@ -81,7 +81,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
             long total = _fileObject.ChildrenCount + _fileObject.ChildrenFoldersCount;
             if (_fileObject.IsFolderOrRoot && total > 0)
             {
-               // Decision 2026-30: a folder without a decided child (e.g. "Special folders") is NIE -
+               // A folder without a decided child (e.g. "Special folders") is NIE -
                // matches FileObject.IsEnabled (folder checkbox is NIE until all files merge F->T).
                long sel = _fileObject.ChildrenCountEnabled + _fileObject.ChildrenFoldersCountEnabled;
                // No selected child gives false even if the folder's own IsEnabled flag is set.

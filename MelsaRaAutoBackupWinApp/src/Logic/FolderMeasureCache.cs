@@ -9,19 +9,18 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
 {
 	/// <summary>
 	/// App-wide, concurrent cache of the disk-walk <see cref="FolderMeasure"/> results for the outer
-	/// (slow) measurements that the Home/Backup drive indicator (Decision 2026-22) is built from - the
+	/// (slow) measurements that the Home/Backup drive indicator is built from - the
 	/// reserved total (every enabled, non-self-excluding pair) and the changed-pending amount (the pairs
 	/// with pending changes, restricted to the opened backup drive). They are the SAME sets the
 	/// Overview's Backup/Source/Changes group tables use (<see cref="StatsScreen"/>), so a disk walk the
 	/// overview (or the Explorer quick-stats) already did satisfies the indicator for a FRESH entry
-	/// (Decision 2026-23) - no duplicate walk. Survives screen switches and is persisted as JSON next
+	/// - no duplicate walk. Survives screen switches and is persisted as JSON next
 	/// to the log file. Entry:
-	/// <c>Count</c> (files), <c>Bytes</c>, <c>OnlineCount</c>, <c>OnlineBytes</c> - see
-	/// <c>LibEngine/_docs/3_decision_log.md</c>.
+	/// <c>Count</c> (files), <c>Bytes</c>, <c>OnlineCount</c>, <c>OnlineBytes</c>.
 	/// </summary>
 	public static class FolderMeasureCache
 	{
-		/// <summary>How fresh a cached entry must be for the indicator to reuse it (Decision 2026-23).</summary>
+		/// <summary>How fresh a cached entry must be for the indicator to reuse it.</summary>
 		public static readonly TimeSpan FreshWindow = TimeSpan.FromMinutes(10);
 
 		/// <summary>

@@ -7,15 +7,15 @@ using SyncPairsCollection = MelsaRa.AutoBackup.LibEngine.BusinessLogic.SyncPairC
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
    /// <summary>
-   /// Locates the special pairs the app knows by origin (Decision 2026-22 H.2), so Home and the
+   /// Locates the special pairs the app knows by origin, so Home and the
    /// disk indicator need no configured pair names:
    /// <list type="bullet">
    /// <item><description><b>MyFiles</b> (origin 1) - the primary backup pair shown on Home
-   /// (Decision 2026-30: <c>BackupOfMyFiles</c> is gone - re-running the wizard updates the MyFiles
+   /// (<c>BackupOfMyFiles</c> is gone - re-running the wizard updates the MyFiles
    /// pair IN PLACE; its own backup of the destination is the restored <c>Backups</c> shortcut).</description></item>
    /// <item><description><b>OSProtection</b> (origin 0) - a multi-source pair backing up the user profile
-   /// with folders pinned to other drives. Only ever the user's own folder paths, NEVER internal app paths
-   /// (Decision 2026-30 section 4), so it is safe to resolve and display here too.
+   /// with folders pinned to other drives. Only ever the user's own folder paths, NEVER internal app paths,
+   /// so it is safe to resolve and display here too.
    /// The shape test: the profile folder without its subtree, and no source under a OneDrive account.</description></item>
    /// </list>
    /// </summary>
@@ -41,7 +41,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
                continue;
             }
 
-            // Origin 1 = MyFiles (Decision 2026-30: BackupOfMyFiles is gone - MyFiles updates in
+            // Origin 1 = MyFiles (BackupOfMyFiles is gone - MyFiles updates in
             // place; its own backup is the restored Backups shortcut).
             if (pair.Origin == SyncPair.PairOriginEnum.MyFiles && pair.IsBackupMode)
             {

@@ -4,7 +4,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
 {
    /// <summary>
    /// Observable flag set by the UI scheduler while it defers an automatic-run trigger until
-   /// the system is idle (Decision 2026-18 §7 / 2026-29). Read by the tray wrapper (N2) to show
+   /// the system is idle. Read by the tray wrapper to show
    /// a waiting icon and a "Waiting for idle" menu line.
    /// </summary>
    public sealed class IdleWait : INotifyPropertyChanged

@@ -8,9 +8,9 @@ using MelsaRa.Shared.Lib.UI.MVVM;
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
     /// <summary>
-    /// What stopped a pair run and is waiting to be ended (§20.3) - the in-app message,
+    /// What stopped a pair run and is waiting to be ended - the in-app message,
     /// findable where every other message of the program is: next to its own buttons.
-    /// The same enum is the generic carrier the §19.5 "Nicht unterbrechen!" solution
+    /// The same enum is the generic carrier the "Nicht unterbrechen!" solution
     /// (battery, network) announces through.
     /// </summary>
     public sealed class InterruptedRun : ObservableObject
@@ -48,7 +48,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         }
         public InterruptionReason Reason => _reason;
 
-        /// <summary>Pair context is mandatory (§20.3) - the composition refuses pairless content.</summary>
+        /// <summary>Pair context is mandatory - the composition refuses pairless content.</summary>
         public Guid PairId => _pair?.ID ?? Guid.Empty;
         /// <summary>
         /// Falls back to the pair's Right path when the name is blank, and to an empty string once
@@ -83,8 +83,8 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
             InterruptionReason.OnBattery => Properties.Resources.Interrupted_Battery_Hint,
             _ => Properties.Resources.Interrupted_Drive_Hint
         };
-        /// <summary>"Lauf jetzt starten" needs a hinge the announcer holds (§20.3); the metered and battery
-        /// holds end themselves, so their release offers "Trotzdem fortfahren" (§19.5).</summary>
+        /// <summary>"Lauf jetzt starten" needs a hinge the announcer holds; the metered and battery
+        /// holds end themselves, so their release offers "Trotzdem fortfahren".</summary>
         public string ContinueText => _reason == InterruptionReason.DriveDisconnected
             ? Properties.Resources.Interrupted_Continue
             : Properties.Resources.Interrupted_ContinueAnyway;
@@ -99,7 +99,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
 
         #endregion
 
-        /// <summary>A reason arises: the "!" badge, the Home-card row, the detail banner (§20.3).</summary>
+        /// <summary>A reason arises: the "!" badge, the Home-card row, the detail banner.</summary>
         public void Announce(InterruptionReason reason, SyncPair pair, string destinationName,
             bool canContinue, Action continueRun, Action postponeRun)
         {
@@ -121,7 +121,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         }
 
         /// <summary>The cause changed while the reason was showing (drive or network returned) - the
-        /// run is continued at once (§19.5).</summary>
+        /// run is continued at once.</summary>
         public void NoteCauseCleared(InterruptionReason reason)
         {
             // A cleared cause for a different reason, or for a message already ended, is ignored;
@@ -147,7 +147,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         }
 
         /// <summary>Banner, badge, Home-card row and pair-detail row are one surface - release is one
-        /// gesture (§20.11).</summary>
+        /// gesture.</summary>
         public void Clear()
         {
             // The callbacks are dropped first so that neither one can run a second time after the
@@ -173,7 +173,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
             try { run?.Invoke(); } catch (Exception ex) { Internals.Log?.Error("InterruptedRun.Continue", ex); }
         }
 
-        /// <summary>"Spaeter ausfuehren" - the run is put back into the schedule (§20.7, §19.5).</summary>
+        /// <summary>"Spaeter ausfuehren" - the run is put back into the schedule.</summary>
         public void Postpone()
         {
             if (!_isInterrupted)

@@ -5,8 +5,8 @@ using WinRTNetworkInformation = Windows.Networking.Connectivity.NetworkInformati
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
     /// <summary>
-    /// Whether the active connection is metered ("getaktet") - the gate of the pause-on-demand check
-    /// (§19.5), kept away from network folders themselves: they are not the criterion (§19.5.1).
+    /// Whether the active connection is metered ("getaktet") - the gate of the pause-on-demand check,
+    /// kept away from network folders themselves: they are not the criterion.
     /// </summary>
     internal static class NetworkCost
     {

@@ -11,11 +11,11 @@ using MelsaRa.Shared.Lib.Base.Logging;
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
     /// <summary>
-    /// Trigger surface for continuous pairs (check-plan §20): one FileSystemWatcher per source folder
+    /// Trigger surface for continuous pairs: one FileSystemWatcher per source folder
     /// reacts to changes. Every pair keeps one <see cref="ContinuousChangeGate"/> - the decision logic
     /// (debounce, deferral cap, single-retry queue). The evaluation timer is one DispatcherTimer on the
     /// UI thread. PairChangeMonitor itself does not start anything: it raises <see cref="PairTriggered"/>
-    /// and the caller starts through its normal single pair run path (§20.4 and §20.10).
+    /// and the caller starts through its normal single pair run path.
     /// </summary>
     public sealed class PairChangeMonitor : IDisposable
     {
@@ -230,7 +230,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
                 roots.Add(new WatchedRoot(pair.Left, pair.IncludeSubfolders));
             }
 
-            // §20.5 Two-way: the destination side is watched too, with the pair's subfolder scope.
+            // Two-way: the destination side is watched too, with the pair's subfolder scope.
             if (pair.IsTwoWay && !string.IsNullOrEmpty(pair.Right))
                 roots.Add(new WatchedRoot(pair.Right, pair.IncludeSubfolders));
 
@@ -287,7 +287,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
             Internals.Log?.Info($"PairChangeMonitor: Watcher-Fehler für '{root.Path}' ({e.GetException()?.Message}) - Lauf wird erzwungen.");
             lock (_lock)
             {
-                //20.10: on watcher problems the gate forces a run - a pair whose watcher died must
+                //on watcher problems the gate forces a run - a pair whose watcher died must
                 // not just run silently.
                 root.Faulted = true;
                 // Faulted makes the next Resync replace this watcher.
@@ -309,7 +309,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         }
 
         /// <summary>The folder our own data writes to (log, configuration, snapshots) - the
-        /// gate treats writes there as our own (§20.5).</summary>
+        /// gate treats writes there as our own.</summary>
         private static string? ResolveOwnDataFolder()
         {
             try

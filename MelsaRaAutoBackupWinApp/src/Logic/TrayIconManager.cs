@@ -5,7 +5,7 @@ using MelsaRa.AutoBackup.LibEngine.BusinessLogic;
 
 namespace MelsaRa.AutoBackup.WinApp.Logic
 {
-    /// <summary>Axis 1 of §20: what a message is about.</summary>
+    /// <summary>What a message is about.</summary>
     public enum NotifyKind
     {
         /// <summary>Not classified; never vetoed.</summary>
@@ -26,9 +26,9 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         TwinDiverged,
         /// <summary>A run was stopped.</summary>
         Stopped,
-        /// <summary>The autorun restarts itself shortly (§19.1.4).</summary>
+        /// <summary>The autorun restarts itself shortly.</summary>
         WillRestart,
-        /// <summary>A run lifts the autorun for the whole session (§19.1.4 full run).</summary>
+        /// <summary>A run lifts the autorun for the whole session (full run).</summary>
         FullRun,
         /// <summary>A run wants to start but the autorun is lifted until exit.</summary>
         Blocked,
@@ -41,7 +41,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         Decision,
     }
 
-    /// <summary>A balloon from the tray (first value of §20.10's sink notation).</summary>
+    /// <summary>A balloon from the tray.</summary>
     public sealed class TrayMessage
     {
         /// <summary>
@@ -62,18 +62,18 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         }
     }
 
-    /// <summary>Where a click on the message continues (axis 4 of §20).</summary>
+    /// <summary>Where a click on the message continues.</summary>
     public enum NotifyTargetKind
     {
-        /// <summary>Shows the status area (§7.3).</summary>
+        /// <summary>Shows the status area.</summary>
         Home,
-        /// <summary>Opens the subject's detail page in Pairs (§7.14).</summary>
+        /// <summary>Opens the subject's detail page in Pairs.</summary>
         PairDetail,
-        /// <summary>Opens the subject's last run report (§7.15).</summary>
+        /// <summary>Opens the subject's last run report.</summary>
         Report,
-        /// <summary>Opens the settings (for the footnote of recovered contexts, §20.3).</summary>
+        /// <summary>Opens the settings (for the footnote of recovered contexts).</summary>
         NotificationSettings,
-        /// <summary>No running destination - navigation to Pairs happens when a run starts (§20.3.1).</summary>
+        /// <summary>No running destination - navigation to Pairs happens when a run starts.</summary>
         Progress
     }
 
@@ -91,7 +91,7 @@ namespace MelsaRa.AutoBackup.WinApp.Logic
         public static NotifyTarget Home { get; } = new(NotifyTargetKind.Home, Guid.Empty);
         public static NotifyTarget NotificationSettings { get; } = new(NotifyTargetKind.NotificationSettings, Guid.Empty);
 
-        /// <summary>The Progress page when a pair is known (§20.3.1); otherwise the pair-less form.</summary>
+        /// <summary>The Progress page when a pair is known; otherwise the pair-less form.</summary>
         public static NotifyTarget Progress(SyncPair? pair = null) =>
             new(NotifyTargetKind.Progress, pair?.ID ?? Guid.Empty);
 
