@@ -110,13 +110,13 @@ public class BackupSetList : List<BackupSet>
     foreach (BackupFolder backup in backupSet.BackupFolderList)
     {
       FileObject sourceTree = backup.Root.Clone() as FileObject;
-      FileObject b1 = fileObject.Children.Find(p => p.FullPath == sourceTree.FullPath);
-      if (b1 == null)
+      FileObject restoreRoot = fileObject.Children.Find(p => p.FullPath == sourceTree.FullPath);
+      if (restoreRoot == null)
       {
         fileObject.Children.Add(sourceTree);
-        b1 = sourceTree;
+        restoreRoot = sourceTree;
       }
-      this.CopyTree(b1, backup.Root);
+      this.CopyTree(restoreRoot, backup.Root);
     }
     return fileObject;
   }

@@ -44,11 +44,11 @@ public class Base<T> : ICloneable
   {
     if (value == null)
       throw new ArgumentNullException(nameof (value));
-    string str1 = value.ToString() ?? "";
-    if (str1.IndexOf(' ') >= 0)
-      str1 = "\"" + str1 + "\"";
+    string text = value.ToString() ?? "";
+    if (text.IndexOf(' ') >= 0)
+      text = "\"" + text + "\"";
     if (valueWillFollow)
-      str1 += ";";
-    return str1;
+      text += ";";
+    return text;
   }
 }

@@ -150,7 +150,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             get
             {
                 //start evaluation with this instance
-                DateTime temp = LastWriteTime;
+                DateTime latest = LastWriteTime;
 
                 //we only consider folders
                 if ((IsFolderOrRoot) && (base.Children != null) && (base.Children.Count > 0))
@@ -162,18 +162,18 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                             if (fo.IsFolderOrRoot)
                             {
                                 //go down the tree and compare value
-                                DateTime temp2 = fo.ChildrenMaxLastWriteTime;
-                                if (temp2 > temp)
+                                DateTime childLatest = fo.ChildrenMaxLastWriteTime;
+                                if (childLatest > latest)
                                 {
-                                    temp = temp2;
+                                    latest = childLatest;
                                 }
                             }
                             else
                             {
                                 //compare to value from file system
-                                if (fo.LastWriteTime > temp)
+                                if (fo.LastWriteTime > latest)
                                 {
-                                    temp = fo.LastWriteTime;
+                                    latest = fo.LastWriteTime;
                                 }
                             }
                         }
@@ -181,7 +181,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                 }
 
                 //return result
-                return temp;
+                return latest;
             }
         }
 

@@ -761,15 +761,15 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
 
         private static string PathBelow(string path, string root)
         {
-            string left = (path ?? string.Empty).Replace('/', '\\').TrimEnd('\\');
-            string right = (root ?? string.Empty).Replace('/', '\\').TrimEnd('\\');
+            string normPath = (path ?? string.Empty).Replace('/', '\\').TrimEnd('\\');
+            string normRoot = (root ?? string.Empty).Replace('/', '\\').TrimEnd('\\');
             // A path that equals the root, or is shorter, gives an empty result. For example,
             // C:\D\x\y with the root C:\D gives x\y.
-            if (right.Length == 0 || left.Length <= right.Length + 1) return string.Empty;
+            if (normRoot.Length == 0 || normPath.Length <= normRoot.Length + 1) return string.Empty;
             // Checking for the separator at the root's length keeps C:\Data2 from counting as
             // being below C:\Data.
-            if (left[right.Length] != '\\' || !left.StartsWith(right, StringComparison.OrdinalIgnoreCase)) return string.Empty;
-            return left.Substring(right.Length + 1).Trim('\\');
+            if (normPath[normRoot.Length] != '\\' || !normPath.StartsWith(normRoot, StringComparison.OrdinalIgnoreCase)) return string.Empty;
+            return normPath.Substring(normRoot.Length + 1).Trim('\\');
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             }
 
             // Files directly in the pair root are not held to the default exclusion list when the caller exempts the root.
-            bool talkativeAboutDefaults = exemptRootDefaults && string.Equals(folder.FullName.TrimEnd('\\'), rootFullPath.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase);
+            bool skipDefaultExclusions = exemptRootDefaults && string.Equals(folder.FullName.TrimEnd('\\'), rootFullPath.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase);
 
             // On the destination of a mode that only copies from the left no length is passed, so the size filters do not apply there.
             bool filtersMaySelect = !destinationSide || !LeftIsSourceOnly(pair.SyncMode);
@@ -94,7 +94,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             foreach (FileInfo file in files)
             {
                 if (CancelRequested) throw new UserCanceledException();
-                if (IsGloballyExcluded(file.FullName, suppressCloudExclusion: sourceIsCloud || pair.IncludeCloudFolders, talkativeAboutDefaults)) continue;
+                if (IsGloballyExcluded(file.FullName, suppressCloudExclusion: sourceIsCloud || pair.IncludeCloudFolders, skipDefaultExclusions)) continue;
 
                 // A null length makes CheckFilters skip the size filters. On an encrypted side
                 // this is the plain length, not the size of the vault file.
@@ -329,16 +329,16 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             {
                 // Matching runs on the path without the long-path prefix, so the rules see
                 // ordinary paths.
-                string left = FileOps.RemoveMaxPathPrefix(fullPath) ?? fullPath;
+                string plainPath = FileOps.RemoveMaxPathPrefix(fullPath) ?? fullPath;
                 // The default exclusions come first, unless the caller waives them.
-                if (!suppressDefaults && DefaultExclusionRuleset.IsMatch(left)) return true;
+                if (!suppressDefaults && DefaultExclusionRuleset.IsMatch(plainPath)) return true;
 
-                if (AppConfig.Settings.ExcludedFileObjects != null && AppConfig.Settings.ExcludedFileObjects.Exists(left)) return true;
+                if (AppConfig.Settings.ExcludedFileObjects != null && AppConfig.Settings.ExcludedFileObjects.Exists(plainPath)) return true;
 
                 if (!suppressCloudExclusion)
                 {
                     CloudFolderCollection cloud = AppConfig.Settings.CloudFolders;
-                    if (cloud?.ExcludedFileObjects != null && cloud.ExcludedFileObjects.Exists(left)) return true;
+                    if (cloud?.ExcludedFileObjects != null && cloud.ExcludedFileObjects.Exists(plainPath)) return true;
                 }
             }
             catch { }

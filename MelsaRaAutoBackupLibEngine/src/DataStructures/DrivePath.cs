@@ -219,10 +219,10 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 
 
 			// Skip Relocation
-			DrivePath shortedTargetPath = new(origTarget.Path);
+			DrivePath currentTargetPath = new(origTarget.Path);
 			// The saved drive still matches what is at that letter now, so the path is returned
 			// without searching.
-			if (origTarget.DiskDrive.Equals(shortedTargetPath.DiskDrive)) {
+			if (origTarget.DiskDrive.Equals(currentTargetPath.DiskDrive)) {
 				return origTarget.Path;
 			}
 

@@ -181,9 +181,9 @@ public class BackupJobViewModelCollection : ObservableCollection<BackupJobViewMo
     {
         Internals.Log?.Info(Properties.Resources.Log_ScanCanceledByUser);
 
-        foreach (BackupJobViewModel x in this)
+        foreach (BackupJobViewModel jobVM in this)
         {
-            x.CancelScan();
+            jobVM.CancelScan();
         }
     }
 

@@ -112,19 +112,19 @@ public class BackupSetListViewModelCollection : ObservableCollection<BackupSetVi
             //
             BackupSetViewModel backupSetVM_Root = null;
 
-            foreach (KeyValuePair<Guid, BackupSet> item2 in listForThisDateTime)
+            foreach (KeyValuePair<Guid, BackupSet> jobSet in listForThisDateTime)
             {
                 // Null when the job is no longer in the settings; the view model is built with
                 // null then.
-                BackupJob backupJob = AppConfig.Settings.BackupJobs.Find(p => p.ID == item2.Key);
+                BackupJob backupJob = AppConfig.Settings.BackupJobs.Find(p => p.ID == jobSet.Key);
 
-                BackupSetViewModel backupSetVM = new(item2.Value, backupJob);
+                BackupSetViewModel backupSetVM = new(jobSet.Value, backupJob);
 
                 if (backupSetVM_Root == null)
                 {
                     // The root is a separate instance from the first child, so that set shows as
                     // the root and as a child.
-                    backupSetVM_Root = new BackupSetViewModel(item2.Value, backupJob);
+                    backupSetVM_Root = new BackupSetViewModel(jobSet.Value, backupJob);
 
                     // The root gets the whole group for this time, so it can sum its children.
                     backupSetVM_Root.InitAsRoot(listForThisDateTime);

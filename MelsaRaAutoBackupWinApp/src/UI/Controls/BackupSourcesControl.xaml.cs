@@ -436,15 +436,15 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Controls
                         if (job != null && job.Enabled && job.ChangedFilesCount != null)
                         {
                             anyMeasured = true;
-                            var jc = job.ChangedFilesCount.GetValueOrDefault() + job.OnlineOnlyFilesCount;
-                            var jb = job.ChangedFilesLength.GetValueOrDefault() + job.OnlineOnlyFilesLength;
+                            var jobCount = job.ChangedFilesCount.GetValueOrDefault() + job.OnlineOnlyFilesCount;
+                            var jobLength = job.ChangedFilesLength.GetValueOrDefault() + job.OnlineOnlyFilesLength;
                             // The totals stay null until at least one path has a value, which
                             // tells "not measured" apart from a real zero.
-                            totalCount = (totalCount ?? 0) + jc;
-                            totalLength = (totalLength ?? 0) + jb;
+                            totalCount = (totalCount ?? 0) + jobCount;
+                            totalLength = (totalLength ?? 0) + jobLength;
                             groupOnlineCount += job.OnlineOnlyFilesCount;
                             groupOnlineLength += job.OnlineOnlyFilesLength;
-                            PersistMeasure(pair.Path, pair.IncludeSubfolders, jc, jb, job.OnlineOnlyFilesCount, job.OnlineOnlyFilesLength);
+                            PersistMeasure(pair.Path, pair.IncludeSubfolders, jobCount, jobLength, job.OnlineOnlyFilesCount, job.OnlineOnlyFilesLength);
                             continue;
                         }
 

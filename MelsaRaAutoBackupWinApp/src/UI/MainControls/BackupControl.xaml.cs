@@ -1873,10 +1873,10 @@ public partial class BackupControl : UserControl
 
             string pathWithoutSpecialPrefix = FileOps.RemoveMaxPathPrefix(path);
 
-            string text1 = string.Format(Properties.Resources.Backup_MissingDrive_Msg_Text, pathWithoutSpecialPrefix);
-            string text2 = Properties.Resources.Backup_MissingDrive_Msg_Title;
+            string message = string.Format(Properties.Resources.Backup_MissingDrive_Msg_Text, pathWithoutSpecialPrefix);
+            string title = Properties.Resources.Backup_MissingDrive_Msg_Title;
 
-            result = MissingDriveDialogEx.Show(text1, text2);
+            result = MissingDriveDialogEx.Show(message, title);
 
             // Restore Cancel-Button
             Backup_ProgressControl.ShowCancelButton();
@@ -1954,13 +1954,13 @@ public partial class BackupControl : UserControl
         BackupJobListVM.RunScan(folder);
     }
 
-    static private void UpdateVisibility_Placeholder(DataGrid dataGrid, HintWhenEmpty hintWhenEmpy)
+    static private void UpdateVisibility_Placeholder(DataGrid dataGrid, HintWhenEmpty hintWhenEmpty)
     {
         long itemsCount = dataGrid.Items.Count;
 
         // Hidden, not Collapsed, so the grid keeps its layout space while the hint is shown.
         dataGrid.Visibility = itemsCount != 0 ? Visibility.Visible : Visibility.Hidden;
-        hintWhenEmpy.Visibility = itemsCount != 0 ? Visibility.Hidden : Visibility.Visible;
+        hintWhenEmpty.Visibility = itemsCount != 0 ? Visibility.Hidden : Visibility.Visible;
     }
 
     #endregion

@@ -1438,13 +1438,13 @@ public partial class RestoreControl
     /// <summary>
     ///     Update visibility of placeholder text.
     /// </summary>
-    private static void UpdateVisibility_Placeholder(DataGrid dataGrid, HintWhenEmpty hintWhenEmpy)
+    private static void UpdateVisibility_Placeholder(DataGrid dataGrid, HintWhenEmpty hintWhenEmpty)
     {
         // An empty list hides the grid and shows the hint instead. Hidden keeps the grid's layout
         // space.
-        var x = dataGrid.Items.Count != 0;
-        dataGrid.Visibility = x ? Visibility.Visible : Visibility.Hidden;
-        hintWhenEmpy.Visibility = x ? Visibility.Hidden : Visibility.Visible;
+        var hasItems = dataGrid.Items.Count != 0;
+        dataGrid.Visibility = hasItems ? Visibility.Visible : Visibility.Hidden;
+        hintWhenEmpty.Visibility = hasItems ? Visibility.Hidden : Visibility.Visible;
     }
 
     /// <summary>
