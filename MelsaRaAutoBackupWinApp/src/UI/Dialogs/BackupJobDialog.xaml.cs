@@ -125,7 +125,7 @@ namespace MelsaRa.AutoBackup.WinApp.UI.Dialogs
         {
             // OK stays disabled until the source path names an existing file or directory, as the edit type requires.
             bool enable = IsFileSource ?
-                System.IO.File.Exists(BackupJobItemVM.SourcePath) :
+                Shared.Lib.Base.FileEx.FileOps.Exists(BackupJobItemVM.SourcePath) :
                 Shared.Lib.Base.FileEx.FileOps.DirectoryExists(BackupJobItemVM.SourcePath);
 
             OK.IsEnabled = enable;
