@@ -275,6 +275,24 @@ public sealed class ArchiveVaultRestoreTests : IDisposable
     }
 
     [Fact]
+    public void A_vault_that_cannot_be_opened_when_a_previewed_run_is_applied_fails_the_pair()
+    {
+        Write(_left, "a.txt", "secret alpha");
+        var pair = EncryptedPair(obfuscate: false);
+        RunEncrypted(pair, new NewVaultKeySource("correct horse"));
+        Write(_left, "b.txt", "secret beta");
+
+        var engine = new SyncEngine { IsPreview = true, VaultKeySource = new NewVaultKeySource("correct horse"), VaultCache = new VaultKeyCache(Path.Combine(_dir, "keys2")) };
+        engine.SetParameter(pair);
+        Assert.True(engine.RunSync());
+        engine.IsPreview = false;
+        engine.VaultKeySource = new NewVaultKeySource("wrong");
+        Assert.ThrowsAny<InvalidOperationException>(() => engine.RunSync());
+
+        Assert.Equal(Outcome.Failed, pair.LastRunOutcome);
+    }
+
+    [Fact]
     public void Obfuscated_pair_hides_names_and_its_lost_index_is_repaired()
     {
         Write(_left, "a.txt", "secret alpha");

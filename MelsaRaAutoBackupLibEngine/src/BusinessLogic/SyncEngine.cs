@@ -458,17 +458,18 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
                     _pairRecycleFallbackExample = string.Empty;
                     _sourceLookalikesByPair.Remove(pair.ID);
                     _reportPathByPair.Remove(pair.ID);
-                    // Keep this order. EnsureTargetStore releases the vault whenever it switches
-                    // stores, and EnsureVault reads the vault descriptor through the store just
-                    // opened.
-                    EnsureTargetStore(pair);
-                    EnsureVault(pair);
-                    // Taken per pair after the store and vault are open. It becomes the report's
-                    // Started time.
+                    // Taken per pair before the store and vault are opened, so a pair that fails
+                    // to open them still reports when it started. It becomes the report's Started
+                    // time.
                     _runStamp = DateTime.Now;
-                    DeployRecoveryHelpers(pair);
                     try
                     {
+                        // Keep this order. EnsureTargetStore releases the vault whenever it switches
+                        // stores, and EnsureVault reads the vault descriptor through the store just
+                        // opened.
+                        EnsureTargetStore(pair);
+                        EnsureVault(pair);
+                        DeployRecoveryHelpers(pair);
                         foreach (var item in group)
                         {
                             // Cancellation is checked between prepared items of the pair. An item
