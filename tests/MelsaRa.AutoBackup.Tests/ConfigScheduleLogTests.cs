@@ -364,6 +364,19 @@ public class ConfigScheduleLogTests
     }
 
     [Fact]
+    public void File_groups_that_share_an_extension_still_give_every_extension_its_type()
+    {
+        var groups = new FileGroupCollection
+        {
+            new(FileGroup.ContentType.Photo, Guid.NewGuid(), ["jpg", "png"]),
+            new(FileGroup.ContentType.Video, Guid.NewGuid(), ["png", "mp4"]),
+        };
+
+        Assert.Equal(FileGroup.ContentType.Photo, groups.GetFileType(new FileInfo("a.png"))!.FileType);
+        Assert.Equal(FileGroup.ContentType.Video, groups.GetFileType(new FileInfo("clip.mp4"))!.FileType);
+    }
+
+    [Fact]
     public void Target_folder_templates_expand_placeholders_and_drop_unsafe_segments()
     {
         var now = new DateTime(2024, 3, 5, 14, 7, 9);

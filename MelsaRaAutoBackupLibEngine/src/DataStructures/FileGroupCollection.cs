@@ -37,9 +37,8 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 			foreach (FileGroup fileGroup in this) {
 				if (fileGroup.FileExtensions != null) {
 					foreach (string extension in fileGroup.FileExtensions) {
-						// Dictionary.Add throws if two groups share an extension; GetFileType then
-						// catches this and returns null.
-						_ExtensionToFileGroup.Add(string.Format(@".{0}", extension), fileGroup);
+						// Where two groups share an extension, the first group keeps it.
+						_ExtensionToFileGroup.TryAdd(string.Format(@".{0}", extension), fileGroup);
 					}
 				}
 			}
