@@ -186,6 +186,11 @@ internal static class EngineText
         return Get("Vault_Kdf_ParallelismTooLow");
     }
 
+    internal static string KdfTooHigh()
+    {
+        return Get("Vault_Kdf_TooHigh");
+    }
+
     internal static string KdfSaltMissing()
     {
         return Get("Vault_Kdf_SaltMissing");

@@ -23,6 +23,11 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
         public const int DefaultIterations      = 4;
         public const int DefaultParallelism     = 4;
 
+        /// <summary> Ceilings a container may ask for: 1 GiB memory, 32 passes, 16 lanes. </summary>
+        public const int MaxMemoryKiB           = 1024 * 1024;
+        public const int MaxIterations          = 32;
+        public const int MaxParallelism         = 16;
+
         /// <summary>
         /// 16 random bytes encode to a 24-character Base64 string.
         /// </summary>
@@ -85,6 +90,10 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
                 throw new InvalidOperationException(EngineText.KdfIterationsTooLow());
             if (Parallelism < 1)
                 throw new InvalidOperationException(EngineText.KdfParallelismTooLow());
+            // Ceilings: without them a manipulated container could make Argon2 allocate memory or
+            // run so long that opening the vault exhausts the machine.
+            if (MemoryKiB > MaxMemoryKiB || Iterations > MaxIterations || Parallelism > MaxParallelism)
+                throw new InvalidOperationException(EngineText.KdfTooHigh());
             // Only presence is checked here, not length or encoding.
             if (string.IsNullOrEmpty(Salt))
                 throw new InvalidOperationException(EngineText.KdfSaltMissing());
@@ -103,7 +112,7 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic.Crypto
         /// <summary> KDF identifier - currently only Argon2id. </summary>
         public string Algo { get; set; } = Argon2id;
 
-        /// <summary> Memory requirement in KiB. At least 8192 of them. </summary>
+        /// <summary> Memory requirement in KiB. At least 8192 of them, at most <see cref="MaxMemoryKiB"/>. </summary>
         public int MemoryKiB { get; set; } = DefaultMemoryKiB;
 
         /// <summary> Number of passes over the memory block. </summary>
