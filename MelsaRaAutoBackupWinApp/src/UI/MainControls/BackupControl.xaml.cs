@@ -573,7 +573,10 @@ public partial class BackupControl : UserControl
         // The working schedule is cloned from the settings on first use; edits stay in the clone
         // until ApplyReviewScheduling writes them back.
         if (CurrentScheduling == null)
+        {
             CurrentScheduling = AppConfig.Settings.Scheduling.Clone() as Scheduling;
+            CurrentSchedulingEnabled = CurrentScheduling.Enabled;
+        }
 
         BackupSizeEstimate.Result est = SelectionEstimate;
         long count = est.Count;
@@ -1490,6 +1493,10 @@ public partial class BackupControl : UserControl
         _advManagedRetention = true;
         _advMaxVersionAgeDays = 0;
         _advMaxVersionsPerFile = 0;
+        // It also starts unencrypted: a vault armed in an earlier wizard is dropped.
+        DiscardPendingVault();
+        _encryptDestination = false;
+        _obfuscateNames = false;
         SyncCloudFolderOptionControl();
     }
 
