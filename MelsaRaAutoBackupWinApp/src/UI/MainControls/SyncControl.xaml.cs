@@ -565,14 +565,14 @@ public partial class SyncControl : UserControl
 
     public void AddPair()
     {
-        // A host that handles the event opens its own wizard; only without one does the local
-        // handler run.
+        // A host that handles the event opens its own wizard; without one the request goes to a
+        // host of the alias, as AddSync's goes here.
         if (AddPairRequested is not null)
         {
             AddPairRequested();
             return;
         }
-        Sync_Add_Click(this, new RoutedEventArgs());
+        AddSyncRequested?.Invoke();
     }
 
     private void AddPair_Click(object sender, RoutedEventArgs e)
