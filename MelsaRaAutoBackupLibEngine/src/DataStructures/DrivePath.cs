@@ -251,8 +251,8 @@ namespace MelsaRa.AutoBackup.LibEngine.DataStructures
 			DrivePath orig = new(origPathname);
 			DrivePath alternative = new(alternativePathname);
 
-			// Same drive - do nothing
-			if (orig.DiskDrive.Equals(alternative.DiskDrive)) {
+			// Same drive, or a path without drive info (a share) whose root cannot be swapped - do nothing
+			if (orig.DiskDrive.Equals(alternative.DiskDrive) || orig.DiskDrive.Name.Length == 0 || alternative.DiskDrive.Name.Length == 0) {
 				return origPathname;
 			}
 
