@@ -41,8 +41,8 @@ public class TimeLog : ICloneable, IDisposable
     }
 
     /// <summary>
-    /// BytesCopiedTillLastCall is not reset here, so after a restart the first delta is measured
-    /// from the previous run's last counter value.
+    /// BytesCopiedTillLastCall is reset here too, so after a restart the first delta is measured
+    /// from zero, where the new run's counter starts.
     /// </summary>
     private void Reset()
     {
@@ -55,6 +55,7 @@ public class TimeLog : ICloneable, IDisposable
         WriteSnapshots.Clear();
         BytesReadTillLastCall = 0;
         BytesWrittenTillLastCall = 0;
+        BytesCopiedTillLastCall = 0;
     }
 
     /// <summary>
