@@ -82,7 +82,8 @@ namespace MelsaRa.AutoBackup.LibEngine.BusinessLogic
             // A missing folder gives an empty listing instead of an exception.
             if ( !Directory.Exists( full ) )
                 yield break;
-            var option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
+            // A subfolder that cannot be read is passed over, so the rest of the listing still comes.
+            var option = new EnumerationOptions { RecurseSubdirectories = recursive, IgnoreInaccessible = true, AttributesToSkip = 0 };
             // All folders come before all files; with a recursive listing a folder's entries are
             // not grouped under it.
             foreach ( var directory in SafeEnumerate( () => Directory.EnumerateDirectories( full, "*", option ) ) )
