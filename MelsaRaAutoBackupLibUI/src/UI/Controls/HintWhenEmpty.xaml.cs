@@ -111,14 +111,11 @@ namespace MelsaRa.AutoBackup.LibUI.UI.Controls
 
         /// <summary>
         /// Wired to the grid's left mouse button, so the whole area is clickable; the event is
-        /// raised only while a handler is marked subscribed.
+        /// always raised, since a parent's handler for the bubbling event does not pass the accessor.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (this.addclick_subscribed == true)
-            {
-                this.RaiseAddClickEvent();
-            }
+            this.RaiseAddClickEvent();
         }
     }
 }
