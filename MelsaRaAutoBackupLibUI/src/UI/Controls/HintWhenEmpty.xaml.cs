@@ -94,7 +94,7 @@ namespace MelsaRa.AutoBackup.LibUI.UI.Controls
             remove
             {
                 this.RemoveHandler(AddClickEvent, value);
-                // Reset even if other handlers remain, which disables clicks for them too.
+                // Reset even if other handlers remain; clicks are raised regardless.
                 this.addclick_subscribed = false;
             }
         }
